@@ -1,0 +1,33 @@
+using System.Data.OleDb;
+
+class ConnectionStringParser : IParser
+{
+    Manager m;
+    OleDbOps db;
+
+    public ConnectionStringParser(Manager m)
+    {
+        this.m = m;
+        db = new OleDbOps(m);
+    }
+
+    public Dset GetData(string f)
+    {
+        // The first override argument is a format string, and {0} is replaced by the input path to
+        // form the OLE DB connection string.
+        string filepath = string.Format(m.O<string[]>("OverrideParserArgs")[0],f);
+
+        OleDbConnection OleDbConn = new OleDbConnection(filepath);
+
+        OleDbConn.Open();
+        // The schema result is discarded. This connection is never closed, and GetDset opens its
+        // own.
+        OleDbConn.GetSchema("Tables", new string[4] { null, null, null, "Table" });
+       
+        return db.GetDset(f, false,filepath);
+
+    }
+
+
+
+}

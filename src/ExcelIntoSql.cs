@@ -1,0 +1,71 @@
+using System.Collections.Generic;
+using Telvaza.Excel;
+using System.IO;
+
+class ExcelIntoSql : ExcelintoBase
+{
+    public ExcelIntoSql(ObservableCollectionEx<string> files):base(files)
+    {
+
+    }
+
+
+    /// <summary>
+    /// Builds one SQL block per sheet with a fresh connector. The table is named after the file and
+    /// the sheet.
+    /// </summary>
+    public override string CreateTableFromSheet(ExcelSheet sh, string filepath)
+    {
+        var con = new SqlConnector(m);
+        
+        con.WriteComment("Start of", sh.sheetName);
+        var columns = new Dictionary<string, string>();
+        var lines = op.CreateTable(sh, out columns, HeaderOn, false);
+        
+        AddHeader(columns, con);
+        con.CreateTable(Path.GetFileNameWithoutExtension(filepath), sh.sheetName, true);
+        int i = 0;
+        foreach (var item in lines)
+        {
+
+            // With HeaderOn the first line is the header and is skipped, but i still advances, so
+            // data rows are numbered from 1; otherwise they start at 0.
+            if (i == 0 && HeaderOn)
+            {
+                i++;
+            }
+            else
+            {
+                con.StartRow(i);
+                con.addRow(i, item, null);
+                con.EndRow(i);
+                i++;
+            }
+            
+        }
+
+        con.WriteComment("End of", sh.sheetName);
+        return con.ResultString();
+    }
+
+    /// <summary>
+    /// Without HeaderOn every column still gets a header entry, with an empty name.
+    /// </summary>
+    void AddHeader(Dictionary<string, string> ab, SqlConnector co)
+    {
+        int i = 0;
+        foreach (var item in ab.Values)
+        {
+            if (HeaderOn)
+            {
+                co.AddColHeader(i, item);
+            }
+            else
+            {
+                co.AddColHeader(i, "");
+            }
+            i++;
+        }
+    }
+
+}

@@ -1,0 +1,61 @@
+internal class ExportTbl:ICommand
+{
+    private object content;
+    private Manager m;
+    private IWriter w;
+    
+    string typ;
+    public ExportTbl(Manager m, object ConversionType)
+    {
+        typ = (string)ConversionType;
+        this.m = m;
+        this.content = ConversionType;
+    }
+
+    public void Execute(IAp app, Manager m)
+    {
+        Assertions.IsNotNull(m.CurrentTable,"Please select input file first.");
+        var inp = new GenIO(m, M.Forma.Excel(),true);
+
+
+        WriterOptions opzz = new WriterOptions();
+
+        w = new ZipWriter(m);
+
+        switch (typ)
+        {
+            case "Save as Word":
+                 inp = new GenIO(m, M.Forma.Word(), true);
+                w = new WordZipWriter(m);
+                opzz.AllAsOneFile = true;
+                break;
+            case "Save as Web Page":
+                 inp = new GenIO(m, M.Forma.Html(), true);
+                w = new HtmlBuilder(new Tags(Tags.html), m, true, ConvTypes.FlatTable);
+                opzz.AllAsOneFile = true;
+                break;
+            case "Save as Csv":
+                 inp = new GenIO(m, M.Forma.Csv(), true);
+                w = new DelimitedBuilder(",", true, null);
+                break;
+            case "Save as Text":
+                inp = new GenIO(m, M.Forma.Text(), true);
+                w = new DelimitedBuilder(",", true, null);
+                break;
+            case "Save as Xml":
+                inp = new GenIO(m, M.Forma.Xml(), true);
+                w = new Xlsx(m);
+                break;
+            case "Save as Wiki":
+                inp = new GenIO(m, M.Forma.Text(), true);
+                w = new HtmlBuilder(new Tags(Tags.MediaWiki), m, true, ConvTypes.FlatTable);
+                opzz.AllAsOneFile = true;
+                break;
+        }
+        inp.SetOps(m.Opzz);
+        opzz.filename = m.Ap.OutFile(m);
+        Dset ds = new Dset();
+        ds.Add(m.CurrentTable);
+        w.Save(ds, opzz);
+    }
+}

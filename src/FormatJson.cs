@@ -1,0 +1,18 @@
+using System;
+using System.IO;
+using System.Xml;
+using Newtonsoft.Json;
+
+public class FormatJson : BaseFileOps, ITextConvert
+    {
+        public FileSet Convert(string file)
+        {
+            Gen g = new Gen(); 
+          
+            string ufz = Path.GetFileNameWithoutExtension(file);
+            // Parsing to an object and serialising it again with Indented re-indents the JSON
+            // while keeping its content.
+            var jsonObj = JsonConvert.DeserializeObject(readFileBody(file));
+            return new FileSet(JsonConvert.SerializeObject(jsonObj, Newtonsoft.Json.Formatting.Indented), ufz);
+        }
+    }

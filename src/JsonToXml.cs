@@ -1,0 +1,21 @@
+using System;
+using System.IO;
+using System.Runtime.Serialization.Json;
+using System.Xml.Serialization;
+using Newtonsoft.Json;
+
+public class JsonToXml : BaseFileOps, ITextConvert
+    {
+
+        public FileSet Convert(string file)
+        {
+            Gen g = new Gen();
+            string ufz = Path.GetFileNameWithoutExtension(file);
+
+            string SelectedJson = readFileBody(file);
+            // DeserializeXNode needs a single root element, so the name is built from the file
+            // name, with "Root" as the default.
+            string RootName = g.MakeValName(0, Path.GetFileNameWithoutExtension(ufz), "Root");
+            return new FileSet(JsonConvert.DeserializeXNode(SelectedJson, RootName).ToString(), ufz);
+        }
+    }

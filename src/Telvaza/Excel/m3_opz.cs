@@ -1,0 +1,195 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Xml.Linq;
+using System.IO;
+using System.IO.Compression;
+
+namespace Telvaza.Excel
+{
+    public class  ExcelFile
+    {
+        public List<ExcelSheet> sheets
+        {
+            get; set;
+        }
+    }
+    /// <summary>
+    /// Reads an .xlsx directly as a zip archive of XML parts.
+    /// </summary>
+    public class ZipExcelParser : BaseFileOps
+    {
+        Manager m;
+        public ZipExcelParser(Manager manager)
+        {
+            this.m = manager;
+        }
+
+        public ExcelFile ParseExcelData(string f)
+        {
+            ExcelFile xlsfile = new ExcelFile();
+            xlsfile.sheets = ParseSheets(f);
+            return xlsfile;
+        }
+
+        /// <summary>
+        /// The entry stream is closed once the document is loaded, so the result does not depend on
+        /// the archive staying open.
+        /// </summary>
+        public XDocument ZipIntoXML(ZipArchiveEntry z)
+        {
+            XDocument xdoc = null;
+            using (Stream stream = z.Open())
+            {
+                xdoc = XDocument.Load(stream);
+            }
+            return xdoc;
+        }
+
+      
+        /// <summary>
+        /// Sheets come back in workbook.xml order. A sheet that fails is passed to HandleException
+        /// and left out. A failure opening the archive returns whatever was collected, possibly
+        /// nothing.
+        /// </summary>
+        List<ExcelSheet> ParseSheets(string sfi)
+        {
+            List<ExcelSheet> sheets = new List<ExcelSheet>();
+            try
+            {
+                ZipArchive zar = new ZipArchive(base.ReadStream(sfi));
+                // GetEntry gives null when the workbook has no shared strings part; ReadSheet
+                // accepts that.
+                ZipArchiveEntry ssEntry = zar.GetEntry("xl/sharedStrings.xml");
+                
+                        XNamespace xmlns = (XNamespace)"http://schemas.openxmlformats.org/spreadsheetml/2006/main";
+                        XNamespace ons = (XNamespace)"http://schemas.openxmlformats.org/officeDocument/2006/relationships";
+                XDocument elm = ZipIntoXML(zar.GetEntry("xl/workbook.xml"));
+                var q = elm.Root.Element(xmlns + "sheets").Elements(xmlns + "sheet");
+
+                foreach (var e in q.Select(e => e).ToList())
+                {
+                    try
+                    {
+                        ExcelSheet s = new ExcelSheet();
+                        s.sheetName = e.Attribute("name").Value;
+                        // The relationship id in the relationships namespace is what links the
+                        // sheet to its part in workbook.xml.rels.
+                        s.id = e.Attribute(ons + "id").Value;
+                        s.Data = new List<ExcelRow>();
+                        ReadSheet(s, zar, ssEntry);
+                        sheets.Add(s);
+                    }
+                    catch (Exception e1)
+                    {
+                        m.HandleException(e1);
+                    }
+                }
+                zar.Dispose();
+            }
+            catch(Exception e2)
+            {
+                m.HandleException(e2);
+            }
+            return sheets;
+        }
+
+        /// <summary>
+        /// Returns the Target of the relationship whose Id matches the sheet, or null when none
+        /// does. A Target of "worksheets/sheet1.xml" becomes the entry "xl/worksheets/sheet1.xml".
+        /// </summary>
+        string GetNameOfTheFile(ExcelSheet d,ZipArchive z)
+        {
+            string rtn = string.Empty;
+            using (Stream stream = z.GetEntry("xl/_rels/workbook.xml.rels").Open())
+            {
+                XDocument xdoc1 = XDocument.Load(stream);
+                rtn = (from x in xdoc1.Descendants()
+                       where (string)x.Attribute("Id") == d.id
+                       select (string)x.Attribute("Target")).FirstOrDefault();
+            }
+            return rtn;
+        }
+        void ReadSheet(ExcelSheet d, ZipArchive z, ZipArchiveEntry sharedString)
+        {
+            ZipArchiveEntry wssEntry = z.GetEntry("xl/" + GetNameOfTheFile(d, z));
+            // Shared strings are loaded again for each sheet, and each entry takes the text of its
+            // first child element.
+            d.sharedStrings = new List<string>();
+            if (sharedString != null)
+            {
+                using (Stream ssr = sharedString.Open())
+                {
+                    XDocument xdoc1 = XDocument.Load(ssr);
+                    d.sharedStrings = xdoc1.Root.Elements().Select(ci => ci.Elements().First().Value).ToList();
+                }
+            }
+            // A sheet whose part is missing keeps an empty Data list and is still added.
+            if (wssEntry == null) return;
+            using (Stream wssr = wssEntry.Open())
+            {
+                XDocument wss = XDocument.Load(wssr);
+                XNamespace xmlns = (XNamespace)"http://schemas.openxmlformats.org/spreadsheetml/2006/main";
+                XElement sheetdata = wss.Root.Element(xmlns + "sheetData");
+                XElement dim = wss.Root.Element(xmlns + "dimension");
+                
+                if (dim != null && dim.Attribute("ref") != null && dim.Attribute("ref").Value != null)
+                {
+                    // A ref of "A1:C10" gives ["A1", "C10"]; a single cell "A1" gives a
+                    // one-element array.
+                    d.dimension = dim.Attribute("ref").Value.Split(':');
+                }
+
+                List<string> kkk = new List<string>();
+                d.Data = new List<ExcelRow>();
+                if (sheetdata.Elements().Any())
+                {
+                    foreach (var row in sheetdata.Elements())
+                    {
+                        Dictionary<string, string> lr = new Dictionary<string, string>();
+                        
+                        foreach (var cell in row.Elements())
+                        {
+                            // Only cells with at least one child element are kept, and the first
+                            // child supplies the value.
+                            if (cell.Elements().Any() && cell.Elements().First() != null)
+                            {
+                                var val = cell.Elements().First().Value;
+                                if (cell.Attribute("r") != null)
+                                {
+                                    var posR = cell.Attribute("r").Value;
+                                    // Any t attribute makes the value a shared string index. A
+                                    // value that does not parse as an int drops the cell, and an
+                                    // index past the list throws, which loses the whole sheet.
+                                    if (cell.Attribute("t") != null)
+                                    {
+                                        int id = 0;
+                                        bool check = int.TryParse(val, out id);
+                                       if(check) lr.Add(posR, d.sharedStrings[id]);
+                                        
+                                    }
+                                    else lr.Add(posR, val);
+                                }
+                            }
+                        }
+                        // Row data is keyed by cell reference such as "B3"; RowNum is the row's r
+                        // attribute as text, and a row without it throws.
+                        d.Data.Add(new ExcelRow() { RowData = lr ,RowNum= (row.Attribute("r").Value)});
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Adds alt when item is already present; alt itself is not checked for duplicates.
+        /// </summary>
+        public void SafeAdd(List<string> s,string item,string alt)
+        {
+            if (s.Contains(item)) s.Add(alt);
+            else
+                s.Add(item);
+        }
+
+
+    }
+}

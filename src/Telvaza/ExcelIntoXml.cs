@@ -1,0 +1,112 @@
+using System.Collections.Generic;
+using System.Text;
+using System.IO;
+using System.IO.Compression;
+using System.Windows;
+using System.Linq.Expressions;
+
+namespace Telvaza
+{
+    /// <summary>
+    /// Turns every workbook in files into one combined XML result, with an element per sheet and
+    /// one record per row.
+    /// </summary>
+    class ExcelIntoXml:BaseFileOps
+    {
+        ObservableCollectionEx<string> files;
+        CsvOp op;
+
+        /// <summary>
+        /// The option is read on every access; the cast throws if the entry is missing or not a
+        /// bool.
+        /// </summary>
+        public bool HeaderOn { get { return (bool)m.Opzz["FirstRowIsHeader"]; } }
+        public ExcelIntoXml(ObservableCollectionEx<string> files, Manager manager) {
+            this.files = files;
+            m = manager;
+            op = new CsvOp();
+        }
+
+        public string OutFile
+        {
+            get;
+            internal set;
+        }
+        /// <summary>
+        /// When dry is true nothing is written to OutFile; the preview text is returned either way.
+        /// </summary>
+        internal string ConvertFile(bool dry)
+        {
+            string res = "";
+            StringBuilder xml = new StringBuilder();
+            Excel.ZipExcelParser parser = new Excel.ZipExcelParser(m);
+            ExcelOps ops = new ExcelOps();
+            XmlConnector xc = new XmlConnector(m);
+            int fc = 0;
+            foreach (string f in files)
+            {
+                string filename = Path.GetFileNameWithoutExtension(f);
+                Excel.ExcelFile xlsx = parser.ParseExcelData(f);
+                // ParseSheets returns an empty list when the archive cannot be read, so this check
+                // is where an unreadable workbook surfaces.
+                Assertions.IsTrue(xlsx.sheets.Count > 0, "Can't find datasheets into this Excel file.");
+                xc.FileStart(filename);
+                int sheetnum = 0;
+                foreach (ExcelSheet sheet in xlsx.sheets)
+                {
+                    Dictionary<string, string> rncols;
+                    List<Dictionary<string, string>> cols = ops.CreateColumnDataDictionary(sheet,out rncols,(bool)m.Opzz["FirstRowIsHeader"]);
+                    string SheetStag = xc.MakeValName(sheetnum, sheet.sheetName,"Sheet");
+                    xc.WorkSheetStart(SheetStag,"");
+                    int rc = 0;
+                    foreach (var item in cols)
+                    {
+                        // With the header on, the first dictionary is skipped and rc becomes 1, so
+                        // data rows are numbered from 1. With it off, numbering starts at 0.
+                        if (rc == 0 && HeaderOn)
+                            rc++;
+                        else
+                        {
+                            xc.StartRow(rc, SheetStag+"Record");
+                            xc.addRow(rc, item,false);
+                            xc.EndRow(rc, SheetStag + "Record");
+                            rc++;
+                        }
+                    }
+                    xc.WorkSheetEnd(SheetStag);
+                    sheetnum++;
+                }
+                xc.FileEnd(filename);
+
+                fc++;
+            }
+
+            if (!dry)
+            {
+                WriteToFile(OutFile, xc.ResultString());
+            }
+            res = xc.ResultString();
+            // Caps the preview at 50240 characters. A 60000-character result shows its first 50240
+            // characters plus the note. Only a non-dry run writes the full text.
+            if (res.Length > 50240)
+            {
+                res = res.Substring(0, 50240) + "\r\n...\r\n\r\n\r\n XML is to big for preview... Click on Save button to store complete result " + m.Rez("OutFile", "");
+            }
+            return res;
+        }
+
+        /// <summary>
+        /// Emits one tr element with one child per column, using the key as the element name, in
+        /// the dictionary's key order.
+        /// </summary>
+        private void MakeLine(StringBuilder sb, Dictionary<string, string> cols)
+        {
+            sb.AppendLine("\t<tr>");
+            foreach(string item in cols.Keys)
+            {
+                sb.AppendFormat("\t\t<{1}>{0}</{1}>", cols[item], item);
+            }
+            sb.AppendLine("\t</tr>");
+        }
+    }
+}

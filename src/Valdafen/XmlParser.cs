@@ -1,0 +1,97 @@
+using Dtuple;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Xml;
+using System.Xml.Linq;
+using static Valdafen.Dset;
+
+namespace Valdafen
+{
+    public class XmlParser : IParser, IStrimReader
+    {
+        private Manager m;
+        BaseFileOps bp;
+
+        public XmlParser(Manager m)
+        {
+            this.m = m;
+            bp = new BaseFileOps(m);
+        }
+
+        public Dset GetData(string file)
+        {
+            var currenfile = file;
+            // URLs are downloaded first, and everything after works on the local copy.
+            if (file.StartsWith("http://") || file.StartsWith("https://"))
+            {
+                currenfile = bp.downloadFile(file);
+            }
+
+            // The set is named after the file without its extension.
+            var dset = new Dset(Path.GetFileNameWithoutExtension(currenfile));
+
+            var xp = new XmlIntoFlatData(m);
+            var tb = new Tbl(currenfile, xp.GetXmlData(currenfile));
+
+            dset.Add(tb, false, false);
+            return dset;
+        }
+
+        DStrim IStrimReader.GetData(string file)
+        {
+            var currenfile = file;
+            if (file.StartsWith("http://") || file.StartsWith("https://"))
+            {
+                currenfile = bp.downloadFile(file);
+            }
+
+            // The path is kept so Reset can reopen the same file.
+            this.cf = currenfile;
+            var fs = new FileStrim(currenfile);
+            var t = new TblStrim(currenfile, currenfile, fs, this);
+            fs.tables.Add(t);
+            var ds = new DStrim(m, null);
+            ds.files.Add(fs);
+
+            reader = System.Xml.XmlReader.Create(bp.ReadStream(cf));
+            // The reader starts on the document's root element.
+            reader.MoveToContent();
+
+            return ds;
+        }
+
+        private string cf = null;
+        private XmlReader reader;
+
+        /// <summary>
+        /// Only element nodes fill xelem. Any other node gives a record with an empty body and no
+        /// element. Needs the reader opened by GetData.
+        /// </summary>
+        public object Current()
+        {
+            var line = new StrimRecord();
+            line.body = new Dictionary<string, string>();
+            var nType = reader.NodeType;
+            if (nType == XmlNodeType.Element) {
+                // ReadFrom consumes the whole element and leaves the reader past its end.
+                var o = XNode.ReadFrom(reader) as XElement;
+                if (o != null) { line.xelem = o; }
+            }
+            return line;
+        }
+
+        public bool MoveNext()
+        {
+            //move to next records since its positioned at the beginning.
+            var res = reader.Read();
+            return res;
+        }
+
+        public void Reset()
+        {
+            reader = System.Xml.XmlReader.Create(bp.ReadStream(cf));
+            reader.MoveToContent();
+        }
+    }
+}

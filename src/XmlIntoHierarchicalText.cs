@@ -1,0 +1,117 @@
+	using System;
+	using System.Collections.Generic;
+	using System.IO;
+	using System.Linq;
+	using System.Text;
+	using System.Threading.Tasks;
+	using System.Xml.Linq;
+
+	/// <summary>
+	/// Converts to hierarchical text view
+	/// </summary>
+	public class XmlIntoHierarchicalText : BaseFileOps
+	{
+		/// <summary>
+		/// Sets up nothing; m and OutFile are expected to be set before use.
+		/// </summary>
+		public XmlIntoHierarchicalText() { }
+
+		/// <summary>
+		/// Converts to Text
+		/// </summary>
+		/// <returns></returns>
+		internal async Task<string> ConvertFile(bool dry)
+		{
+			// Get Input file
+			string f = m.InputItems[0];
+
+			// Output file
+			string htmlFile = Path.GetFileNameWithoutExtension(f) + ".txt";
+
+			// Read Body
+			var xml = readFileBody(f);
+
+			// Convert to Text
+			string txt = ConvertXmlToText(xml);
+
+			// Save File
+			if (!dry)
+			{
+				this.WriteToFile(this.OutFile, txt);
+				return "\r\nSaved into " + OutFile;
+			}
+			else
+				return this.CutPreview(txt);
+
+		} // ConvertFile 
+
+		/// <summary>
+		/// Output File name
+		/// </summary>
+		public string OutFile { get; internal set; }
+
+		/// <summary>
+		/// Converts given xml into hierarchical text using recursion
+		/// </summary>
+		/// <param name="xml"></param>
+		/// <returns></returns>
+		protected string ConvertXmlToText(string xml)
+		{
+			StringBuilder s = new StringBuilder();
+
+			try
+			{
+				// On a parse error this level returns what it has built so far.
+				XElement node = XDocument.Parse(xml).Root;
+				IEnumerable<XAttribute> atts = node.Elements().Attributes();
+
+				// Foreach element
+				foreach (XElement childEle in node.Elements())
+				{
+					// Check if node has no child elements
+					if (!childEle.HasElements)
+					{
+						string name = "";
+
+						// Attributes are added on new lines after the element name.
+						name = childEle.Name.ToString();
+						if (childEle.HasAttributes)
+						{
+							// Attributes follow as "name=value" lines after the name.
+							foreach (XAttribute xAtt in childEle.Attributes())
+								name = name + Environment.NewLine + xAtt.Name.ToString() + "=" + xAtt.Value.ToString();
+
+						}
+
+						// Add Name
+						s.Append("\t" + name + "\t" + childEle.Value);
+					}
+					else
+					{
+						string name = "";
+
+						name = childEle.Name.ToString();
+						if (childEle.HasAttributes)
+						{
+							foreach (XAttribute xAtt in childEle.Attributes())
+								name = name + Environment.NewLine + xAtt.Name.ToString() + "=" + xAtt.Value.ToString();
+						}
+
+						// Add Name
+						s.AppendLine("\r\n" + name);
+
+						// Child Element
+						s.Append("\t" + ConvertXmlToText(childEle.ToString()) + "\t");
+					}
+				} // For
+			} // Try
+
+			catch (Exception ex)
+			{ m.PlayEffect("msg", ex.Message); }
+
+			// The tabs between the levels are added by the caller, so nesting depth is shown only
+			// by the tabs in front.
+			return s.ToString();
+
+		} // Method
+	}

@@ -1,0 +1,24 @@
+using System;
+using System.IO;
+using System.Xml;
+using Newtonsoft.Json;
+
+public class XmlToJson : BaseFileOps, ITextConvert
+{
+    public FileSet Convert(string file)
+    {
+        Gen g = new Gen();
+        
+        string ufz = Path.GetFileNameWithoutExtension(file);
+        
+        XmlDocument doc = new XmlDocument();
+        // The resolver is null, so nothing external is resolved while loading.
+        doc.XmlResolver = null;
+        string body = readFileBody(file);
+        doc.LoadXml(body);
+
+        // JSON comes straight from the XML tree, and attributes and text follow Newtonsoft's
+        // XML-to-JSON rules.
+        return new FileSet(JsonConvert.SerializeXmlNode(doc), ufz);
+    }
+}
