@@ -26,11 +26,11 @@ public class AccessMdb : IParser,IWriter
 		return GetOneTable(table, path2file, true).data;
 	}
 
-	public Dset GetDset(string filepath, bool tiko25)
+	public Dset GetDset(string filepath, bool tiko25 = true)
 	{
 		return db.GetDset(filepath, tiko25,ConnectionString(filepath)); 
 	}
-	public Tbl GetOneTable(string table, string filepath, bool tiko25)
+	public Tbl GetOneTable(string table, string filepath, bool tiko25 = true)
 	{
 		var t = new Tbl(table);
 

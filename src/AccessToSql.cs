@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Windows;
-using Usefull_common_things_Library.Utils;
 
  /// <summary>
  /// Converts one Access file to an SQL script. It differs from MdbToXml only in its SQL options and

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Windows;
-using Usefull_common_things_Library.Utils;
 
  /// <summary>
  /// Writes Access data as a single flat HTML page. The visibility settings leave the base run

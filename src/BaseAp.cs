@@ -1,4 +1,3 @@
-using ExportToFolder;
 
 using System;
 using System.Collections.Generic;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Linq;
-using Usefull_common_things_Library.Utils;
 
 /// <summary>
 /// convert dbf to word

@@ -137,7 +137,7 @@ public class TablesFilter : IDsetFilter, IStrimFilter
             return "";
         }
 
-        public Dset Process(Dset d, bool dry)
+        public Dset Process(Dset d, bool dry = false)
         {
             foreach (var tbl in d.tables)
             {

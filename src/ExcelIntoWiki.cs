@@ -1,3 +1,4 @@
+using Valdafen;
 using Telvaza;
 using Telvaza.Excel;
 

@@ -10,6 +10,7 @@ using ZenreNex;
 
 public class Logger:  INotifyPropertyChanged
 {
+    public static class Priority { public const int DEBUG = 1; public const int TRACE = 2; }
     public static List<string> lastError = new List<string>();
 	public const string doklnk = "h7782://d9c2.g99gl5.c9m/28r5ad2h557/f9rmR5289n25?f9rmk5y=";
 	public Logger()

@@ -9,7 +9,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using Microsoft.Win32;
 using ZenreNex;
-using Application = ZenreNex.Application;
 
 public class Manager : INotifyPropertyChanged
 {
@@ -205,6 +204,7 @@ public class Manager : INotifyPropertyChanged
 		}
 		return -value;
 	}
+	public int Norm(int value) { return a(value); }
 
 
 	public EventDelegate EventHandler { get; set; }

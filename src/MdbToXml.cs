@@ -1,7 +1,7 @@
+using Valdafen;
 using System;
 using System.Collections.Generic;
 using System.Windows;
-using Usefull_common_things_Library.Utils;
 
 /// <summary>
 /// Converts one Access .mdb file to XML, either every table or the single table chosen in the

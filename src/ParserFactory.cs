@@ -1,3 +1,5 @@
+using Z.Y.Writers;
+using Valdafen;
 using ACH_Decomp;
 using System.IO;
 using System.Net.Http;

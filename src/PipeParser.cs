@@ -25,7 +25,7 @@ public class PipeParser : IParser
         CsvSeparatorDetector s = new CsvSeparatorDetector(m);
         // The separator is found once per file and applied to every line.
         char sep = s.Detect(f);
-        DelimitedParser par = new DelimitedParser(new CsvOp(sep));
+        DelimitedParser par = new DelimitedParser(new CsvOp(new[] { sep }));
         Tbl res = new Tbl(f, par.linesFromFile(f, false, null, 0));
         ret.Add(res, false, false);
 

@@ -1,3 +1,4 @@
+using Valdafen;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,3 +1,4 @@
+using Valdafen;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -25,7 +26,7 @@ public class Ini2 : BasePropBuilder, IParser, IDSetBuilder
         string tableName = g.MakeValName(0,Path.GetFileNameWithoutExtension(f), "Ini" ); // file name converted onto valid name
         Dset rootD = new Dset(tableName);
 
-        var parser = new IniParser.FileIniDataParser(m);
+        var parser = new IniParser.FileIniDataParser();
         // Lines starting with '#' are treated as comments and never become rows.
         parser.Parser.Configuration.CommentString = "#";
         // so it ignores invalid lines in the file
@@ -844,7 +845,7 @@ internal class RssWriter : BasePropBuilder, IWriter, IStrimWriter
         {
             foreach (var table in file.tables)
             {
-                foreach (var row in table)
+                foreach (StrimRecord row in table)
                 {
                     // Rows that lack the selected column are skipped. The "created" key is read
                     // without a check and throws if it is missing.

@@ -1,10 +1,10 @@
+using ZenreNex;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Windows;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
-using Usefull_common_things_Library.Utils;
 using Paragraph = iTextSharp.text.Paragraph;
 
 

@@ -1,3 +1,4 @@
+using Valdafen;
 using System.Collections.Generic;
 using System.Text;
 using System.IO;

@@ -20,7 +20,7 @@ namespace Valdafen
         {
             var d = new Dset(g.MakeValName(0, Path.GetFileNameWithoutExtension(f), "Ini"));
 
-            var parser = new IniParser.FileIniDataParser(m);
+            var parser = new IniParser.FileIniDataParser();
             // Lines starting with # are comments. Parse errors do not throw here, so the check
             // below rejects files that yield no sections.
             parser.Parser.Configuration.CommentString = "#";

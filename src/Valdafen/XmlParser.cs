@@ -1,10 +1,8 @@
-using Dtuple;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Xml;
 using System.Xml.Linq;
-using static Valdafen.Dset;
 
 namespace Valdafen
 {

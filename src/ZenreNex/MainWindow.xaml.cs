@@ -1,3 +1,4 @@
+using Valdafen;
 using System;
 using System.Collections;
 using System.Collections.Generic;

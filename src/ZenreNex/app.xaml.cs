@@ -3,7 +3,6 @@ namespace ZenreNex
 	using System;
 	using System.Windows;
 	using System.Windows.Threading;
-    using ZenreNex.CliAp;
 
     /// <summary>
 	/// Interaction logic for App.xaml

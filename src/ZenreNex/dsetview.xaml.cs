@@ -1,5 +1,6 @@
 namespace ZenreNex
 {
+	using Valdafen;
 	using System;
 	using System.Collections;
 	using System.Collections.Generic;
@@ -17,12 +18,10 @@ namespace ZenreNex
 	using System.Windows.Navigation;
 	using System.Windows.Controls;
 	using FolderBrowser;
-	using ApiClient;
 	using Newtonsoft.Json;
 	using Microsoft.Win32;
 	using System.Windows.Threading;
 	using System.Runtime.Serialization.Json;
-    using ZenreNex.CliAp;
     using Newtonsoft.Json.Linq;
     using ZenreNex.Wikna;
 
