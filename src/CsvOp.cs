@@ -87,7 +87,7 @@ public class CsvOp : ICsvOp
 			{
 				if (s.Length > 2)
 				{
-					rets.Add(s.Substring(1, s.Length - 2));
+					rets.Add(s.Substring(1, s.Length - 2).Replace("\"\"", "\""));
 				}
 				else
 				{

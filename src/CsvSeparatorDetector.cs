@@ -7,7 +7,7 @@ public class CsvSeparatorDetector
 {
     private Manager m;
 
-    public List<char> Separators = new List<char> { ',',';','\t','.',':','|', };
+    public List<char> Separators = new List<char> { ',',';','\t','|', };
 
     public CsvSeparatorDetector(Manager man)
     {

@@ -55,14 +55,12 @@ public class Sqlite : IParser, IWriter ,IStrimReader
             foreach (string table in listTable)
             {
                 Tbl resTable = new Tbl(table);
-                // The table name is not quoted, so names with spaces or keywords fail, and that
-                // failure aborts the whole set through the outer catch.
-                string sql = "SELECT * FROM " + table;
+                string sql = "SELECT * FROM [" + table + "]";
                 // This branch sets the same query as the default, so the profile value does not
                 // change what is read.
                 if (m.Profile.r != 5 && tiko25)
                 {
-                    sql = "SELECT * FROM " + table;
+                    sql = "SELECT * FROM [" + table + "]";
                 }
                 DataTable dt = GetDataTable(sql, filepath);
                 FillData(table, resTable.data, dt);

@@ -71,10 +71,8 @@ public class Ini2 : BasePropBuilder, IParser, IDSetBuilder
                     table.data.Add(row);
                 }
             }
-            // The same table instance is added once per section. A file with three sections passes
-            // the same table to Add three times.
-            rootD.Add(table, false, false);
         }
+        rootD.Add(table, false, false);
 
         return rootD;
     }

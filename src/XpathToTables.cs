@@ -57,13 +57,11 @@ using System.Xml.Linq;
             foreach (XmlElement xr in places)
             {
                 var row = new Dictionary<string, string>();
-                // A childless element stores its name with Value, which is always null for an
-                // XmlElement, so the column is present but empty.
                 if (!xr.HasChildNodes)
                 {
                     string name = "";
                     name = xr.Name.ToString();
-                    AddNameValue(row, name, xr.Value);
+                    AddNameValue(row, name, xr.InnerText);
                     if (xr.HasAttributes)
                     {
                         foreach (XmlAttribute xa in xr.Attributes)
@@ -80,6 +78,11 @@ using System.Xml.Linq;
                         {
                             AddNameValue(row, xa.Name.ToString(), xa.Value.ToString());
                         }
+                    }
+                    // Each leaf element below it gives its text.
+                    foreach (XmlNode leaf in xr.SelectNodes(".//*[not(*)]"))
+                    {
+                        AddNameValue(row, leaf.Name, leaf.InnerText);
                     }
                 }
                 table.data.Add(row);
