@@ -98,8 +98,8 @@ public class Dbf : IWriter
 					{
 						string v = line[colOrder[i]];
 						v = g.StripUnicode(v);
-						// Example: a 300-character cell is stored as its first 253 characters.
-						dr[i] = v.Length > max ? v.Substring(0, max - 1) : v;
+						// Example: a 300-character cell is stored as its first 254 characters.
+						dr[i] = v.Length > max ? v.Substring(0, max) : v;
 					}
 					else { Logger.LogWeb(Logger.Priority.DEBUG, "dbf-write:Field is outside of array!"); }
 				}
@@ -281,7 +281,7 @@ public class Dbf : IWriter
 		{
 			// Without a decimal point only leading zeros go, because trailing ones are
 			// significant.
-			sNumber = sNumber.TrimStart("0".ToCharArray());
+			sNumber = sNumber.Trim().TrimStart("0".ToCharArray());
 			if (sNumber == "") { sNumber = "0"; }
 			return sNumber;
 		}

@@ -265,9 +265,8 @@ namespace dBASE.NET
                             ret = new DbfField(name, DbfFieldType.Numeric, 12, 2);
                             break;
                         case TypeCode.DateTime:
-                            // With this length, DateEncoder right-aligns the 8 characters of
-                            // yyyyMMdd, so the field holds four leading spaces before the date.
-                            ret = new DbfField(name, DbfFieldType.Date, 12, 0);
+                            // dBase dates are the 8 characters of yyyyMMdd.
+                            ret = new DbfField(name, DbfFieldType.Date, 8, 0);
                             break;
                         case TypeCode.String:
                             ret = new DbfField(name, DbfFieldType.Character, ln > max ? max : (byte)ln, 0);
