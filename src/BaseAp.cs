@@ -528,7 +528,7 @@ public class BaseAp : IAp
 					case "OpenUrl":
 						if (msg.Length > 0)
 						{
-							Process.Start(msg[0]);
+							Process.Start(new ProcessStartInfo(msg[0]) { UseShellExecute = true });
 						}
 						break;
 					default:

@@ -333,7 +333,7 @@ public class Manager : INotifyPropertyChanged
 
 	internal void OpenBuyUrl()
 	{
-		System.Diagnostics.Process.Start(Ap.BuyUrl);
+		System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(Ap.BuyUrl) { UseShellExecute = true });
 	}
 
     ZenreNex.LastForm lf;

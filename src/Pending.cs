@@ -7,29 +7,6 @@ using System.IO;
 using System.Text;
 using System.Threading.Tasks;
 
-// ==== [Start] issue 3 ====
-namespace ZenreNex.Wikna
-{
-    public class AddUrlForm : System.Windows.Window { }
-}
-namespace FolderBrowser
-{
-    public class FolderBrowserDialog
-    {
-        public System.Windows.Window Owner { set { throw new NotImplementedException(); } }
-        public System.Windows.WindowStartupLocation WindowStartupLocation { set { throw new NotImplementedException(); } }
-        public bool? ShowDialog() { throw new NotImplementedException(); }
-        public string SelectedFolder { get { throw new NotImplementedException(); } }
-    }
-}
-namespace ZenreNex.Properties
-{
-    public class Resources
-    {
-        public static System.Resources.ResourceManager ResourceManager { get { throw new NotImplementedException(); } }
-    }
-}
-
 // ==== [Paradox] issue 4 ====
 namespace ParadoxReader
 {

@@ -96,7 +96,7 @@ namespace ZenreNex
                             {
                                 if (msg.Length > 0)
                                 {
-                                    System.Diagnostics.Process.Start(msg[0]);
+                                    System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(msg[0]) { UseShellExecute = true });
                                 }
                                 break;
                             }
@@ -214,11 +214,11 @@ namespace ZenreNex
             string t = m.O<string>("Template");
             if (string.IsNullOrEmpty(t))
             {
-                System.Diagnostics.Process.Start("http://www.vendor.example/2020/07/input-file-examples.html");
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("http://www.vendor.example/2020/07/input-file-examples.html") { UseShellExecute = true });
                 Logger.LogWeb(5, "Empty template url");
                 return;
             }
-            System.Diagnostics.Process.Start(github_samples+t);
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(github_samples+t) { UseShellExecute = true });
             Logger.LogWeb(5, "example downloaded"+t);
         }
 
@@ -284,12 +284,12 @@ namespace ZenreNex
 
         private void MoreToolsClick(object sender, RoutedEventArgs e)
         {
-            Process.Start("http://www.vendor.example/");
+            Process.Start(new ProcessStartInfo("http://www.vendor.example/") { UseShellExecute = true });
         }
 
         private void MissingOptionClick(object sender, RoutedEventArgs e)
         {
-            Process.Start("mailto:info@vendor.example");
+            Process.Start(new ProcessStartInfo("mailto:info@vendor.example") { UseShellExecute = true });
         }
 
         private void Analyze(object sender, RoutedEventArgs e)

@@ -27,6 +27,8 @@ namespace ZenreNex
         private void Application_Startup(object sender, StartupEventArgs e)
 		{
 			var m = Manager.getInstance();
+			// .NET has no machine-wide provider list: OleDbOps.ReadTablesList finds OleDb by name.
+			System.Data.Common.DbProviderFactories.RegisterFactory("System.Data.OleDb", System.Data.OleDb.OleDbFactory.Instance);
 
 		    // The Ap must be created and assigned before Construct, because Construct receives it
 		    // and later steps read m.Ap.

@@ -101,7 +101,7 @@ namespace ZenreNex
 		                // can be a URL or any other path the shell accepts.
 		                if (msg.Length > 0)
 		                {
-		                    Process.Start(msg[0]);
+		                    Process.Start(new ProcessStartInfo(msg[0]) { UseShellExecute = true });
 		                }
 		                break;
 		        }
@@ -111,12 +111,12 @@ namespace ZenreNex
 
 		private void OpenHelp(object sender, RoutedEventArgs e)
 		{
-            Process.Start(m.Ap.HelpUrl);
+            Process.Start(new ProcessStartInfo(m.Ap.HelpUrl) { UseShellExecute = true });
 		}
 
         private void MissingOptionClick(object sender, RoutedEventArgs e)
         {
-            Process.Start("mailto:info@toolmaker.example");
+            Process.Start(new ProcessStartInfo("mailto:info@toolmaker.example") { UseShellExecute = true });
         }
 
         private async void SendMessage(object sender, RoutedEventArgs e)
@@ -265,7 +265,7 @@ namespace ZenreNex
 
         private void MoreToolsClick(object sender, RoutedEventArgs e)
         {
-            Process.Start("http://www.toolmaker.example/");
+            Process.Start(new ProcessStartInfo("http://www.toolmaker.example/") { UseShellExecute = true });
         }
 
         private void Addcolumn(string columnname, DataTable table)

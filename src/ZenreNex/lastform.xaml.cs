@@ -71,7 +71,7 @@ namespace ZenreNex
 
         private void OpenForgotUrl(object sender, RoutedEventArgs e)
         {
-            Process.Start("http://www.toolmaker.example/p/contacts.html");
+            Process.Start(new ProcessStartInfo("http://www.toolmaker.example/p/contacts.html") { UseShellExecute = true });
         }
 
         private void OpenLicenseUrl(object sender, RoutedEventArgs e)
