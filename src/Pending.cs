@@ -444,65 +444,6 @@ namespace ACH_Decomp
     }
 }
 
-// ==== [EDI] issue 8 ====
-namespace OopFactory.X12.Parsing
-{
-    public class X12ParserWarningEventArgs : EventArgs { public string Message { get { throw new NotImplementedException(); } } }
-    public class X12Parser
-    {
-        public delegate void X12ParserWarningEventHandler(object sender, X12ParserWarningEventArgs args);
-        public event X12ParserWarningEventHandler ParserWarning;
-        public X12Parser(bool throwExceptionOnSyntaxErrors) { throw new NotImplementedException(); }
-        public List<OopFactory.X12.Parsing.Model.Interchange> ParseMultiple(Stream stream, Encoding encoding) { throw new NotImplementedException(); }
-        public List<OopFactory.X12.Parsing.Model.Interchange> ParseMultiple(string x12) { throw new NotImplementedException(); }
-    }
-    public class X12FlatTransaction
-    {
-        public string IsaSegment { get { throw new NotImplementedException(); } }
-        public string GsSegment { get { throw new NotImplementedException(); } }
-        public List<string> Transactions { get { throw new NotImplementedException(); } }
-        public int GetSize() { throw new NotImplementedException(); }
-    }
-    public class X12StreamReader
-    {
-        public X12StreamReader(Stream stream, Encoding encoding) { throw new NotImplementedException(); }
-        public X12FlatTransaction ReadNextTransaction() { throw new NotImplementedException(); }
-    }
-}
-namespace OopFactory.X12.Parsing.Model
-{
-    public class Interchange
-    {
-        public string SegmentId { get { throw new NotImplementedException(); } }
-        public void Serialize(Stream stream) { throw new NotImplementedException(); }
-    }
-}
-public static class X12Extensions
-{
-    public static void FillRow(this OopFactory.X12.Parsing.Model.Interchange i, string name, object value, Tbl t) { throw new NotImplementedException(); }
-}
-namespace csmatio.types
-{
-    public class MLArray { }
-}
-namespace csmatio.io
-{
-    public class MatFileReader
-    {
-        public MatFileReader(string fileName) { throw new NotImplementedException(); }
-        public IEnumerable<csmatio.types.MLArray> Data { get { throw new NotImplementedException(); } }
-    }
-}
-public static class MLArrayExtensions
-{
-    public static Tbl toTbl(this csmatio.types.MLArray a) { throw new NotImplementedException(); }
-}
-public class Tdms : IParser
-{
-    public Tdms(Manager m) { throw new NotImplementedException(); }
-    public Dset GetData(string f) { throw new NotImplementedException(); }
-}
-
 // ==== [Office] issue 9 ====
 public class WordZipWriter : IWriter
 {

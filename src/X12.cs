@@ -20,6 +20,7 @@ public class X12 : IParser
 	public void AddFileToDs(Dset d, string path, string name = "Data")
 	{
 		m.RunSafe(() => {
+			x = new XmlIntoFlatData(m); // its rows pile up across calls: one instance a part
 			d.Add(new Tbl(name, x.GetXmlData(path)));
 		});
 	}

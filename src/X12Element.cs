@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Xml.Linq;
 
 
     /// <summary>
@@ -24,7 +25,7 @@ using System.Text;
         public Dset GetData(string f)
         {
             var ret = new Dset(System.IO.Path.GetFileNameWithoutExtension(f));
-            var t = new Tbl();
+            var t = new Tbl(ret.sourceName);
             ret.Add(t, false, false);
 
             //Maximum filesize.
@@ -135,3 +136,30 @@ using System.Text;
             Logger.LogWeb(5, args.Message);
         }
     }
+
+/// <summary>
+/// Rows of one interchange for the flat X12 table.
+/// </summary>
+public static class X12Extensions
+{
+    /// <summary>
+    /// Adds one row a segment, ISA to IEA, each holding its element values (ISA01, BEG03, CLM0501
+    /// for a composite part...). The row of the interchange's own ISA segment gets {name: value};
+    /// every other row gets {name: its segment id}.
+    /// </summary>
+    public static void FillRow(this Interchange i, string name, object value, Tbl t)
+    {
+        var ms = new MemoryStream();
+        i.Serialize(ms);
+        ms.Position = 0;
+        XElement root = XDocument.Load(ms).Root;
+        string[] containers = { "Interchange", "FunctionGroup", "Transaction" };
+        foreach (XElement seg in root.Descendants().Where(e => containers.Contains(e.Parent.Name.LocalName) && !containers.Contains(e.Name.LocalName)))
+        {
+            var row = t.newRecord();
+            row[name] = seg.Parent == root && seg.Name.LocalName == "ISA" ? value + "" : seg.Name.LocalName;
+            foreach (XElement el in seg.Descendants().Where(e => !e.HasElements))
+                row[el.Name.LocalName] = el.Value;
+        }
+    }
+}
