@@ -30,25 +30,6 @@ namespace ZenreNex.Properties
     }
 }
 
-// ==== [Paradox] issue 4 ====
-namespace ParadoxReader
-{
-    public enum ParadoxFieldTypes : byte { Alpha = 1, Date = 2, Short = 3, Long = 4, Currency = 5, Number = 6, Logical = 9, MemoBLOb = 0x0C, BLOb = 0x0D, FmtMemoBLOb = 0x0E, OLE = 0x0F, Graphic = 0x10, Time = 0x14, Timestamp = 0x15, AutoInc = 0x16, BCD = 0x17, Bytes = 0x18 }
-    public class ParadoxFile
-    {
-        public class FieldInfo { public ParadoxFieldTypes fType; public byte fSize; }
-        public int FieldCount { get { throw new NotImplementedException(); } }
-        public string[] FieldNames { get { throw new NotImplementedException(); } }
-        public FieldInfo[] FieldTypes { get { throw new NotImplementedException(); } }
-    }
-    public class ParadoxRecord { public object[] DataValues { get { throw new NotImplementedException(); } } }
-    public class ParadoxTable : ParadoxFile
-    {
-        public ParadoxTable(string dbFolder, string tableName) { throw new NotImplementedException(); }
-        public IEnumerable<ParadoxRecord> Enumerate() { throw new NotImplementedException(); }
-    }
-}
-
 // ==== [DBF] issue 5 ====
 public class DbfFile
 {
