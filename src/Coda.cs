@@ -32,7 +32,7 @@ public class Coda : IParser
                 foreach (var tra in item.Transactions)
                 {
                     // This only writes to the console and has no effect on the tables.
-                    Console.WriteLine(tra.Account.Name + ": " + tra.Amount.ToString());
+                    Console.WriteLine(tra.Account?.Name + ": " + tra.Amount.ToString());
                 }
             }
         });

@@ -46,10 +46,12 @@ namespace ACH_Decomp
                 Conversion C = new Conversion(m);
                 C.tbl = t;
                 C.g = g;
-                // An empty line makes Substring throw, which ends the read. With g 3, any line
-                // shorter than two characters does the same.
+                // Blank lines are skipped. With g 3, a line of one character still makes Substring
+                // throw, which ends the read.
                 while ((line = checker.ReadLine()) != null)
                 {
+                    if (line.Trim().Length == 0)
+                        continue;
                     if (g == 1)
                     {
                         // Contains on a one-character substring amounts to an equality test on the
