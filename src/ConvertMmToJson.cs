@@ -94,8 +94,8 @@ public class MmToJson : ITextConvert
             int child = 0;
       
             // Line breaks in node text become "<br>" so the text stays on one line and can be
-            // shown as HTML.
-            s.AppendFormat("{{ \"id\":\"{0}\",\"text\":\"{1}\",\"ChildNodes\": [", x.Attribute("ID").Value, nodeText.Replace("\n", "<br>"));
+            // shown as HTML; the text is written as an escaped JSON string.
+            s.AppendFormat("{{ \"id\":\"{0}\",\"text\":{1},\"ChildNodes\": [", x.Attribute("ID").Value, JsonConvert.ToString(nodeText.Replace("\n", "<br>")));
             foreach (XElement el in x.Elements("node"))
             {
                 NodeToString(el, s);

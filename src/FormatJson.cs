@@ -11,8 +11,8 @@ public class FormatJson : BaseFileOps, ITextConvert
           
             string ufz = Path.GetFileNameWithoutExtension(file);
             // Parsing to an object and serialising it again with Indented re-indents the JSON
-            // while keeping its content.
-            var jsonObj = JsonConvert.DeserializeObject(readFileBody(file));
+            // while keeping its content (date-like strings stay strings).
+            var jsonObj = JsonConvert.DeserializeObject(readFileBody(file), new JsonSerializerSettings { DateParseHandling = DateParseHandling.None });
             return new FileSet(JsonConvert.SerializeObject(jsonObj, Newtonsoft.Json.Formatting.Indented), ufz);
         }
     }

@@ -227,7 +227,7 @@ public class JsonIntoFlatData : BaseFileOps, IParser
 					AddNameValue(name, token.Value<bool>());
 					break;
 				case JTokenType.Float:
-					AddNameValue(name, token.Value<float>());
+					AddNameValue(name, token.Value<double>());
 					break;
 				case JTokenType.Integer:
 					// Integers too large for Int64 make Value<Int64> throw; the raw object is
@@ -249,11 +249,10 @@ public class JsonIntoFlatData : BaseFileOps, IParser
 					foreach (var tt in token.Value<JArray>())
 						ConvertJsonInto(new KeyValuePair<string, JToken>(name, tt));
 					break;
-				// A property is walked under its parent's name, not its own.
 				case JTokenType.Property:
 					//property => value table
 					foreach (var tt in token.Value<JProperty>())
-						ConvertJsonInto(new KeyValuePair<string, JToken>(name, tt));
+						ConvertJsonInto(new KeyValuePair<string, JToken>(((JProperty)token).Name, tt));
 					break;
 				case JTokenType.Object:
 					foreach (var prop in token.Value<JObject>())

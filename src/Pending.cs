@@ -569,26 +569,3 @@ namespace iCalendar
         public Calendar Parse() { throw new NotImplementedException(); }
     }
 }
-
-// ==== [Convert] issue 11 ====
-namespace Microsoft.Xml.XMLGen
-{
-    public class XmlSampleGenerator
-    {
-        public XmlSampleGenerator(System.Xml.Schema.XmlSchemaSet schemas, System.Xml.XmlQualifiedName rootElement) { throw new NotImplementedException(); }
-        public int MaxThreshold { set { throw new NotImplementedException(); } }
-        public int ListLength { set { throw new NotImplementedException(); } }
-        public void WriteXml(System.Xml.XmlWriter writer) { throw new NotImplementedException(); }
-    }
-}
-namespace JsonFx.Xml
-{
-    public class XmlWriter { public string Write(object data) { throw new NotImplementedException(); } }
-}
-public class XmlFile
-{
-    public System.Xml.Linq.XDocument document;
-    public XmlFile(string rootName, IEnumerable<System.Xml.Linq.XAttribute> attrs) { throw new NotImplementedException(); }
-    public long GetSize() { throw new NotImplementedException(); }
-    public IEnumerable<XmlFile> Split(int maxSize) { throw new NotImplementedException(); }
-}

@@ -17,10 +17,6 @@
 		private bool ExcessiveLines;
 		private List<Dictionary<string, string>> data;
 		private Dictionary<string, string> row;
-		/// <summary>
-		/// Rows accumulate across calls, so a second conversion on the same instance also returns
-		/// rows from earlier files.
-		/// </summary>
 		private bool dataOn;
 
 		/// <summary>
@@ -91,6 +87,10 @@
 		/// <returns></returns>
 		List<Dictionary<string, string>> ReadAndTransform(string f)
 		{
+			// Each read starts with no rows
+			data = new List<Dictionary<string, string>>();
+			row = new Dictionary<string, string>();
+
 			// Read as XDoc
 			this.ReadXDocument(f);
 

@@ -84,7 +84,7 @@
 						}
 
 						// Add Name
-						s.Append("\t" + name + "\t" + childEle.Value);
+						s.AppendLine("\t" + name + "\t" + childEle.Value);
 					}
 					else
 					{
@@ -100,8 +100,8 @@
 						// Add Name
 						s.AppendLine("\r\n" + name);
 
-						// Child Element
-						s.Append("\t" + ConvertXmlToText(childEle.ToString()) + "\t");
+						// Child Element, each of its lines indented one tab more
+						s.Append("\t" + ConvertXmlToText(childEle.ToString()).TrimEnd('\r', '\n').Replace("\n", "\n\t") + "\r\n");
 					}
 				} // For
 			} // Try

@@ -113,7 +113,7 @@
 			IEnumerable<XElement> result = a.Root.Elements().Union(b.Root.Elements(), comparer).Distinct(comparer);
 
 			return new XDocument(
-				  new XElement(a.Root.Name, result)
+				  new XElement(a.Root.Name, a.Root.Attributes(), result)
 			   );
 		}
 
@@ -130,7 +130,7 @@
 			IEnumerable<XElement> result = a.Root.Elements().Concat(b.Root.Elements());
 
 			return new XDocument(
-				  new XElement(a.Root.Name, result)
+				  new XElement(a.Root.Name, a.Root.Attributes(), result)
 			   );
 		}
 

@@ -15,8 +15,7 @@ public class XmlToYaml : BaseFileOps,  ITextConvert
         Newtonsoft.Json.JsonConvert.DeserializeObject<ExpandoObject>(Newtonsoft.Json.JsonConvert.SerializeXNode(ReadXDocument(file)));
         
         var serializer = new YamlDotNet.Serialization.Serializer();
-       // The result carries an empty file name.
-       return new FileSet(serializer.Serialize(d),"");
+       return new FileSet(serializer.Serialize(d), System.IO.Path.GetFileNameWithoutExtension(file));
 
 
     }

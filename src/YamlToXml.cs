@@ -36,8 +36,6 @@ using System.Windows.Media.Effects;
                 .Build().Deserialize(sr);
 
             JsonFx.Xml.XmlWriter w = new JsonFx.Xml.XmlWriter();
-            // An empty name is passed, unlike the other converters, which pass the input file
-            // name.
-            return new FileSet(g.FormatXml(w.Write(deserializedObject)), "");
+            return new FileSet(g.FormatXml(w.Write(deserializedObject)), Path.GetFileNameWithoutExtension(file));
         }
     }
