@@ -29,7 +29,7 @@ public class Mt940ToOfxOps : IOptionSetter
         ops["SelectedColumn4REFNUM"] = "TranReference";
         ops["SelectedColumn4MEMO"] = "TranDescription";
         ops["Val4ORG"] = "Bank";
-        ops["Val4CURDEF"] = "US";
+        ops["Val4CURDEF"] = "USD";
         ops["Val4BALAMT"] = "0.0";
         // Current date in the machine culture's short format, fixed at the moment SetOps runs.
         ops["Val4DTASOF"] = DateTime.Now.ToShortDateString();

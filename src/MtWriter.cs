@@ -128,8 +128,8 @@ using System.Windows.Controls;
         }
 
         /// <summary>
-        /// A value defaults to D and becomes C only for 1, credit, in or r in any letter case. Any
-        /// other text, including C itself, gives D.
+        /// A value defaults to D and becomes C only for c, 1, credit, in or r in any letter case. Any
+        /// other text gives D.
         /// </summary>
         private string DebitKredit(string v, Dictionary<string, string> r)
         {
@@ -156,5 +156,5 @@ using System.Windows.Controls;
             return ret;
         }
 
-        static List<string> creds = new List<string>() { "1", "credit", "in", "r" };
+        static List<string> creds = new List<string>() { "c", "1", "credit", "in", "r" };
     }

@@ -28,7 +28,7 @@ using System.Windows;
             ops["SelectedColumn4REFNUM"] = "";
             ops["SelectedColumn4MEMO"] = "";
             ops["Val4ORG"] = "Bank";
-            ops["Val4CURDEF"] = "US";
+            ops["Val4CURDEF"] = "USD";
             ops["Val4BALAMT"] = "0.0";
             ops["Val4DTASOF"] = DateTime.Now.ToShortDateString();
             ops["Val4BANKID"] = "1";

@@ -407,8 +407,8 @@ public class Ofx : BasePropBuilder, IParser, IWriter
 
         foreach (var line in data)
         {
-            // A DTPOSTED value that is missing or cannot be parsed counts as the current start, so
-            // it never widens the range.
+            // A DTPOSTED value that is missing or cannot be parsed counts (and is written) as the
+            // current start, so it never widens the range.
             DateTime DTPOSTED = pd(Prop("DTPOSTED", line, ""), start);
             // min date
             if (DTPOSTED < start)
@@ -426,8 +426,7 @@ public class Ofx : BasePropBuilder, IParser, IWriter
 
             bankStatements.AppendLine(t4 + "<STMTTRN>");
             bankStatements.AppendLine(t4 + "    <TRNTYPE>" + Prop("TRNTYPE", line, "OTHER") + "</TRNTYPE>");
-            // The raw DTPOSTED text is written, not the parsed date.
-            bankStatements.AppendLine(t4 + "    <DTPOSTED>" + Prop("DTPOSTED", line, "") + "</DTPOSTED>");
+            bankStatements.AppendLine(t4 + "    <DTPOSTED>" + form(DTPOSTED) + "</DTPOSTED>");
             bankStatements.AppendLine(t4 + "    <TRNAMT>" + Prop("TRNAMT", line, "0") + "</TRNAMT>");
             bankStatements.AppendLine(t4 + "    <FITID>" + Prop("FITID", line, "") + "</FITID>");
             bankStatements.AppendLine(t4 + "    <CHECKNUM>" + Prop("CHECKNUM", line, "") + "</CHECKNUM>");
@@ -449,11 +448,10 @@ public class Ofx : BasePropBuilder, IParser, IWriter
             O("ACCTTYPE")
             ));
         content.AppendLine(bankStatements.ToString());
-        // A DTASOF option that cannot be parsed falls back to end. The DateTime is then written
-        // with default string formatting, not in the yyyyMMddHHmmss form.
+        // A DTASOF option that cannot be parsed falls back to end.
         content.AppendLine(String.Format(footer,
             O("BALAMT"),
-            pd(O("DTASOF"), end)));
+            form(pd(O("DTASOF"), end))));
 
         return content.ToString();
     }
@@ -710,8 +708,7 @@ public class QifToOfxOps : IOptionSetter
         // might try to fill these constants with real values if bank guide
         // told about its field names for this field something 
         ops["Val4ORG"] = "Bank"; // ORG of FI field (BankId)
-        // "US" is passed through as the CURDEF value.
-        ops["Val4CURDEF"] = "US"; // US dollar
+        ops["Val4CURDEF"] = "USD"; // US dollar
         ops["Val4BALAMT"] = "0.0";
         // The as-of date is fixed at the moment the options are set, not when the file is saved.
         ops["Val4DTASOF"] = DateTime.Now.ToShortDateString();
