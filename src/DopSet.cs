@@ -3,8 +3,8 @@ using System.Collections.Generic;
 public class DopSet : BaseSetter 
 {
     /// <summary>
-    /// Column names the track fields map to, per conversion type. GPX input uses
-    /// SelectedColumn4Time; the other inputs use SelectedColumn4SystemTimestamp.
+    /// Column names the track fields map to, per conversion type; the builders read the point
+    /// time through SelectedColumn4Time.
     /// </summary>
     Dictionary<Typ, Dictionary<string, object>> megaop = new Dictionary<Typ, Dictionary<string, object>>()
     {
@@ -13,7 +13,7 @@ public class DopSet : BaseSetter
             {"SelectedColumn4Latitude", "Latitude" },
             {"SelectedColumn4Longitude", "Longitude" },
             {"SelectedColumn4Altitude", "Altitude" },
-            {"SelectedColumn4SystemTimestamp", "Date" }
+            {"SelectedColumn4Time", "Date" }
         } },
         {Typ.GpxToTcx, new Dictionary<string, object>()
         {
@@ -27,7 +27,7 @@ public class DopSet : BaseSetter
             {"SelectedColumn4Latitude", "LatitudeDegrees" },
             {"SelectedColumn4Longitude", "LongitudeDegrees" },
             {"SelectedColumn4Altitude", "AltitudeMeters" },
-            {"SelectedColumn4SystemTimestamp", "Time" }
+            {"SelectedColumn4Time", "Time" }
         } },
         {Typ.GpxToKml, new Dictionary<string, object>()
         {
@@ -41,7 +41,7 @@ public class DopSet : BaseSetter
             {"SelectedColumn4Latitude", "Latitude" },
             {"SelectedColumn4Longitude", "Longitude" },
             {"SelectedColumn4Altitude", "Altitude" },
-            {"SelectedColumn4SystemTimestamp", "when" }
+            {"SelectedColumn4Time", "when" }
         } },
         {Typ.GpxToWpt, new Dictionary<string, object>()
         {

@@ -15,7 +15,7 @@ public class Markdown2Ankiops : IOptionSetter
     public void SetOps(Dictionary<string, object> ops)
     {
         ops["SelectedColumn4Question"] = "Question";
-        ops["SelectedColumn4Answer"] = "Answer";
+        ops["SelectedColumn4Answer1"] = "Answer";
     }
 
     public void SetViz(Dictionary<string, Visibility> viz)

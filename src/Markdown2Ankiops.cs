@@ -47,9 +47,8 @@ public class Markdown2Anki : IParser
                 }
                 else
                 {
-                    // On the first pass the Answer key is read before anything set it. This
-                    // assumes newRecord gives an indexer that tolerates a missing key.
-                    rec["Answer"] = rec["Answer"] + str;
+                    // Every part after the first is added to the Answer.
+                    rec["Answer"] = (rec.ContainsKey("Answer") ? rec["Answer"] : "") + str;
                 }
             }
         }
@@ -57,8 +56,7 @@ public class Markdown2Anki : IParser
     }
 
     /// <summary>
-    /// Each card gets one part per flag. With the single ### flag, each later heading replaces the
-    /// lines stored for the earlier one.
+    /// Each flag line starts a new part of the card; the flag line itself is not kept.
     /// </summary>
     static List<kard> SplitCards(string[] lines, string[] Flags)
     {
@@ -68,11 +66,6 @@ public class Markdown2Anki : IParser
             var ioflag = false;
             int j = 0;
             var kard = new kard();
-            for (int z = 0; z < Flags.Length; z++)
-            {
-                kard.Parts.Add(new kard.Part());
-
-            }
 
             List<string> ca = new List<string>();
             int ind = -1;
@@ -103,7 +96,8 @@ public class Markdown2Anki : IParser
                             ca = new List<string>();
                             ioflag = true;
                         }
-                        ind = z;
+                        kard.Parts.Add(new kard.Part());
+                        ind = kard.Parts.Count - 1;
                         result = true;
                     }
 
@@ -199,6 +193,6 @@ class kard
     public List<Part> Parts = new List<Part>();
     public class Part
     {
-        public List<string> lines;
+        public List<string> lines = new List<string>();
     }
 }

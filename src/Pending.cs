@@ -522,54 +522,6 @@ namespace iTextSharp.tool.xml
     }
 }
 
-// ==== [Cards] issue 10 ====
-namespace AnkiSharp
-{
-    public class Anki
-    {
-        public Anki(string deckName) { throw new NotImplementedException(); }
-        public void AddItem(string front, string back) { throw new NotImplementedException(); }
-        public void CreateApkgFile(string folder) { throw new NotImplementedException(); }
-    }
-}
-namespace BilSimser.GeoJson { }
-namespace BilSimser.GeoJson.GeoJson
-{
-    public class GeoJsonRootObject { public string ConvertFrom(System.Xml.XmlDocument doc) { throw new NotImplementedException(); } }
-}
-namespace Dicom.Imaging
-{
-    public class DicomImagingException : Exception { }
-    public class DicomImage
-    {
-        public DicomImage(string fileName) { throw new NotImplementedException(); }
-        public DicomImage RenderImage() { throw new NotImplementedException(); }
-    }
-    public static class DicomImageExtensions
-    {
-        public static System.Drawing.Bitmap AsClonedBitmap(this DicomImage image) { throw new NotImplementedException(); }
-    }
-}
-public class VcfParser : IParser
-{
-    public VcfParser(Manager m) { throw new NotImplementedException(); }
-    public Dset GetData(string f) { throw new NotImplementedException(); }
-}
-public class Vcf
-{
-    public string HomePage, FirstName, LastName, Organization, JobTitle, StreetAddress, Zip, City, CountryName, Phone, Mobile, Email;
-    public override string ToString() { throw new NotImplementedException(); }
-}
-namespace iCalendar
-{
-    public enum iCalendarVersion { V2 }
-    public class CalendarParser
-    {
-        public CalendarParser(string icsText) { throw new NotImplementedException(); }
-        public Calendar Parse() { throw new NotImplementedException(); }
-    }
-}
-
 // ==== [Convert] issue 11 ====
 namespace Microsoft.Xml.XMLGen
 {
