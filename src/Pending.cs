@@ -26,5 +26,3 @@ namespace iTextSharp.tool.xml
         public void ParseXHtml(iTextSharp.text.pdf.PdfWriter writer, iTextSharp.text.Document doc, TextReader reader) { throw new NotImplementedException(); }
     }
 }
-
-}
