@@ -71,10 +71,9 @@ public class AccessMdb : IParser,IWriter
 
 	public string ConnectionString(string path2file)
 	{
-		// The Jet provider is used for .mdb files and ACE for .accdb. The extension comparison is
-		// case-sensitive.
+		// The Jet provider is used for .mdb files and ACE for .accdb, in any case.
 		var vs = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + path2file;
-		if (Path.GetExtension(path2file) == ".accdb")
+		if (Path.GetExtension(path2file).ToLower() == ".accdb")
 		{
 			vs = @"Provider=Microsoft.ACE.OLEDB.12.0;Data Source="  + path2file;
 		}
