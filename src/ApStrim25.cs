@@ -157,8 +157,7 @@ public class ApStrim25 : UniAp
                 var tbs = data.GetTable(one);
                 if(tbs != null)
                 {
-                    // Only the file holding that table is kept, and that file may still list other
-                    // tables.
+                    // Only that table is kept.
                     data = new DStrim(m, tbs);   
                 }
             }

@@ -187,9 +187,6 @@ public class DelimitedBuilder : BaseFileOps, ITextBuilder, IWriter, IDSetBuilder
             current = filter.Process(current, false);
         }
         StringBuilder report = new StringBuilder();
-        // The header is written once for the whole save, before the first record of the first
-        // table. Later tables get no header row.
-        bool writeHeader = true;
         // With no folder name, nothing is written but the report still ends with "All Done.".
         if (!string.IsNullOrWhiteSpace(wo.foldername))
         {
@@ -199,6 +196,8 @@ public class DelimitedBuilder : BaseFileOps, ITextBuilder, IWriter, IDSetBuilder
                 {
                     string fileName = wo.foldername + "\\" + table.name + "-" + g.tag + wo.extenstion;
                     m.PlayEffect("Status", new string[] { "Saving " + fileName });
+                    // Each table's file starts with a header row unless "DoNotWriteHeader" is set.
+                    bool writeHeader = !m.O<bool>("DoNotWriteHeader");
                     using (FileStream fs = File.Create(fileName))
                     {
                         using (StreamWriter writer = new StreamWriter(fs))

@@ -52,7 +52,7 @@ using System.Text.RegularExpressions;
                     var dr = new Dictionary<string, string>();
                     dr.Add("FieldName", cs.OriginalName);
                     dr.Add("FieldType", cs.DataType.ToString());
-                    dr.Add("Description", "Contains " + deCamelize(cs.Caption));
+                    dr.Add("Description", "Contains " + deCamelize(cs.Caption ?? cs.OriginalName));
                     result.data.Add(dr);
                 }
             }

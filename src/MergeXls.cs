@@ -50,10 +50,11 @@ class MergeXls : IStrimer
                         Pokocati(sourceSheet);
                     }
 
-                    // The sheet keeps its source name. NPOI may reject the same name coming from a
-                    // second workbook, and RunSafe is not used here, so this can stop the whole
-                    // merge.
-                    sourceSheet.CopyTo(destWorkbook, hssfwb.GetSheetName(i), true, true);
+                    // The sheet keeps its source name; a name already taken by an earlier workbook
+                    // gets " (2)", " (3)"... so that NPOI accepts it.
+                    string name = hssfwb.GetSheetName(i);
+                    for (int n = 2; destWorkbook.GetSheetIndex(name) >= 0; n++) { name = hssfwb.GetSheetName(i) + " (" + n + ")"; }
+                    sourceSheet.CopyTo(destWorkbook, name, true, true);
                 }
             }
         }

@@ -342,7 +342,7 @@ public class DataTableStrimReader : IStrimReader
     public DataTableStrimReader(DataTable t1, Manager man)
     {
         t = t1;
-        current = 0;
+        current = -1;
         m = man;
     }
 
@@ -351,8 +351,7 @@ public class DataTableStrimReader : IStrimReader
         StrimRecord r = new StrimRecord();
         r.body = new Dictionary<string, string>();
 
-        // Current reads the row at the current index. The first row has index 0 before MoveNext is
-        // called, so that row is never returned after MoveNext.
+        // Current reads the row at the current index; MoveNext moves from -1 to the first row.
         DataRow row = t.Rows[current];
         Dictionary<string, string> pr = row.Table.Columns.Cast<DataColumn>().
             ToDictionary(c => c.ColumnName, c => string.Format("{0}", row[c]));
@@ -386,12 +385,12 @@ public class DataTableStrimReader : IStrimReader
                 len = (int)(max);
             }
         }
-        // MoveNext advances first, so with the cap len it reports rows 1 to len-1.
+        // MoveNext advances first, so with the cap len it reports rows 0 to len-1.
         return (current < len);
     }
 
     public void Reset()
     {
-        current = 0;
+        current = -1;
     }
 }

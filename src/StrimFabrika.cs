@@ -34,7 +34,7 @@ public class DStrim
         files = new List<FileStrim>();
         if( ot != null)
         {
-            files.Add(ot.file);
+            files.Add(new FileStrim(ot.file.path) { tables = { ot } });
         }
     }
     public void Add(DStrim v)
@@ -159,7 +159,7 @@ class WholeFileReader : IStrimReader
     {
         cf = f;
         var File = new FileStrim(f);
-        var table = new TblStrim(f, f, File, this);
+        var table = new TblStrim(Path.GetFileNameWithoutExtension(f), f, File, this);
         File.tables.Add(table);
         DStrim result = new DStrim(m);
         result.files.Add(File);

@@ -845,8 +845,8 @@ internal class RssWriter : BasePropBuilder, IWriter, IStrimWriter
             {
                 foreach (StrimRecord row in table)
                 {
-                    // Rows that lack the selected column are skipped. The "created" key is read
-                    // without a check and throws if it is missing.
+                    // Rows that lack the selected column are skipped. Without a "created" key the
+                    // item is dated now.
                     if (row.body.ContainsKey(requiredCol))
                     {
                         var title = Path.GetFileNameWithoutExtension(file.path);
@@ -854,9 +854,8 @@ internal class RssWriter : BasePropBuilder, IWriter, IStrimWriter
 
                         if (!string.IsNullOrWhiteSpace(title) || !string.IsNullOrWhiteSpace(description))
                         {
-                            // Titles and descriptions are inserted without escaping. The item link
-                            // is the channel link plus "#" and the file name.
-                            items.AppendFormat(@record, title, description, p["link"] + "#" + title, row.body["created"], "");
+                            // The item link is the channel link plus "#" and the file name.
+                            items.AppendFormat(@record, Escape(title), Escape(description), p["link"] + "#" + Escape(title), g.SafeVal(row.body, "created", DateTime.Now.ToString(RssWriter.rsdf)), "");
                         }
                     }
                 }

@@ -47,7 +47,7 @@ namespace Valdafen
             // The path is kept so Reset can reopen the same file.
             this.cf = currenfile;
             var fs = new FileStrim(currenfile);
-            var t = new TblStrim(currenfile, currenfile, fs, this);
+            var t = new TblStrim(Path.GetFileNameWithoutExtension(currenfile), currenfile, fs, this);
             fs.tables.Add(t);
             var ds = new DStrim(m, null);
             ds.files.Add(fs);
@@ -75,12 +75,17 @@ namespace Valdafen
                 // ReadFrom consumes the whole element and leaves the reader past its end.
                 var o = XNode.ReadFrom(reader) as XElement;
                 if (o != null) { line.xelem = o; }
+                consumed = true;
             }
             return line;
         }
 
+        // Set when Current has read a whole element: the reader already stands on the next node.
+        private bool consumed;
+
         public bool MoveNext()
         {
+            if (consumed) { consumed = false; return !reader.EOF; }
             //move to next records since its positioned at the beginning.
             var res = reader.Read();
             return res;
@@ -88,6 +93,7 @@ namespace Valdafen
 
         public void Reset()
         {
+            consumed = false;
             reader = System.Xml.XmlReader.Create(bp.ReadStream(cf));
             reader.MoveToContent();
         }
