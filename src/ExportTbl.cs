@@ -44,7 +44,7 @@ internal class ExportTbl:ICommand
                 break;
             case "Save as Xml":
                 inp = new GenIO(m, M.Forma.Xml(), true);
-                w = new Xlsx(m);
+                w = new Valdafen.XmlBuilder(m);
                 break;
             case "Save as Wiki":
                 inp = new GenIO(m, M.Forma.Text(), true);

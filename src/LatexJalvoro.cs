@@ -25,16 +25,16 @@ public class LatexJalvoro : IWriter
     /// </summary>
     private void Process(Tbl t, System.Text.StringBuilder sb)
     {
-        sb.AppendLine(@"\section{" + t.name + "}");
+        sb.AppendLine(@"\section{" + texSafe(t.name ?? "") + "}");
         sb.AppendLine(@"\begin{center}");
         string formattingstr = "";
         string headeing = "";
         // The keys of the first row decide the columns. This relies on the normalization done in
-        // Save so every row has the same keys in the same order. An empty table would fail here.
+        // Save so every row has the same keys in the same order. Save passes no empty table.
         foreach (var item in t.data[0].Keys)
         {
             formattingstr += "m{5em} |";
-            headeing += item + " & ";
+            headeing += texSafe(item) + " & ";
         }
         sb.AppendLine(@"\begin{tabular}{| " + formattingstr + "} ");
         sb.AppendLine("\\hline");
@@ -63,8 +63,8 @@ public class LatexJalvoro : IWriter
     }
 
     /// <summary>
-    /// Removes line breaks and literal double backslashes, then escapes the ampersand and percent
-    /// sign. Other LaTeX special characters pass through as they are.
+    /// Removes line breaks and literal double backslashes, then escapes the LaTeX special
+    /// characters.
     /// </summary>
     string texSafe(string v)
     {
@@ -73,12 +73,16 @@ public class LatexJalvoro : IWriter
         {
             ret = ret.Replace(item, "");
         }
-        return ret.Replace("&", @"\&").Replace("%", @"\%");
+        foreach (var c in new[] { "&", "%", "_", "#", "$", "{", "}" })
+        {
+            ret = ret.Replace(c, @"\" + c);
+        }
+        return ret.Replace("~", @"\textasciitilde{}").Replace("^", @"\textasciicircum{}");
     }
 
     public string Save(Dset ds, WriterOptions wp)
     {
-        // Only the first table is checked for rows. A later empty table would still reach Process.
+        // Only the first table is checked for rows. A later empty table is left out.
         Assertions.IsTrue(ds.tables.Count > 0, "No data converted from input files.");
         string ret = string.Empty;
 
@@ -96,7 +100,7 @@ public class LatexJalvoro : IWriter
             sb.AppendLine(@"\maketitle");
         }
 
-        foreach (var item in ds.tables)
+        foreach (var item in ds.tables.Where(t => t.data.Count > 0))
         {
             Process(item, sb);
         }

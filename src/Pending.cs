@@ -433,25 +433,6 @@ public class Tdms : IParser
     public Dset GetData(string f) { throw new NotImplementedException(); }
 }
 
-// ==== [Office] issue 9 ====
-public class WordZipWriter : IWriter
-{
-    public WordZipWriter(Manager m) { throw new NotImplementedException(); }
-    public Task CreateWordFile(string file, Dset ds) { throw new NotImplementedException(); }
-    public Task<string> CreateWordFileIntoFolder(string folder, Dset ds) { throw new NotImplementedException(); }
-    public bool SupportManyTablesInOneFile { get { throw new NotImplementedException(); } }
-    public bool OkToSaveAllInOneFile(Dset data) { throw new NotImplementedException(); }
-    public string Save(Dset ds, WriterOptions wp) { throw new NotImplementedException(); }
-}
-namespace iTextSharp.tool.xml
-{
-    public class XMLWorkerHelper
-    {
-        public static XMLWorkerHelper GetInstance() { throw new NotImplementedException(); }
-        public void ParseXHtml(iTextSharp.text.pdf.PdfWriter writer, iTextSharp.text.Document doc, TextReader reader) { throw new NotImplementedException(); }
-    }
-}
-
 // ==== [Cards] issue 10 ====
 namespace AnkiSharp
 {

@@ -62,7 +62,7 @@ public class ZipWriter : BaseFileOps, IWriter
         await CreateExcelFile(outFile, sheetdata, sharedstrings, sheetName);
     }
 
-    public async void SaveAllTablesInOneSheet(Dset ds, string filename)
+    public async Task SaveAllTablesInOneSheet(Dset ds, string filename)
     {
         Assertions.IsNotNull( ds.TotalCount > 0, "No data converted from input files.");
         // SharedStrings contains all unique items in whole document
@@ -91,7 +91,7 @@ public class ZipWriter : BaseFileOps, IWriter
         StringBuilder sb = new StringBuilder(string.Format(dataHead, dim));
         // write headers
         int r = 1;
-        int colNum = totRos;
+        int colNum = ds.MaxCols;
         {
             sb.AppendFormat(ROW, r, colNum);
             int c = 1;
@@ -370,7 +370,7 @@ public class ZipWriter : BaseFileOps, IWriter
             sb.AppendLine("Saved into " + wp.filename);
         }else if (m.O<bool>(C.AllFilesInOneSheet))
         {
-            SaveAllTablesInOneSheet(ds, wp.filename);
+            AsyncHelpers.RunSync(() => SaveAllTablesInOneSheet(ds, wp.filename));
             sb.AppendLine("Saved into " + wp.filename);
         }
         else

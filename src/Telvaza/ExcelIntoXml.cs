@@ -62,17 +62,12 @@ namespace Telvaza
                     int rc = 0;
                     foreach (var item in cols)
                     {
-                        // With the header on, the first dictionary is skipped and rc becomes 1, so
-                        // data rows are numbered from 1. With it off, numbering starts at 0.
-                        if (rc == 0 && HeaderOn)
-                            rc++;
-                        else
-                        {
-                            xc.StartRow(rc, SheetStag+"Record");
-                            xc.addRow(rc, item,false);
-                            xc.EndRow(rc, SheetStag + "Record");
-                            rc++;
-                        }
+                        // CreateColumnDataDictionary has already dropped the header row, so every
+                        // dictionary is a data row.
+                        xc.StartRow(rc, SheetStag+"Record");
+                        xc.addRow(rc, item,false);
+                        xc.EndRow(rc, SheetStag + "Record");
+                        rc++;
                     }
                     xc.WorkSheetEnd(SheetStag);
                     sheetnum++;

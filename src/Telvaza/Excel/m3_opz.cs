@@ -158,10 +158,10 @@ namespace Telvaza.Excel
                                 if (cell.Attribute("r") != null)
                                 {
                                     var posR = cell.Attribute("r").Value;
-                                    // Any t attribute makes the value a shared string index. A
-                                    // value that does not parse as an int drops the cell, and an
-                                    // index past the list throws, which loses the whole sheet.
-                                    if (cell.Attribute("t") != null)
+                                    // t="s" makes the value a shared string index. A value that
+                                    // does not parse as an int drops the cell, and an index past
+                                    // the list throws, which loses the whole sheet.
+                                    if ((string)cell.Attribute("t") == "s")
                                     {
                                         int id = 0;
                                         bool check = int.TryParse(val, out id);
