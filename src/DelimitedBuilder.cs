@@ -153,6 +153,7 @@ public class DelimitedBuilder : BaseFileOps, ITextBuilder, IWriter, IDSetBuilder
         bool writeHeader = !m.O<bool>("DoNotWriteHeader");
         foreach (Tbl table in d.tables)
         {
+            if (table.data.Count == 0) continue;
             // Only the first table gets a header; tables are separated by the blank line
             // AppendLine adds after Transform's trailing CRLF.
             sb.AppendLine(Transform(table.data, writeHeader));

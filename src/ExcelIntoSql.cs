@@ -28,19 +28,10 @@ class ExcelIntoSql : ExcelintoBase
         foreach (var item in lines)
         {
 
-            // With HeaderOn the first line is the header and is skipped, but i still advances, so
-            // data rows are numbered from 1; otherwise they start at 0.
-            if (i == 0 && HeaderOn)
-            {
-                i++;
-            }
-            else
-            {
-                con.StartRow(i);
-                con.addRow(i, item, null);
-                con.EndRow(i);
-                i++;
-            }
+            con.StartRow(i);
+            con.addRow(i, item, null);
+            con.EndRow(i);
+            i++;
             
         }
 

@@ -37,7 +37,7 @@ class FindDifferences : IDSetBuilder, IWriter
         {
             foreach (var otbl in data.tables)
             {
-                if (tbl.id != otbl.id)
+                if (data.tables.IndexOf(tbl) < data.tables.IndexOf(otbl))
                 {
                     ret.Add(Diff(tbl, otbl, stat));
                 }

@@ -3,7 +3,8 @@ using System.IO;
 using System.Text;
 
 /// <summary>
-/// Creates one folder per row under the table's Path, named from the row's "SelectedColumn" value.
+/// Creates one folder per row under the table's Path, named from the column that the
+/// "SelectedColumn" option names.
 /// In dry mode it only lists what would be created.
 /// </summary>
 public class FolderCreator : IDSetBuilder
@@ -43,7 +44,7 @@ public class FolderCreator : IDSetBuilder
     }
 
     /// <summary>
-    /// Tables with no rows add only a blank line. Every row must contain "SelectedColumn", or the
+    /// Tables with no rows add only a blank line. Every row must contain the selected column, or the
     /// indexer throws KeyNotFoundException.
     /// </summary>
     private void ProcessTable(Tbl t, StringBuilder sb)
@@ -57,7 +58,7 @@ public class FolderCreator : IDSetBuilder
             foreach (var r in t.data)
             {
                 // The message returned by CreateDir for each folder becomes one line of the log.
-                sb.AppendLine(bp.CreateDir(t.Path, r["SelectedColumn"]));
+                sb.AppendLine(bp.CreateDir(t.Path, r[man.O<string>("SelectedColumn")]));
             }
 
             sb.AppendLine();
@@ -77,7 +78,7 @@ public class FolderCreator : IDSetBuilder
 
             foreach (var r in t.data)
             {
-                sb.AppendLine(r["SelectedColumn"]);
+                sb.AppendLine(r[man.O<string>("SelectedColumn")]);
             }
 
             sb.AppendLine();

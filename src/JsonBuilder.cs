@@ -128,9 +128,8 @@ public class JsonBuilder : ITextBuilder, IDSetBuilder
                     jsConnector.WorkSheetEnd(workSheetName);
                     if (multientry)
                     {
-                        // The comma goes before every table after the first counted one; if the
-                        // first table is empty, the output starts with a comma.
-                        if (tableinx > 1)
+                        // The comma goes before every table after the first one written.
+                        if (sb.Length > 0)
                         {
                             sb.AppendLine(",");
                         }

@@ -159,7 +159,8 @@ public class JsonConnector : BaseFileOps
             string valueName=colpref+""+col;
             // Carriage returns are removed and line feeds become spaces, so each value stays on
             // one line.
-            string vl = Escape(val.Replace("\r","").Replace("\n"," "));
+            string vl = Newtonsoft.Json.JsonConvert.ToString(val.Replace("\r","").Replace("\n"," "));
+            vl = vl.Substring(1, vl.Length - 2);
 
             // Cells beyond the header count keep the generated "colN" name.
             if (col < cols.Count)

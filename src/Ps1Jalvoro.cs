@@ -49,8 +49,7 @@ class Ps1Jalvoro : IDSetBuilder
             foreach (string column in row.Keys)
             {
                 // Inside a single-quoted PowerShell string, a quote is written by doubling it.
-                // Column names are written unescaped as hashtable keys.
-                sb.AppendLine(column + " = '" + (row[column] ?? "").Replace("'", "''") + "'");
+                sb.AppendLine("'" + column.Replace("'", "''") + "' = '" + (row[column] ?? "").Replace("'", "''") + "'");
             }
             sb.AppendLine("})");
         }

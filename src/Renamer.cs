@@ -266,7 +266,7 @@ class Renamer : IDSetBuilder
 
     private int ValidateNumberPosition(string newName, string konst)
     {
-        string pos = m.O<string>(konst);
+        string pos = m.O<object>(konst) + "";
         int n = 0;
         bool res = int.TryParse(pos, out n);
         Assertions.IsTrue(res, "Position character# must be number.");

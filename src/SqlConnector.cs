@@ -4,7 +4,8 @@ using System.Linq;
 using System.Text;
 
 /// <summary>
-/// The column types of one SQL dialect: "tsql", "mysql", "sqlite" or "oracle".
+/// The column types of one SQL dialect: "tsql", "mysql", "sqlite" or "oracle"; any other name
+/// gives plain types that each of them accepts.
 /// </summary>
 public class SqlDialect
 {
@@ -27,18 +28,22 @@ public class SqlDialect
                 primaryKeyType = "NUMBER GENERATED ALWAYS AS IDENTITY PRIMARY KEY";
                 fieldTextType = "NVARCHAR2(2000)";
                 break;
-            default:
+            case "tsql":
                 primaryKeyType = "INT IDENTITY(1,1) PRIMARY KEY";
                 fieldTextType = "NVARCHAR(MAX)";
+                break;
+            default:
+                primaryKeyType = "INTEGER PRIMARY KEY";
+                fieldTextType = "TEXT";
                 break;
         }
     }
 }
 
 /// <summary>
-/// Writes SQL text into one buffer, in the dialect the options choose (T-SQL unless "mysql",
-/// "sqlite" or "oracle" is set): column headers are registered before rows, then CREATE TABLE,
-/// INSERT heads and value rows follow.
+/// Writes SQL text into one buffer, in the dialect the options choose ("tsql", "mysql", "sqlite"
+/// or "oracle"; plain SQL when none is set): column headers are registered before rows, then
+/// CREATE TABLE, INSERT heads and value rows follow.
 /// </summary>
 public class SqlConnector
 {
@@ -53,7 +58,7 @@ public class SqlConnector
 
     public SqlConnector(Manager m)
     {
-        dialect = new[] { "mysql", "sqlite", "oracle" }.FirstOrDefault(d => m.O<bool>(d)) ?? "tsql";
+        dialect = new[] { "tsql", "mysql", "sqlite", "oracle" }.FirstOrDefault(d => m.O<bool>(d)) ?? "";
         dia = new SqlDialect(dialect);
     }
 
@@ -67,8 +72,11 @@ public class SqlConnector
         }
     }
 
+    /// <summary>The SQL written so far; before any statement, the registered columns' definitions.</summary>
     public string ResultString()
     {
+        if (res.Length == 0)
+            return string.Join(",\r\n", cols.Select(c => Q(c) + " " + dia.fieldTextType));
         return res.ToString();
     }
 

@@ -112,21 +112,21 @@ public class Ini2 : BasePropBuilder, IParser, IDSetBuilder
                 }
                 currSection[name] = value;
             }
+        }
 
-            // create text
-            foreach (string sectName in sections.Keys)
+        // create text
+        foreach (string sectName in sections.Keys)
+        {
+            // Section and key names are passed through MakeValName before output, with
+            // "Section" and "Field" as fallbacks.
+            var sn = g.MakeValName(0, sectName, Section);
+            sb.AppendFormat("\r\n[{0}]", sn);
+            foreach (string key in sections[sectName].Keys)
             {
-                // Section and key names are passed through MakeValName before output, with
-                // "Section" and "Field" as fallbacks.
-                var sn = g.MakeValName(0, sectName, Section);
-                sb.AppendFormat("\r\n[{0}]", sn);
-                foreach (string key in sections[sectName].Keys)
-                {
-                    var k = g.MakeValName(0, key, "Field");
-                    sb.AppendFormat("\r\n{0}={1}", k, sections[sectName][key]);
-                }
-                sb.AppendLine();
+                var k = g.MakeValName(0, key, "Field");
+                sb.AppendFormat("\r\n{0}={1}", k, sections[sectName][key]);
             }
+            sb.AppendLine();
         }
 
         return sb.ToString();

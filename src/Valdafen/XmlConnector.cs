@@ -132,7 +132,7 @@ namespace Valdafen
 
         internal void FileEnd(string p)
         {
-            fileTag = MakeValName(filesCount, p, "File");
+            fileTag = MakeValName(filesCount - 1, p, "File");
             res.AppendFormat("\r\n</{0}>", fileTag);
         }
 
@@ -142,7 +142,7 @@ namespace Valdafen
         /// </summary>
         internal void WorkSheetEnd(string p)
         {
-            var pp = MakeValName(sheetsCount, p, "Sheet");
+            var pp = MakeValName(sheetsCount - 1, p, "Sheet");
             res.AppendFormat("\r\n</{0}>", pp == fileTag ? pp + "Sheet" : pp);
             colhash = new Dictionary<string, string>();
             firstValLine = true;
@@ -184,18 +184,18 @@ namespace Valdafen
         /// </summary>
         public string Noq(string q)
         {
-            return string.Format("{0}", q).Replace("'", "&quot;");
+            return string.Format("{0}", q);
         }
         /// <summary>
-        /// Element names come from the keys. Where a key needs a numeric fallback, the row index
-        /// supplies it, e.g. row 2 with key "9a" gives col29a.
+        /// Element names come from the keys. Where a key needs a numeric fallback, the column index
+        /// supplies it, e.g. column 2 with key "9a" gives col29a.
         /// </summary>
         internal void addRow(int row, Dictionary<string, string> rw, bool addCdata = false)
         {
             int j = 0;
             foreach (var c in rw.Keys)
             {
-                var n = MakeValName(row, c, colpref);
+                var n = MakeValName(j, c, colpref);
                 var qq = Noq(rw[c]);
                 if (qq.IndexOf("\"") >= 0 || qq.IndexOf("<") >= 0 || qq.IndexOf(">") >= 0 || qq.IndexOf("&") >= 0)
                 {
