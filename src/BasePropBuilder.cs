@@ -87,19 +87,15 @@ public class BasePropBuilder : BaseFileOps
             double dd = 0;
 
             // A positive number that is not a date string is read as an Excel serial date.
-            if(double.TryParse(mes, out dd))
+            if(double.TryParse(mes, out dd) && dd>0)
             {
-                if(dd>0)
-                {
-                    mydate= g.FromExcelSerialDate(dd);
-                    return mydate;
-                }
-                else
-                if (!TryParseAnyDate(mes, out mydate))
-                {
-                    logError("Error parsing date in row:" + mes);
-                }
-
+                mydate= g.FromExcelSerialDate(dd);
+                return mydate;
+            }
+            if (!TryParseAnyDate(mes, out mydate))
+            {
+                mydate = DateTime.Now;
+                logError("Error parsing date in row:" + mes);
             }
         }
 

@@ -133,6 +133,17 @@ public class CardsTests
     }
 
     [Fact]
+    public void IcsWriterReadsDatesOfOtherCulturesAndFallsBackToNow()
+    {
+        var m = Select("EventName", "N", "StartDateTime", "S", "EndDateTime", "E");
+        var f = Out("d.ics");
+        new CalBuilder(m).Save(Ds(Row("N", "Party", "S", "31.12.2021 20:00", "E", "soon")), new WriterOptions { filename = f, AllAsOneFile = true });
+        var row = Read(m, f).Single();
+        Assert.Equal(new DateTime(2021, 12, 31, 20, 0, 0).ToString(), row["Start"]);
+        Assert.Equal(DateTime.Now.Year.ToString(), DateTime.Parse(row["End"]).Year.ToString());
+    }
+
+    [Fact]
     public void IcsReaderKeepsEventPropertiesOnlyAndFailsOnEmptyCalendar()
     {
         var m = TestSetup.Init();
