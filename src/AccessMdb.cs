@@ -110,8 +110,8 @@ public class AccessMdb : IParser,IWriter
 		connection.Open();
 		foreach (var t in ds.tables)
 		{
-			// Reads the field count from the first row, so a table with no rows throws here.
-			// Tables with 127 or more fields are rejected.
+			// A table with no rows is skipped. Tables with 127 or more fields are rejected.
+			if (t.data.Count == 0) continue;
 			Assertions.IsTrue(t.data[0].Count < 127, t.name + " cannot be saved because amount of fields is above limit allowed by MsAccess.");
 			db.SaveTable(t, connection);
 		}

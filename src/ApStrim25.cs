@@ -55,10 +55,12 @@ public class ApStrim25 : UniAp
         Manager man = Manager.getInstance();
         man.EventHandler += ConsolePlayEffect;
 
-        // The message box does not stop execution; with fewer than two arguments, args[0] or
-        // args[1] throws below.
+        // With fewer than two arguments the user is told the syntax and the app exits.
         if(args.Length < 2 ) {
             MessageBox.Show("command line parameter must be <input-file> <output-file>");
+            Application.Current.ShutdownMode = ShutdownMode.OnExplicitShutdown;
+            Application.Current.Shutdown(0);
+            return;
         }
 
         var pp = this.m.Profile;

@@ -64,7 +64,7 @@ public class ApWaterMark : UniAp
         }
 
         // Decided after filtering, because filters can change the table count.
-        bool allInOneFile = data.tables.Count == 1 || writer.SupportManyTablesInOneFile;
+        bool allInOneFile = (data.tables.Count == 1 || writer.SupportManyTablesInOneFile) && writer.OkToSaveAllInOneFile(data);
 
         if (pp.r == 5 && pp.p2[(9)] - m.a(pp.p1[(7)] - pp.z[(0)]) % 24 != 97){ return; }
         

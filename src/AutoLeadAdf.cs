@@ -93,7 +93,7 @@ using System.Windows.Media.Effects;
                 // Any exception inside RunSafe skips only this row; the other rows are still
                 // written.
                 WriteToFile(fn, te.Render(cfg, template));
-                sb.AppendFormat("\r\n" + fn + " created.");
+                sb.Append("\r\n" + fn + " created.");
             });
         }
 

@@ -112,7 +112,6 @@ public class HtmlBuilder : BaseFileOps, ITextBuilder, IWriter, IDSetBuilder
             sb.AppendFormat(f102, Encode(cols[key]), tags.td_begin, tags.td_end);
             AddIfNotEmpty(sb, tags.tr_end);
         }
-        AddIfNotEmpty(sb, tags.tbody_end);
         AddIfNotEmpty(sb, tags.table_end);
         AddIfNotEmpty(sb, tags.new_line);
     }
@@ -138,10 +137,9 @@ public class HtmlBuilder : BaseFileOps, ITextBuilder, IWriter, IDSetBuilder
                 MakeHeader(sb, line);
                 AddIfNotEmpty(sb, tags.thead_end);
             }
-            // tbody_end is appended where the body begins, and again after the last row.
             if (!bodyStarted)
             {
-                AddIfNotEmpty(sb, tags.tbody_end);
+                AddIfNotEmpty(sb, tags.tbody_begin);
                 bodyStarted = true;
             }
             MakeLine(sb, line);

@@ -261,7 +261,8 @@ public class Poi
                     res = string.Format("{0}", c.BooleanCellValue);
                     break;
                 case NPOI.SS.UserModel.CellType.Numeric:
-                    res = string.Format("{0}", c.NumericCellValue);
+                    // A date-formatted number is a date.
+                    res = DateUtil.IsCellDateFormatted(c) ? string.Format("{0}", c.DateCellValue) : string.Format("{0}", c.NumericCellValue);
                     break;
                 case NPOI.SS.UserModel.CellType.String:
                     res = string.Format("{0}", c.StringCellValue);

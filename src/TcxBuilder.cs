@@ -108,6 +108,8 @@ public class TcxBuilder : BasePropBuilder, ITextBuilder, IWriter
             {
                 if (t.data.Count > 0)
                 {
+                    // The previous table's Activity is closed before the next one opens.
+                    if (!noDataToSave) sb.Append("</Track></Lap></Activity>");
                     sb.AppendFormat(TcxBuilder.name, t.name);
                     
                     TransformLines(t.data, sb);
@@ -146,13 +148,11 @@ public class TcxBuilder : BasePropBuilder, ITextBuilder, IWriter
                     noDataToSave = false;
 
                     sb.AppendLine(TcxBuilder.tail);
-                }
 
-                // A file is written and listed as Created for every table, whether or not it had
-                // rows.
-                WriteToFile(wp.foldername, t.name + tag, sb.ToString());
-                res = res + "\r\nCreated " + t.name + tag;
-                
+                    // Only tables with rows get a file.
+                    WriteToFile(wp.foldername, t.name + tag, sb.ToString());
+                    res = res + "\r\nCreated " + t.name + tag;
+                }
             }
         }
         // Checked after writing, so files may already exist when this throws.

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using System.IO;
 
 /// <summary>
 /// Builds one vCard per row, saved into one file or one file per row.
@@ -61,6 +62,8 @@ public class VcfBuilder : BasePropBuilder, ITextBuilder, IWriter
                     try
                     {
                         var fn = Filename(line);
+                        // Rows with the same names get the row number, so no card overwrites another.
+                        if (File.Exists(Path.Combine(wp.foldername, fn))) fn = Path.GetFileNameWithoutExtension(fn) + "-" + c + ".vcf";
                         WriteToFile(wp.foldername, fn, Transform(line));
                         result.AppendLine("Created " + fn);
                     }

@@ -86,7 +86,7 @@ public class CardsTests
         var m = Select("FirstName", "F");
         m.Opzz["OneOrManyFilesOptionOneFile"] = false;
         var d = TestSetup.Dir();
-        var rows = Enumerable.Range(1, 12).Select(i => Row("F", "P" + i)).ToArray();
+        var rows = Enumerable.Range(1, 12).Select(i => Row("F", "P" + i % 5)).ToArray();
         var res = new VcfBuilder(m).Save(Ds(rows), new WriterOptions { foldername = d });
 
         var files = Directory.GetFiles(d);
@@ -233,12 +233,13 @@ public class CardsTests
     {
         var m = Select("adf_first", "F", "adf_last", "L", "adf_make", "Mk", "adf_model", "Mo", "adf_year", "Y", "adf_dealer", "D", "adf_phone", "P");
         var d = TestSetup.Dir();
-        new AutoLeadAdf(m).Save(Ds(Row("F", "Ann", "L", "Lee", "Mk", "VW", "Mo", "Golf <GTI>", "Y", "2020", "D", "Bob's", "P", "555")),
+        var report = new AutoLeadAdf(m).Save(Ds(Row("F", "Ann", "L", "Lee{2}", "Mk", "VW", "Mo", "Golf <GTI>", "Y", "2020", "D", "Bob's", "P", "555")),
             new WriterOptions { foldername = d });
 
-        var x = XDocument.Load(d + "\\" + "Ann_Lee.xml").Root.Element("prospect");
+        Assert.Contains("Ann_Lee{2}.xml created.", report);
+        var x = XDocument.Load(d + "\\" + "Ann_Lee{2}.xml").Root.Element("prospect");
         Assert.Equal(new[] { "2020", "VW", "Golf <GTI>" }, x.Element("vehicle").Elements().Select(e => e.Value));
-        Assert.Equal(new[] { "Ann", "Lee", "555" }, x.Element("customer").Element("contact").Elements().Select(e => e.Value));
+        Assert.Equal(new[] { "Ann", "Lee{2}", "555" }, x.Element("customer").Element("contact").Elements().Select(e => e.Value));
         Assert.Equal(C.unlckForData, x.Element("vendor").Element("vendorname").Value);
     }
 
@@ -314,14 +315,37 @@ public class CardsTests
     }
 
     [Fact]
+    public void TcxWritesOneActivityPerTableAndNoFileForAnEmptyTable()
+    {
+        var m = TestSetup.Init();
+        new DopSet(Typ.GpxToTcx).SetOps(m.Opzz);
+        var ds = Ds(Row("lat", "1", "lon", "2"));
+        ds.Add(new Tbl("u", new List<Dictionary<string, string>> { Row("lat", "3", "lon", "4") }, true));
+        var f = Out("all.tcx");
+        new TcxBuilder(m).Save(ds, new WriterOptions { filename = f, AllAsOneFile = true });
+        Assert.Equal(2, XDocument.Load(f).Descendants().Count(e => e.Name.LocalName == "Activity"));
+
+        ds.tables[1].data.Clear();
+        var dir = TestSetup.Dir();
+        new TcxBuilder(m).Save(ds, new WriterOptions { foldername = dir });
+        Assert.Single(Directory.GetFiles(dir));
+    }
+
+    [Fact]
     public void WptWriterOutputReadsBackAQuarterInTrial()
     {
         var m = TestSetup.Init();
         var rows = Enumerable.Range(0, 8).Select(i => Row("lat", "4" + i, "lon", "1" + i, "ele", "5" + i, "time", "2023-03-15T12:00:00")).ToArray();
         var f = Out("o.wpt");
-        new Valdafen.Wpt(m).Save(Ds(rows), new WriterOptions { filename = f, AllAsOneFile = true });
-
-        var back = Read(m, f);
+        var culture = System.Globalization.CultureInfo.CurrentCulture;
+        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+        List<Dictionary<string, string>> back;
+        try
+        {
+            new Valdafen.Wpt(m).Save(Ds(rows), new WriterOptions { filename = f, AllAsOneFile = true });
+            back = Read(m, f);
+        }
+        finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
         Assert.Equal(3, back.Count);
         Assert.Equal(new[] { "41", "11", "51", "2023-03-15T12:00:00.0000000" },
             new[] { back[1]["Latitude"].Trim(), back[1]["Longitude"].Trim(), back[1]["Altitude"].Trim(), back[1]["Date"] });

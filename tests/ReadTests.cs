@@ -83,11 +83,15 @@ public class ReadTests
             sh.GetRow(0).CreateCell(1).SetCellValue("Age");
             sh.CreateRow(1).CreateCell(0).SetCellValue("Ann");
             sh.GetRow(1).CreateCell(1).SetCellValue(31);
+            sh.GetRow(0).CreateCell(2).SetCellValue("Born");
+            sh.GetRow(1).CreateCell(2).SetCellValue(new System.DateTime(1990, 5, 1));
+            sh.GetRow(1).GetCell(2).CellStyle = wb.CreateCellStyle();
+            sh.GetRow(1).GetCell(2).CellStyle.DataFormat = wb.CreateDataFormat().GetFormat("yyyy-mm-dd");
             wb.CreateSheet("Empty");
             var f = Path.Combine(TestSetup.Dir(), "book" + ext);
             using (var fs = File.Create(f)) wb.Write(fs);
             var t = Read(f).tables.First(x => x.name.Contains("People"));
-            Assert.Equal("Name=Ann;Age=31", Row(t.data.Single()));
+            Assert.Equal("Name=Ann;Age=31;Born=" + new System.DateTime(1990, 5, 1), Row(t.data.Single()));
         }
     }
 
@@ -98,11 +102,24 @@ public class ReadTests
         var wb = new XSSFWorkbook();
         var sh = wb.CreateSheet("S");
         sh.CreateRow(0).CreateCell(0).SetCellValue("Name");
-        sh.CreateRow(1).CreateCell(0).SetCellValue("Ann");
+        sh.GetRow(0).CreateCell(1).SetCellValue("Sum");
+        var rich = new XSSFRichTextString("An");
+        rich.Append("n");
+        sh.CreateRow(1).CreateCell(0).SetCellValue(rich);
+        sh.GetRow(1).CreateCell(1).SetCellFormula("1+2");
+        new XSSFFormulaEvaluator(wb).EvaluateAll();
         var f = Path.Combine(TestSetup.Dir(), "e.xlsx");
         using (var fs = File.Create(f)) wb.Write(fs);
+        using (var zip = ZipFile.Open(f, ZipArchiveMode.Update))
+        {
+            var rels = zip.GetEntry("xl/_rels/workbook.xml.rels");
+            string x;
+            using (var r = new StreamReader(rels.Open())) x = r.ReadToEnd();
+            rels.Delete();
+            using (var w = new StreamWriter(zip.CreateEntry("xl/_rels/workbook.xml.rels").Open())) w.Write(x.Replace("Target=\"worksheets/", "Target=\"/xl/worksheets/"));
+        }
         var t = new ExcelParser(m).GetData(f).tables.Single();
-        Assert.Equal("Ann", t.data.Single().Values.Single());
+        Assert.Equal(new[] { "Ann", "3" }, t.data.Single().Values);
     }
 
     [Fact]

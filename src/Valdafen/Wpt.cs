@@ -79,14 +79,14 @@ namespace Valdafen
         }
 
         /// <summary>
-        /// Reads an OLE Automation date (days since 1899-12-30) in the current culture and returns
+        /// Reads an OLE Automation date (days since 1899-12-30, invariant decimals) and returns
         /// it in round-trip ISO 8601 form. E.g. 2.5 gives 1900-01-01T12:00:00.0000000. Blank or
         /// unparsable input gives an empty string.
         /// </summary>
         private string ProcessDate(string v)
         {
             var selected = "";
-            if (!string.IsNullOrWhiteSpace(v) && double.TryParse(v, out double a))
+            if (!string.IsNullOrWhiteSpace(v) && double.TryParse(v, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double a))
             {
                 selected = DateTime.FromOADate(a).ToString("o");
             }
@@ -130,15 +130,15 @@ namespace Valdafen
         }
 
         /// <summary>
-        /// Inverse of ProcessDate: days since 1899-12-30 as a fractional number in the current
-        /// culture. E.g. 1900-01-01 12:00 gives 2.5. Unparsable input gives an empty string.
+        /// Inverse of ProcessDate: days since 1899-12-30 as a fractional number with invariant
+        /// decimals. E.g. 1900-01-01 12:00 gives 2.5. Unparsable input gives an empty string.
         /// </summary>
         public string ParseDate(string date)
         {
             var selected = "";
             if (!string.IsNullOrWhiteSpace(date) && DateTime.TryParse(date, out var a))
             {
-                selected = (a - new DateTime(1899, 12, 30)).TotalDays.ToString();
+                selected = (a - new DateTime(1899, 12, 30)).TotalDays.ToString(System.Globalization.CultureInfo.InvariantCulture);
             }
             return selected;
         }

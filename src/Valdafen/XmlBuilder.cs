@@ -61,6 +61,14 @@ namespace Valdafen
             if (wikitype == Tags.Confluence)
                 sb.Append(tags.th_begin);
             AddIfNotEmpty(sb, tags.tr_end);
+            // Markdown's separator row follows the header, one end_header_row a column.
+            if (!string.IsNullOrWhiteSpace(tags.end_header_row))
+            {
+                AddIfNotEmpty(sb, tags.tr_begin);
+                foreach (var c in cols.Keys)
+                    sb.AppendFormat("{1} {0} {2}", tags.end_header_row, tags.th_begin, tags.th_end);
+                AddIfNotEmpty(sb, tags.tr_end);
+            }
         }
     }
 

@@ -112,16 +112,17 @@ namespace Telvaza.Excel
         }
         void ReadSheet(ExcelSheet d, ZipArchive z, ZipArchiveEntry sharedString)
         {
-            ZipArchiveEntry wssEntry = z.GetEntry("xl/" + GetNameOfTheFile(d, z));
-            // Shared strings are loaded again for each sheet, and each entry takes the text of its
-            // first child element.
+            // A target is relative to xl/, or absolute from the package root.
+            string target = GetNameOfTheFile(d, z);
+            ZipArchiveEntry wssEntry = z.GetEntry(target?.StartsWith("/") == true ? target.Substring(1) : "xl/" + target);
+            // Shared strings are loaded again for each sheet; each entry's text joins all its runs.
             d.sharedStrings = new List<string>();
             if (sharedString != null)
             {
                 using (Stream ssr = sharedString.Open())
                 {
                     XDocument xdoc1 = XDocument.Load(ssr);
-                    d.sharedStrings = xdoc1.Root.Elements().Select(ci => ci.Elements().First().Value).ToList();
+                    d.sharedStrings = xdoc1.Root.Elements().Select(ci => ci.Value).ToList();
                 }
             }
             // A sheet whose part is missing keeps an empty Data list and is still added.
@@ -150,11 +151,11 @@ namespace Telvaza.Excel
                         
                         foreach (var cell in row.Elements())
                         {
-                            // Only cells with at least one child element are kept, and the first
-                            // child supplies the value.
+                            // Only cells with at least one child element are kept; the value is the
+                            // <v> child (a formula's result), else the first child.
                             if (cell.Elements().Any() && cell.Elements().First() != null)
                             {
-                                var val = cell.Elements().First().Value;
+                                var val = (cell.Element(xmlns + "v") ?? cell.Elements().First()).Value;
                                 if (cell.Attribute("r") != null)
                                 {
                                     var posR = cell.Attribute("r").Value;
