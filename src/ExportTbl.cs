@@ -46,9 +46,13 @@ internal class ExportTbl:ICommand
                 inp = new GenIO(m, M.Forma.Xml(), true);
                 w = new Valdafen.XmlBuilder(m);
                 break;
+            case "Save as Json":
+                inp = new GenIO(m, M.Forma.Json(), true);
+                w = new JsonBuilder(m);
+                break;
             case "Save as Wiki":
                 inp = new GenIO(m, M.Forma.Text(), true);
-                w = new HtmlBuilder(new Tags(Tags.MediaWiki), m, true, ConvTypes.FlatTable);
+                w = new Valdafen.WikiBuilder(new Tags(Tags.MediaWiki), Tags.MediaWiki, m);
                 opzz.AllAsOneFile = true;
                 break;
         }

@@ -7,7 +7,7 @@ using System.Text;
 /// Builds JSON text from rows: one table through the list overload, or every table of a Dset as
 /// named entries of one object.
 /// </summary>
-public class JsonBuilder : ITextBuilder, IDSetBuilder
+public class JsonBuilder : ITextBuilder, IDSetBuilder, IWriter
 {
     bool multientry;
     bool js;
@@ -165,5 +165,19 @@ public class JsonBuilder : ITextBuilder, IDSetBuilder
 
        
         return res;
+    }
+
+    public bool SupportManyTablesInOneFile { get { return true; } }
+
+    public bool OkToSaveAllInOneFile(Dset data)
+    {
+        return true;
+    }
+
+    /// <summary>Writes the whole Dset as one JSON object (DSetView's "Save as Json").</summary>
+    public string Save(Dset ds, WriterOptions wp)
+    {
+        new BaseFileOps(manager).WriteToFile(wp.filename, Transform(ds, false));
+        return "Saved into " + wp.filename;
     }
 }

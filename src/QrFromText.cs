@@ -57,7 +57,8 @@ public class QrFromText : IStrimWriter
                         totalProcessed++;
                         if (type == QrType.Text)
                         {
-                            SaveTextQr(sb, r.body[selectedColumn],f.path);
+                            // The record's number keeps each picture's name apart.
+                            SaveTextQr(sb, r.body[selectedColumn],f.path + totalProcessed);
                         } else
                         {
                             SaveUrlQr(sb, r.body[selectedColumn],f.path);
@@ -79,10 +80,6 @@ public class QrFromText : IStrimWriter
             // The file name is the source path with the cleaned URL and a tag appended, so images
             // sit beside the source file.
             string newFilename = Path.GetFullPath(orig_filename) + g.CleanFileName(url) + g.tagNoDashShort + ".png";            
-            // This line is appended before the image is written, so the message can show even if
-            // the save fails.
-            sb.AppendFormat("\r\n" + newFilename + " created.");
-
             var sectionType = man.Profile.r;
             // Only when the profile value is 5 is the row's URL encoded. Otherwise a fixed payload
             // is used.
@@ -99,7 +96,7 @@ public class QrFromText : IStrimWriter
 
             qrCodeImage.Save(newFilename, ImageFormat.Png);
 
-            sb.AppendFormat("\r\n" + newFilename + " created.");
+            sb.Append("\r\n" + newFilename + " created.");
 
         });
     }
@@ -122,7 +119,7 @@ public class QrFromText : IStrimWriter
             // truncated.
             if (payload.Length > 1660)
             {
-                sb.AppendFormat("\r\n" + orig_filename + " exceeed maximum size for QR codes (1660 bytes).");
+                sb.Append("\r\n" + orig_filename + " exceeed maximum size for QR codes (1660 bytes).");
                 return;
             }
 
@@ -132,7 +129,7 @@ public class QrFromText : IStrimWriter
 
             qrCodeImage.Save(newFilename, ImageFormat.Png);
 
-            sb.AppendFormat("\r\n" + newFilename + " created.");
+            sb.Append("\r\n" + newFilename + " created.");
         });
     }
 }

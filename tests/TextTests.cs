@@ -112,6 +112,9 @@ public class TextTests
         var json = JToken.Parse(new JsonBuilder(m).Transform(ds, false));
         Assert.Equal("A \"q\" C:\\temp", (string)json.SelectTokens("$..Name").First());
         Assert.Equal("Rex", (string)json.SelectTokens("$..Name").Last());
+        var f = Path.Combine(TestSetup.Dir(), "o.json");
+        new JsonBuilder(m).Save(Two(), new WriterOptions { filename = f });
+        Assert.Contains(Read(f).tables.SelectMany(t => t.data).SelectMany(r => r.Values), v => v == "Rex");
     }
 
     [Fact]
