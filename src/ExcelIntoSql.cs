@@ -34,6 +34,7 @@ class ExcelIntoSql : ExcelintoBase
             i++;
             
         }
+        con.AddRaw(";");
 
         con.WriteComment("End of", sh.sheetName);
         return con.ResultString();

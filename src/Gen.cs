@@ -139,26 +139,28 @@ public class Gen
         headers.Add(n);
     }
 
-    /// <summary>The folder of the default Firefox profile.</summary>
+    /// <summary>The folder of the default Firefox profile (the one with Default=1, else the first).</summary>
     public string ReadFirefoxProfile()
     {
         var root = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Mozilla", "Firefox");
         var ini = File.ReadAllLines(Path.Combine(root, "profiles.ini"));
-        string path = null;
-        bool relative = true;
-        foreach (var line in ini)
+        string path = null, found = null;
+        bool relative = true, foundRelative = true, isDefault = false;
+        foreach (var line in ini.Concat(new[] { "[" }))
         {
             if (line.StartsWith("["))
             {
-                if (path != null) break;
+                if (path != null && (found == null || isDefault)) { found = path; foundRelative = relative; }
+                if (isDefault && path != null) break;
+                path = null; relative = true; isDefault = false;
                 continue;
             }
             if (line.StartsWith("Path=")) path = line.Substring(5);
             if (line.StartsWith("IsRelative=")) relative = line.EndsWith("1");
-            if (line == "Default=1" && path != null) break;
+            if (line == "Default=1") isDefault = true;
         }
-        Assertions.IsTrue(path != null, "Cannot find Firefox profile");
-        return relative ? Path.Combine(root, path.Replace('/', Path.DirectorySeparatorChar)) : path;
+        Assertions.IsTrue(found != null, "Cannot find Firefox profile");
+        return foundRelative ? Path.Combine(root, found.Replace('/', Path.DirectorySeparatorChar)) : found;
     }
 
     public string Host(string url)

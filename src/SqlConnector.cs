@@ -174,6 +174,9 @@ public class SqlConnector
     {
         if (v == null)
             return "NULL";
+        // MySQL reads a backslash in a string as an escape.
+        if (dialect == "mysql")
+            v = v.Replace("\\", "\\\\");
         return (dialect == "tsql" ? "N'" : "'") + v.Replace("'", "''") + "'";
     }
 

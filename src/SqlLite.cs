@@ -374,7 +374,8 @@ public class DataTableStrimReader : IStrimReader
         if (m.Profile.r != 5)
         {
             // When the profile value is not 5, the readable rows are capped at floor(25%)+1 and at
-            // most 100. For example, 40 rows allow 11 and 1000 rows allow 100.
+            // most 100, and never pass the row count. For example, 40 rows allow 11, 1000 rows
+            // allow 100 and an empty table none.
             double max = Math.Floor(((len) * 0.25)) +1;
             if (max > 100)
             {
@@ -382,7 +383,7 @@ public class DataTableStrimReader : IStrimReader
             }
             else
             {
-                len = (int)(max);
+                len = Math.Min(len, (int)(max));
             }
         }
         // MoveNext advances first, so with the cap len it reports rows 0 to len-1.

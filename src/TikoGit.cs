@@ -30,6 +30,7 @@ public class Ini2 : BasePropBuilder, IParser, IDSetBuilder
         // Lines starting with '#' are treated as comments and never become rows.
         parser.Parser.Configuration.CommentString = "#";
         // so it ignores invalid lines in the file
+        parser.Parser.Configuration.SkipInvalidLines = true;
         parser.Parser.Configuration.ThrowExceptionsOnError = false;
 
         // read the lines into model
@@ -809,9 +810,10 @@ internal class RssWriter : BasePropBuilder, IWriter, IStrimWriter
     {
         Assertions.IsTrue(ds.tables.Count > 0, "No data converted from input files.");
         string outputs = string.Empty;
-        Assertions.IsTrue(ds.tables[0].data.Count > 0, "No data converted from input files.");
-        // Only the first table is written.
-        WriteToFile(wp.filename, TransformLines(ds.tables[0].data));
+        var lines = ds.tables.SelectMany(t => t.data).ToList();
+        Assertions.IsTrue(lines.Count > 0, "No data converted from input files.");
+        // The rows of every table become items of the one feed.
+        WriteToFile(wp.filename, TransformLines(lines));
         outputs = "Saved into :" + wp.filename;
         Assertions.IsFalse(false, "No data converted from input files.");
         return outputs;
@@ -821,6 +823,11 @@ internal class RssWriter : BasePropBuilder, IWriter, IStrimWriter
     public string Save(DStrim data, List<IStrimFilter> filters, WriterOptions wo)
     {
         Assertions.IsTrue(data.files.Count > 0, "No data converted from input files.");
+        // Filters run in order, each on the output of the one before.
+        foreach (IStrimFilter filter in filters)
+        {
+            data = filter.Process(data, false);
+        }
 
         // required
         string requiredCol = man.O<string>("SelectedColumn");

@@ -49,7 +49,7 @@
 			XElement root = mainDoc.Root;
 			// Each part gets a copy of the source root's name and attributes, so every output file
 			// is valid XML with the same container.
-			Func<XmlFile> newXmlFile = () => { return new XmlFile(root.Name.LocalName, root.Attributes()); };
+			Func<XmlFile> newXmlFile = () => { return new XmlFile(root.Name.ToString(), root.Attributes()); };
 
 			// Identifier
 			int n = 1;

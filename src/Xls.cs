@@ -27,7 +27,7 @@ public class Xls : Poi, IWriter, IParser
             headerCellStyle.FillForegroundColor = NPOI.SS.UserModel.IndexedColors.Aqua.Index;
             headerCellStyle.FillPattern = NPOI.SS.UserModel.FillPattern.SolidForeground;
 
-            // In one-sheet mode, the header comes from the first table only, and the rows of all
+            // In one-sheet mode, the header comes from the first table with rows, and the rows of all
             // tables follow it in order. Row 0 is the header, so data starts at row 1.
             if (m.O<bool>(C.AllFilesInOneSheet))
             {
@@ -65,8 +65,8 @@ public class Xls : Poi, IWriter, IParser
 
         var sheet = CreateSheet(workbook, d.sourceName);
 
-        var t = d.tables[0];
-        //headers are on first row
+        // headers are on first row, from the first table that has rows
+        var t = d.tables.Find(x => x.data.Count > 0) ?? d.tables[0];
 
         CreateHeader(sheet, g.GetAllColumnsFromTable(t.data), headerCellStyle,t.name);
         int rowIndex = 1;

@@ -14,14 +14,14 @@ public class XmlFile
 	List<XAttribute> attrs;
 
 	/// <summary>
-	/// A default namespace among the attributes (xmlns="...") is the namespace of the root name.
+	/// rootName is the source root's full name ("{namespace}local"), so a root in a namespace,
+	/// prefixed or default, stays in it.
 	/// </summary>
 	public XmlFile(string rootName, IEnumerable<XAttribute> attrs)
 	{
 		this.rootName = rootName;
 		this.attrs = attrs.ToList();
-		var ns = this.attrs.FirstOrDefault(a => a.IsNamespaceDeclaration && a.Name.Namespace == XNamespace.None);
-		document = new XDocument(new XElement(XNamespace.Get(ns == null ? "" : ns.Value) + rootName, this.attrs));
+		document = new XDocument(new XElement(XName.Get(rootName), this.attrs));
 	}
 
 	/// <summary>

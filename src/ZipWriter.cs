@@ -6,6 +6,7 @@ using System.Runtime.Serialization.Json;
 using System.Threading.Tasks;
 using System.Xml.Serialization;
 using System.Collections.Generic;
+using System.Linq;
 
 /// <summary>
 /// Builds an .xlsx by copying a template archive and replacing its worksheet, shared strings and
@@ -73,8 +74,8 @@ public class ZipWriter : BaseFileOps, IWriter
     }
 
     /// <summary>
-    /// Writes one header row taken from the keys of the first row of the first table, then every
-    /// row of every table below it.
+    /// Writes one header row taken from the keys of the first row of the first table with rows, then
+    /// every row of every table below it.
     /// </summary>
     private string CreateSheetData(Dset ds, Dictionary<string, int> sharedStrings)
     {
@@ -95,7 +96,7 @@ public class ZipWriter : BaseFileOps, IWriter
         {
             sb.AppendFormat(ROW, r, colNum);
             int c = 1;
-            foreach (var key in ds.tables[0].data[0].Keys)
+            foreach (var key in ds.AllDataRows().First().Keys)
             {
                 var val = key == null ? string.Empty : key;
                 // A value missing from the dictionary gets no cell at all, which leaves a gap in

@@ -262,16 +262,18 @@ public class CardsTests
         m.Opzz["Rss4title"] = "News & more";
         m.Opzz["Rss4link"] = "http://n.org";
         var f = Out("n.rss");
-        new RssWriter(m).Save(Ds(Row("T", "First <b>", "D", "d1", "L", "http://n.org/1", "P", "Mon, 06 May 2024 10:00:00 +0000"),
-            Row("T", " ", "D", "")), new WriterOptions { filename = f });
+        var ds = Ds(Row("T", "First <b>", "D", "d1", "L", "http://n.org/1", "P", "Mon, 06 May 2024 10:00:00 +0000"), Row("T", " ", "D", ""));
+        ds.Add(new Tbl("u", new List<Dictionary<string, string>> { Row("T", "Second") }, true));
+        new RssWriter(m).Save(ds, new WriterOptions { filename = f });
 
         var ch = XDocument.Load(f).Root.Element("channel");
         Assert.Equal("News & more", ch.Element("title").Value);
         var items = ch.Elements("item").ToList();
-        Assert.Equal(2, items.Count);
+        Assert.Equal(3, items.Count);
         Assert.Equal(new[] { "First <b>", "d1", "http://n.org/1", "http://n.org/1", "Mon, 06 May 2024 10:00:00 +0000", "" },
             items[0].Elements().Select(e => e.Value));
-        Assert.Equal(Manager.Tiko25app, items[1].Element("title").Value.Replace("\n", "\r\n"));
+        Assert.Equal("Second", items[1].Element("title").Value);
+        Assert.Equal(Manager.Tiko25app, items[2].Element("title").Value.Replace("\n", "\r\n"));
     }
 
     // ---- tracks and maps ----

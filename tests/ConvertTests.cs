@@ -188,8 +188,8 @@ public class ConvertTests
     public void XSplitterWritesPartsUnderTheLimitHoldingEveryElement()
     {
         var m = TestSetup.Init();
-        var f = TestSetup.File("big.xml", "<gpx xmlns='urn:g' version='1.1'>" +
-            string.Concat(Enumerable.Range(1, 40).Select(i => $"<wpt n='{i}'><name>point number {i}</name></wpt>")) + "</gpx>");
+        var f = TestSetup.File("big.xml", "<g:gpx xmlns:g='urn:g' version='1.1'>" +
+            string.Concat(Enumerable.Range(1, 40).Select(i => $"<g:wpt n='{i}'><g:name>point number {i}</g:name></g:wpt>")) + "</g:gpx>");
         var dir = Path.GetDirectoryName(f);
         m.Opzz["byXFiles"] = "1";
 
@@ -203,6 +203,7 @@ public class ConvertTests
         Assert.All(parts, p => Assert.True(new FileInfo(p).Length < 1024));
         var docs = parts.Select(XDocument.Load).ToList();
         Assert.All(docs, d => Assert.Equal("1.1", d.Root.Attribute("version").Value));
+        Assert.All(docs, d => Assert.Equal(XName.Get("gpx", "urn:g"), d.Root.Name));
         Assert.Equal(Enumerable.Range(1, 40).Select(i => i.ToString()),
             docs.SelectMany(d => d.Root.Elements(XName.Get("wpt", "urn:g"))).Select(e => e.Attribute("n").Value).OrderBy(int.Parse));
 

@@ -141,7 +141,8 @@ public class FiltersTests
         {
             c.Open();
             new System.Data.SQLite.SQLiteCommand("CREATE TABLE a (x TEXT); INSERT INTO a VALUES ('1');"
-                + "CREATE TABLE b (x TEXT, y TEXT); INSERT INTO b VALUES ('1','p'),('2','q'),('3','r'),('4','s');", c).ExecuteNonQuery();
+                + "CREATE TABLE b (x TEXT, y TEXT); INSERT INTO b VALUES ('1','p'),('2','q'),('3','r'),('4','s');"
+                + "CREATE TABLE [c d] (z TEXT);", c).ExecuteNonQuery();
         }
         return f;
     }
@@ -164,8 +165,9 @@ public class FiltersTests
         var dir = TestSetup.Dir();
         var wo = new WriterOptions { foldername = dir, extenstion = ".csv" };
         var files = Created(ap.writer.Save(Read(Sqlite()), ap.StrimFilters, wo));
-        Assert.Equal(2, files.Length);
+        Assert.Equal(3, files.Length);
         Assert.Equal("\"x\"\r\n\"1\"\r\n", File.ReadAllText(files[0]));
+        Assert.Equal("", File.ReadAllText(files[2])); // c d: no rows
         // trial: floor(25% of 4) + 1 = 2 rows of b, from its first row
         Assert.Equal("\"x\",\"y\"\r\n\"1\",\"p\"\r\n\"2\",\"q\"\r\n", File.ReadAllText(files[1]));
         Assert.StartsWith(dir + "\\b-", files[1]);
@@ -215,6 +217,8 @@ public class FiltersTests
         var items = XDocument.Load(rss + "2.rss").Descendants("item").Select(i => i.Element("description").Value).ToList();
         Assert.Equal("p,q", string.Join(",", items.Take(2)));
         Assert.Equal(3, items.Count); // and the trial notice
+        new RssWriter(m).Save(Read(Sqlite()), new List<IStrimFilter> { new TablesFilter(m, "a") }, new WriterOptions { filename = rss + "3.rss" });
+        Assert.Single(XDocument.Load(rss + "3.rss").Descendants("item")); // a has no y: the notice alone
     }
 
     // MergeXls runs until the output dialog (WPF), which cannot load here.

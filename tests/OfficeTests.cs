@@ -42,6 +42,14 @@ public class OfficeTests
         return ds;
     }
 
+    // All in one sheet: the header comes from the first table with rows.
+    static Dset EmptyFirst()
+    {
+        var ds = Sample();
+        ds.tables.Insert(0, new Tbl("Empty"));
+        return ds;
+    }
+
     Dset Read(string f)
     {
         return new ParserFactory(m).CreateParser(f).GetData(f);
@@ -131,7 +139,7 @@ public class OfficeTests
 
         var f = F("all.xlsx");
         m.Opzz[C.AllFilesInOneSheet] = true;
-        w.Save(Sample(), new WriterOptions { filename = f });
+        w.Save(EmptyFirst(), new WriterOptions { filename = f });
         Assert.Equal("Name=Ann;Age=31|Name=Bob & Co;Age=42|Name=Cy;Age=50", Rows(Read(f).tables.Single()));
         Assert.Throws<AssertionException>(() => w.Save(new Dset(new Tbl("a")) { tables = { new Tbl("b") } }, new WriterOptions { filename = f }));
         using (var z = ZipFile.OpenRead(f))
@@ -148,7 +156,7 @@ public class OfficeTests
         Assert.Equal(new[] { "People", "Staff" }, ds.tables.Select(t => t.name));
         Assert.Equal("Name=Cy;Age=50", Rows(ds.tables[1]));
         m.Opzz[C.AllFilesInOneSheet] = true;
-        new Xls(m).Save(Sample(), OneFile(f));
+        new Xls(m).Save(EmptyFirst(), OneFile(f));
         Assert.Equal("Name=Ann;Age=31|Name=Bob & Co;Age=42|Name=Cy;Age=50", Rows(Read(f).tables.Single()));
     }
 

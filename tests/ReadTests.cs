@@ -189,7 +189,7 @@ public class ReadTests
     [Fact]
     public void IniGivesATablePerSectionOrOneFlatTable()
     {
-        var f = TestSetup.File("s.ini", "[one]\r\na=1\r\n[two]\r\nb=2\r\nc=3\r\n");
+        var f = TestSetup.File("s.ini", "; comment\r\n[one]\r\na=1\r\n[two]\r\nb=2\r\nc=3\r\n");
         m.Opzz["IniParserV2"] = false;
         var ds = Read(f);
         Assert.Equal(new[] { "one", "two" }, ds.tables.Select(t => t.name));

@@ -6,7 +6,7 @@ using System.Reflection;
 using Xunit;
 
 /// <summary>
-/// The non-WPF parts of the start and the windows (JOBS.md A1, A4, A14, A16, J1, J2): the windows
+/// The non-WPF parts of the start and the windows (JOBS.md A1, A4, A10, A14, A16, J1, J2): the windows
 /// themselves, the dialogs and the console branch need the WPF runtime and are not run here.
 /// </summary>
 public class StartTests
@@ -66,6 +66,29 @@ public class StartTests
         {
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", xdg);
             profile.SetValue(m, null);
+        }
+    }
+
+    [Fact]
+    public void FirefoxHistoryTakesTheDefaultProfileElseTheFirst()
+    {
+        var xdg = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+        try
+        {
+            var config = TestSetup.Dir();
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config);
+            var root = Path.Combine(config, "Mozilla", "Firefox");
+            Directory.CreateDirectory(root);
+            var ini = Path.Combine(root, "profiles.ini");
+            File.WriteAllText(ini, "[Profile1]\nName=old\nIsRelative=1\nPath=Profiles/old.default\n\n" +
+                "[Profile0]\nName=new\nIsRelative=1\nPath=Profiles/new.default-release\nDefault=1\n\n[General]\nVersion=2\n");
+            Assert.Equal(Path.Combine(root, "Profiles", "new.default-release"), new Gen().ReadFirefoxProfile());
+            File.WriteAllText(ini, "[Profile0]\nIsRelative=0\nPath=/p/a\n[Profile1]\nPath=/p/b\nIsRelative=0\n");
+            Assert.Equal("/p/a", new Gen().ReadFirefoxProfile());
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", xdg);
         }
     }
 

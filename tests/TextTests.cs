@@ -255,21 +255,45 @@ public class TextTests
         Assert.Contains("N'Ann'", m.Result);
     }
 
+    // An .xlsx with a sheet per name, each a "Name" column over the given values.
+    static string Xlsx(Dictionary<string, string[]> sheets)
+    {
+        var wb = new NPOI.XSSF.UserModel.XSSFWorkbook();
+        foreach (var s in sheets)
+        {
+            var sh = wb.CreateSheet(s.Key);
+            sh.CreateRow(0).CreateCell(0).SetCellValue("Name");
+            for (int i = 0; i < s.Value.Length; i++) sh.CreateRow(i + 1).CreateCell(0).SetCellValue(s.Value[i]);
+        }
+        var f = Path.Combine(TestSetup.Dir(), "e.xlsx");
+        using (var fs = File.Create(f)) wb.Write(fs);
+        return f;
+    }
+
     [Fact]
-    public void ExcelIntoSqlKeepsTheFirstDataRow()
+    public void ExcelIntoSqlKeepsTheFirstDataRowAndEscapesMySqlBackslashes()
     {
         m.Opzz["FirstRowIsHeader"] = true;
         m.Opzz["mysql"] = true;
-        var wb = new NPOI.XSSF.UserModel.XSSFWorkbook();
-        var sh = wb.CreateSheet("S");
-        sh.CreateRow(0).CreateCell(0).SetCellValue("Name");
-        sh.CreateRow(1).CreateCell(0).SetCellValue("Ann");
-        sh.CreateRow(2).CreateCell(0).SetCellValue("Bob");
-        var f = Path.Combine(TestSetup.Dir(), "e.xlsx");
-        using (var fs = File.Create(f)) wb.Write(fs);
+        var f = Xlsx(new Dictionary<string, string[]> { ["S"] = new[] { "Ann", "C:\\new" } });
         var sql = new ExcelIntoSql(new ObservableCollectionEx<string> { f }).ConvertFile(true, true);
         Assert.Contains("`eS`", sql);
         Assert.Contains("('Ann')", sql);
-        Assert.Contains("('Bob')", sql);
+        Assert.Contains("('C:\\\\new')", sql);
+    }
+
+    [Fact]
+    public void ExcelIntoSqlSheetsRunOneAfterAnother()
+    {
+        m.Opzz["FirstRowIsHeader"] = true;
+        m.Opzz["sqlite"] = true;
+        var f = Xlsx(new Dictionary<string, string[]> { ["S"] = new[] { "Ann", "Bob" }, ["T"] = new[] { "Cy" } });
+        var sql = new ExcelIntoSql(new ObservableCollectionEx<string> { f }).ConvertFile(true, true);
+        using (var c = new System.Data.SQLite.SQLiteConnection("Data Source=:memory:"))
+        {
+            c.Open();
+            new System.Data.SQLite.SQLiteCommand(sql, c).ExecuteNonQuery();
+            Assert.Equal(3L, new System.Data.SQLite.SQLiteCommand("SELECT (SELECT COUNT(*) FROM [eS]) + (SELECT COUNT(*) FROM [eT])", c).ExecuteScalar());
+        }
     }
 }

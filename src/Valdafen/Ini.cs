@@ -21,9 +21,11 @@ namespace Valdafen
             var d = new Dset(g.MakeValName(0, Path.GetFileNameWithoutExtension(f), "Ini"));
 
             var parser = new IniParser.FileIniDataParser();
-            // Lines starting with # are comments. Parse errors do not throw here, so the check
-            // below rejects files that yield no sections.
+            // Lines starting with # are comments, and lines that are not INI (such as ; comments)
+            // are skipped. Parse errors do not throw here, so the check below rejects files that
+            // yield no sections.
             parser.Parser.Configuration.CommentString = "#";
+            parser.Parser.Configuration.SkipInvalidLines = true;
             parser.Parser.Configuration.ThrowExceptionsOnError = false;
             var data = parser.ReadFile(f);
             Assertions.IsTrue(data.Sections.Count > 0, "Input file is not valid INI file");

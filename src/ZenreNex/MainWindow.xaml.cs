@@ -489,13 +489,13 @@ namespace ZenreNex
                 Boolean? result = dlg.ShowDialog();
                 if (result.HasValue && result.Value == true)
                 {
-                    XmlParser parser = new XmlParser(m);
+                    ParserFactory parser = new ParserFactory(m);
                     Dset dataset = new Dset();
                     // All chosen OPML files are parsed into one dataset first, then the xmlUrl of
                     // every outline row becomes an input item.
                     foreach (var item in dlg.FileNames)
                     {
-                        dataset.Add(parser.GetData(item));
+                        dataset.Add(parser.CreateParser(item).GetData(item));
                     }
                     foreach (var tbl in dataset.tables)
                     {
