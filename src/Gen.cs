@@ -150,8 +150,11 @@ public class Gen
         {
             if (line.StartsWith("["))
             {
-                if (path != null && (found == null || isDefault)) { found = path; foundRelative = relative; }
-                if (isDefault && path != null) break;
+                if (path != null && (found == null || isDefault))
+                {
+                    found = path; foundRelative = relative;
+                    if (isDefault) break;
+                }
                 path = null; relative = true; isDefault = false;
                 continue;
             }
