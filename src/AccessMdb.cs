@@ -45,7 +45,7 @@ public class AccessMdb : IParser,IWriter
 			{
 				sql = String.Format("SELECT TOP 25 PERCENT * FROM [{0}]", quotedTable);
 			}
-			var connection = new OleDbConnection(ConnectionString(filepath));
+			using var connection = new OleDbConnection(ConnectionString(filepath));
 			var adapter = new OleDbDataAdapter(sql, connection);
 			connection.Open();
 			var set = new DataSet();
@@ -106,7 +106,7 @@ public class AccessMdb : IParser,IWriter
 			// cannot create the database itself.
 			b.CopyFileFromAssets("EmptyMdb",wp.filename);
 		}
-		var connection = new OleDbConnection(ConnectionString(wp.filename));
+		using var connection = new OleDbConnection(ConnectionString(wp.filename));
 		connection.Open();
 		foreach (var t in ds.tables)
 		{

@@ -46,11 +46,11 @@ internal class CreateTable : ITextBuilder
         
         // Adds a leading key column named after the table, e.g. table Orders gets [OrdersId] of
         // the dialect's key type. Every data column uses the dialect's text type.
-        sb.AppendFormat("CREATE TABLE [{0}] (\r\n  [{0}Id] " + dia.primaryKeyType,tableName);
+        sb.AppendFormat("CREATE TABLE [{0}] (\r\n  [{0}Id] " + dia.primaryKeyType,tableName.Replace("]", "]]"));
 
         foreach (var c in cols)
         {
-            sb.AppendFormat("\r\n,[{0}] " + dia.fieldTextType, c);
+            sb.AppendFormat("\r\n,[{0}] " + dia.fieldTextType, c.Replace("]", "]]"));
         }
 
         // These flags also add the same columns in InsertInto, so both outputs list the same

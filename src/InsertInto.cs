@@ -40,18 +40,18 @@ internal class InsertInto : ITextBuilder
         var cols = gen.GetAllColumnsFromTable(lines);
         var sb = new StringBuilder();
     
-        sb.AppendFormat("\r\n INSERT INTO [{0}] ( ", tableName);
+        sb.AppendFormat("\r\n INSERT INTO [{0}] ( ", tableName.Replace("]", "]]"));
         bool fl = true;
         foreach (var c in cols)
         {
             if (fl)
             {
-                sb.AppendFormat("[{0}]",c);
+                sb.AppendFormat("[{0}]",c.Replace("]", "]]"));
                 fl = false;
             }
             else
             {
-                sb.AppendFormat(",[{0}]", c);
+                sb.AppendFormat(",[{0}]", c.Replace("]", "]]"));
             }
         }
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data.OleDb;
 using System.Data.SqlClient;
 using System.Text;
+using System.Text.RegularExpressions;
 using YamlDotNet.Serialization;
 
 /*
@@ -48,8 +49,9 @@ class Ps1Jalvoro : IDSetBuilder
             sb.AppendLine(tableName + "+=(@{");
             foreach (string column in row.Keys)
             {
-                // Inside a single-quoted PowerShell string, a quote is written by doubling it.
-                sb.AppendLine("'" + column.Replace("'", "''") + "' = '" + (row[column] ?? "").Replace("'", "''") + "'");
+                // Inside a single-quoted PowerShell string, a quote (' or a typographic single
+                // quote, which PowerShell also takes as one) is written by doubling it.
+                sb.AppendLine("'" + Regex.Replace(column, "['\u2018\u2019\u201a\u201b]", "$0$0") + "' = '" + Regex.Replace(row[column] ?? "", "['\u2018\u2019\u201a\u201b]", "$0$0") + "'");
             }
             sb.AppendLine("})");
         }

@@ -665,7 +665,7 @@ public class Paradox : IParser, IWriter
         // The Jet 4.0 provider treats the folder as the database and each table as a file within
         // it.
         var conStr = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + wp.foldername + ";Extended Properties=Paradox 4.x;";
-        OleDbConnection command = new OleDbConnection(conStr);
+        using OleDbConnection command = new OleDbConnection(conStr);
         command.Open();
 
         // prepare data

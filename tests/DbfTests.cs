@@ -79,6 +79,16 @@ public class DbfTests
         Assert.Equal(typeof(decimal), got.Schema["Amount"].DataType);
         Assert.Equal(typeof(DateTime), got.Schema["Day"].DataType);
         Assert.Equal(typeof(bool), got.Schema["Ok"].DataType);
+
+        // A row that lacks a key of the first row, or has one more, gets every column.
+        var u = new Tbl("uneven");
+        u.data.Add(Row("A", "1", "B", "2"));
+        u.data.Add(Row("B", "3"));
+        u.data.Add(Row("A", "4", "B", "5", "C", "6"));
+        f = Path.Combine(TestSetup.Dir(), "uneven.dbf");
+        new DbfNet(m).Save(new Dset(u), new WriterOptions { filename = f });
+        got = Read(m, f);
+        Assert.Equal(new[] { "1,2,", ",3,", "4,5,6" }, got.data.Select(r => r["A"] + "," + r["B"] + "," + r["C"]));
     }
 
     // B23 on a dBase III file made by another writer: the deleted record is skipped, numbers lose

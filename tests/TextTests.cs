@@ -123,6 +123,7 @@ public class TextTests
         var ds = new Dset(Table("t", "First Name", "O'Neil"));
         var ps = new Ps1Jalvoro(m).Transform(ds, false);
         Assert.Contains("'First Name' = 'O''Neil'", ps);
+        Assert.Contains("= 'O\u2019\u2019Neil'", new Ps1Jalvoro(m).Transform(new Dset(Table("t", "a", "O\u2019Neil")), false));
     }
 
     [Fact]
@@ -201,6 +202,10 @@ public class TextTests
             new Sqlite(m).Exec(sql, c);
         }
         Assert.Equal("42", Read(db).GetTable("P").data[1]["Age"]);
+        // A ] in a name is doubled, so the name stays inside its brackets.
+        var odd = Table("x", "a]b,c", "1,2").data;
+        Assert.Contains("CREATE TABLE [Q]]] (\r\n  [Q]]Id] INT IDENTITY(1,1) PRIMARY KEY\r\n,[a]]b] ", new CreateTable("tsql", "Q]", m).Transform(odd));
+        Assert.Contains("INSERT INTO [Q]]] ( [a]]b],[c]) VALUES", new InsertInto("tsql", "Q]", m).Transform(odd));
     }
 
     [Fact]

@@ -69,18 +69,15 @@ namespace dBASE.NET
                     n++;
                 }
             }
-            // Each output row holds only the keys its input row had, renamed. Keys the row lacks
-            // are left out, not filled with blanks.
+            // Each output row holds every key of the table, renamed and in the same order. Keys
+            // the row lacks are filled with blanks.
             foreach (Dictionary<string, string> row in table)
             {
                 Dictionary<string, string> row2 = new Dictionary<string, string>();
                 foreach (string k in mapHeaders.Keys)
                 {
                     string s = mapHeaders[k];
-                    if (row.ContainsKey(k))
-                    {
-                        row2[s] = row[k];
-                    }
+                    row2[s] = row.ContainsKey(k) ? row[k] : "";
                 }
                 data.Add(row2);
             }
@@ -113,7 +110,7 @@ namespace dBASE.NET
                     {
                         string v = row[cols[i]];
                         v = g.StripUnicode(v);
-                        if (v.Length > max) { v.Substring(0, max - 1); }
+                        if (v.Length > max) { v = v.Substring(0, max); }
                         AddValue(orec, dbf, i, v);
                     }
                 }
