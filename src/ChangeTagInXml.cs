@@ -114,6 +114,8 @@ using Telvaza;
         {
             m.RunSafe(() =>
             {
+                // Each file starts from no date, so the box and firstDate follow this file.
+                firstValue = null;
                 nodes = CountNodes(f);
                 m.Opzz["SingleTextBoxOptionValue"] = firstValue;
                 m.OnPropertyChanged("Opzz");

@@ -48,8 +48,9 @@ public class MmToJson : ITextConvert
         {
             ext = ".js";
             // The file name without extension becomes the variable name, so a map saved as
-            // "plan.mm" gives "var  plan = {...}".
-            sb.AppendFormat("var  {0} = ", name);
+            // "plan.mm" gives "var  plan = {...}"; a character a name cannot hold becomes "_", and
+            // a leading digit gets "_" in front ("my map-2.mm" gives "my_map_2").
+            sb.AppendFormat("var  {0} = ", System.Text.RegularExpressions.Regex.Replace(name, @"^(?=\d)|\W", "_"));
         }
         sb.Append("{\"Node\":");
         // Output starts at the first "node" element directly under the root; a file without one
@@ -69,7 +70,8 @@ public class MmToJson : ITextConvert
 
     private string FormatJson(string json)
     {
-        dynamic parsedJson = JsonConvert.DeserializeObject(json);
+        // Date-like node text stays a string.
+        dynamic parsedJson = JsonConvert.DeserializeObject(json, new JsonSerializerSettings { DateParseHandling = DateParseHandling.None });
         return JsonConvert.SerializeObject(parsedJson, Newtonsoft.Json.Formatting.Indented);
     }
     int resCount;

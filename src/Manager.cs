@@ -273,6 +273,7 @@ public class Manager : INotifyPropertyChanged
 	}
 	public void Construct(IAp Ap)
 	{
+		this.Ap = Ap;
 		this.InputItems = new ObservableCollectionEx<string>()
 		;
 		this.Opzz = Ap.GetOps();

@@ -60,8 +60,8 @@ class MergeXls : IStrimer
         }
 
         string destFile = ap.OutFile(man);
-        // FileMode.Append writes the workbook after any bytes already in the file.
-        using (FileStream writer = new FileStream(destFile, FileMode.Append, FileAccess.Write))
+        // FileMode.Create replaces any file already there.
+        using (FileStream writer = new FileStream(destFile, FileMode.Create, FileAccess.Write))
         {
             destWorkbook.Write(writer);
         }

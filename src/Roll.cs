@@ -37,7 +37,7 @@ public static class Roll
         int AggregatedRollResult = 0;
         for (int i = 0; i < RollTimes; i++)
         {
-            AggregatedRollResult += roll(1, RollNumbers);
+            AggregatedRollResult += roll(1, RollNumbers + 1);
         }
         return AggregatedRollResult;
     }

@@ -154,11 +154,12 @@ public class X12ToXml : BaseFileOps, ITextConvert
     }
 
     /// <summary>
-    /// Only the text of each temp file is kept in the result.
+    /// Only the text of each temp file is kept in the result; the temp file is deleted.
     /// </summary>
     private void AddFileToDs(FileSet retf, String outputFilename, String name)
     {
         retf.files.Add(new Filez() { body = bp.readFileBody(outputFilename), name = name});
+        File.Delete(outputFilename);
     }
 
 }

@@ -30,9 +30,9 @@
 
 			// Read given xml file as doc
 			XDocument mainDoc = new XDocument();
-			// On a parse failure the empty document has a null Root, so the loop below fails.
+			// On a parse failure the error is reported and nothing is split.
 			try { mainDoc = XDocument.Load(this.ReadStream(sourceFile)); }
-			catch (Exception ex) { wrongFormat(sourceFile, ex, "XML"); }
+			catch (Exception ex) { wrongFormat(sourceFile, ex, "XML"); return; }
 
 			// Get file size	
 			int size = 10;

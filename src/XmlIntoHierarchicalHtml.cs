@@ -151,16 +151,16 @@
 						s.Append("</tr>");
 					}
 				} // For
-				// On a parse error this closing tag is skipped and the partial HTML is returned
-				// after the message.
+				// On a parse error this closing tag is skipped; the message is shown and the error
+				// passed on, so no partial HTML is returned.
 				s.Append("</table></p>");
 
 			} // Try
 
 			catch (Exception ex)
-			{ m.PlayEffect("msg", ex.Message); }
+			{ m.PlayEffect("msg", ex.Message); throw; }
 
-			// Returns the partial output rather than throwing.
+			// Returns the whole output; an error is passed on rather than returning a part.
 			return s.ToString();
 
 		} // Method

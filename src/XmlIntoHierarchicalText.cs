@@ -61,7 +61,7 @@
 
 			try
 			{
-				// On a parse error this level returns what it has built so far.
+				// On a parse error the message is shown and the error passed on, so nothing is saved.
 				XElement node = XDocument.Parse(xml).Root;
 				IEnumerable<XAttribute> atts = node.Elements().Attributes();
 
@@ -107,7 +107,7 @@
 			} // Try
 
 			catch (Exception ex)
-			{ m.PlayEffect("msg", ex.Message); }
+			{ m.PlayEffect("msg", ex.Message); throw; }
 
 			// The tabs between the levels are added by the caller, so nesting depth is shown only
 			// by the tabs in front.

@@ -15,7 +15,7 @@ public class XsdFromXml : BaseFileOps, ITextConvert
     {
         string shortname = System.IO.Path.GetFileNameWithoutExtension(file);
         FileSet result = new FileSet();
-        XmlReader reader = XmlReader.Create(file);
+        using XmlReader reader = XmlReader.Create(file);
         XmlSchemaSet schemaSet = new XmlSchemaSet();
         XmlSchemaInference schemaInference = new XmlSchemaInference();
 

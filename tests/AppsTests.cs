@@ -63,6 +63,10 @@ public class AppsTests
         // 4 elements: the trial changes counts 0 and 1 (count <= 4 * 0.25), the rest stay.
         Assert.Equal(new[] { "2021-03-01T00:00:00.0000000", "2021-03-01T01:30:00.0000000", times[2], times[3] },
             XElement.Load(saved).Descendants("time").Select(e => e.Value));
+
+        // A second file brings its own first date.
+        c.SelectedFile(TestSetup.File("next.gpx", "<gpx><trkpt><time>2022-05-05T10:00:00</time></trkpt></gpx>"));
+        Assert.Equal("2022-05-05T10:00:00", m.O<string>("SingleTextBoxOptionValue"));
     }
 
     [Fact]

@@ -57,6 +57,13 @@ public class BuildTests
     }
 
     [Fact]
+    public void RollFunctionReachesEveryFace()
+    {
+        var rolls = Enumerable.Range(0, 200).Select(_ => Roll.RollFunction(1, 2)).Distinct().OrderBy(n => n);
+        Assert.Equal(new[] { 1, 2 }, rolls);
+    }
+
+    [Fact]
     public void GenNormalizesColumnsPerTableOrAcrossTables()
     {
         var a = new Tbl("a", new List<Dictionary<string, string>> {

@@ -121,6 +121,11 @@ public class ConvertTests
         var js = Body(new MmToJson(TestSetup.Init()).Convert(f));
         Assert.StartsWith("var  plan = ", js);
         Assert.Equal("n3", (string)JObject.Parse(js.Substring(12))["Node"]["ChildNodes"][1]["id"]);
+
+        // A name with a space, a hyphen or a leading digit still gives a JavaScript name; date text stays as written.
+        var d = TestSetup.File("2 my map-1.mm", "<map><node ID=\"n1\" TEXT=\"2020-01-01T10:00:00.000Z\"/></map>");
+        Assert.StartsWith("var  _2_my_map_1 = ", Body(new MmToJson(TestSetup.Init()).Convert(d)));
+        Assert.Contains("\"text\": \"2020-01-01T10:00:00.000Z\"", Body(new MmToJson(TestSetup.Init(), false).Convert(d)));
     }
 
     const string Shop = "<xs:schema xmlns:xs='http://www.w3.org/2001/XMLSchema'>" +
