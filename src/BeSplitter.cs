@@ -20,7 +20,7 @@ public class BeSplitter
 		string result = "";
 
 		var next = body.IndexOf(f.beg, 0);
-		if (next > 0)
+		if (next >= 0)
 		{
 			var end = body.IndexOf(f.end, next);
 			if (end > 0)
@@ -125,7 +125,7 @@ public class BeSplitter
 	public int FindNext(string body, Fld f, int position = 0)
 	{
 		// The returned position is the end marker's index, not past it; the next search starts
-		// there. If beg is not found the position stays unchanged and val keeps its old value.
+		// there. If beg or end is not found the position stays unchanged and val keeps its old value.
 		int result = position;
 		var next = body.IndexOf(f.beg, position);
 		if (next >= 0)
@@ -148,6 +148,7 @@ public class BeSplitter
 					f.val = body.Substring(next + f.beg.Length, len);
 				}
 			}
+			if (result < 0) result = position;
 		}
 		return result;
 	}
@@ -161,10 +162,11 @@ public class BeSplitter
 
 		int start = body.IndexOf(f.beg, 0);
 
-		// Each next search starts at the previous end marker, so records cannot overlap.
+		// Each next search starts at the previous end marker, so records cannot overlap; the end
+		// marker is looked for after the begin marker.
 		while (start >= 0)
 		{
-			int end = body.IndexOf(f.end, start);
+			int end = body.IndexOf(f.end, start + f.beg.Length);
 			if (end <= 0)
 			{
 				break;

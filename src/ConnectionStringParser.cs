@@ -20,9 +20,10 @@ class ConnectionStringParser : IParser
         OleDbConnection OleDbConn = new OleDbConnection(filepath);
 
         OleDbConn.Open();
-        // The schema result is discarded. This connection is never closed, and GetDset opens its
+        // The schema result is discarded. This connection is closed here, and GetDset opens its
         // own.
         OleDbConn.GetSchema("Tables", new string[4] { null, null, null, "Table" });
+        OleDbConn.Close();
        
         return db.GetDset(f, false,filepath);
 

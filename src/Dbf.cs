@@ -162,7 +162,7 @@ public class Dbf : IWriter
 						ret = new DbfColumn(name, DbfColumn.DbfColumnType.Integer, 1, 0);
 						break;
 					case TypeCode.Single:
-						ret = new DbfColumn(name, DbfColumn.DbfColumnType.Integer, 1, 0);
+						ret = new DbfColumn(name, DbfColumn.DbfColumnType.Float, 1, 0);
 						break;
 					case TypeCode.Double:
 						ret = new DbfColumn(name, DbfColumn.DbfColumnType.Float, 1, 0);
@@ -276,7 +276,7 @@ public class Dbf : IWriter
 	public static string FormatNumber(string sNumber)
 	{
 		//needed for jsonpath to work.
-		if (sNumber == null || sNumber == "") { return ""; }
+		if (sNumber == null || sNumber.Trim() == "") { return ""; }
 		if (sNumber.IndexOf('.') == -1)
 		{
 			// Without a decimal point only leading zeros go, because trailing ones are

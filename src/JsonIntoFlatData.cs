@@ -111,6 +111,9 @@ public class JsonIntoFlatData : BaseFileOps, IParser
 
 	void ReadAndTransform(string file)
 	{
+		// Each file starts with no rows.
+		data = new List<Dictionary<string, string>>();
+		row = new Dictionary<string, string>();
 		var l = readFileBody(file);
 		JToken token = null;
 		// Parse errors are turned into an assertion failure with the parser message attached.

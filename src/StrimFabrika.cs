@@ -186,8 +186,8 @@ class WholeFileReader : IStrimReader
 }
 
 /// <summary>
-/// A table that is its own enumerator, so only one enumeration can run at a time. Records come from
-/// the shared reader.
+/// A table that is its own enumerator, so only one enumeration can run at a time; each one starts
+/// from the first record. Records come from the shared reader.
 /// </summary>
 public class TblStrim : System.Collections.IEnumerable,  System.Collections.IEnumerator
 {
@@ -211,6 +211,7 @@ public class TblStrim : System.Collections.IEnumerable,  System.Collections.IEnu
 
     public  System.Collections.IEnumerator GetEnumerator()
     {
+        reader.Reset();
         return this;
     }
 

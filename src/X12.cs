@@ -23,6 +23,7 @@ public class X12 : IParser
 			x = new XmlIntoFlatData(m); // its rows pile up across calls: one instance a part
 			d.Add(new Tbl(name, x.GetXmlData(path)));
 		});
+		File.Delete(path); // the part's temporary file
 	}
 
 	public Dset GetData(string f)

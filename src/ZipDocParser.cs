@@ -56,9 +56,9 @@
 		public XDocument ParseDoc(string sfi, string EntryPath)
 		{
 			// Zip into Document
-			ZipArchive zip = new ZipArchive(ReadStream(sfi));
-			// The archive is never disposed here, so the stream stays open; a missing entry gives
-			// a null that ZipIntoXML then dereferences.
+			using ZipArchive zip = new ZipArchive(ReadStream(sfi));
+			// Disposing the archive on return closes the stream; a missing entry gives a null that
+			// ZipIntoXML then dereferences.
 			return ZipIntoXML(zip.GetEntry(EntryPath));
 		}
 

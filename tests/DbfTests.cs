@@ -96,6 +96,7 @@ public class DbfTests
         Assert.Equal("", t.data[1]["BORN"]);
         Assert.Equal("T", t.data[0]["ACTIVE"]);
         Assert.Equal(typeof(decimal), t.Schema["QTY"].DataType);
+        Assert.Equal("", Dbf.FormatNumber("     "));
     }
 
     // Extra decimals throw DbfDataTruncateException unless AllowDecimalTruncate is set, which

@@ -136,6 +136,8 @@ public class ReadTests
                 "</w:tbl></w:body></w:document>");
         }
         Assert.Equal("Name=Ann;Age=31", Row(Read(f).tables.Single().data.Single()));
+        new ZipDocParser(m).ParseDoc(f, "word/document.xml");
+        using (File.Open(f, FileMode.Open, FileAccess.ReadWrite, FileShare.None)) { }
     }
 
     [Fact]
@@ -147,6 +149,10 @@ public class ReadTests
         Assert.Equal("y", rows[1]["b"]);
         var one = Read(TestSetup.File("o.json", "{\"a\":1,\"b\":0.1234567891}")).tables.Single().data;
         Assert.Equal("a=1;b=0.1234567891", Row(one.Single()));
+        var p = new JsonIntoFlatData(m);
+        p.GetData(TestSetup.File("j.json", "[{\"a\":1,\"b\":\"x\"},{\"a\":2,\"b\":\"y\"}]"));
+        var again = p.GetData(TestSetup.File("k.json", "{\"a\":3,\"b\":\"z\"}")).tables.Single();
+        Assert.Equal("a=3;b=z", Row(again.data.Single()));
     }
 
     [Fact]
@@ -154,6 +160,19 @@ public class ReadTests
     {
         var f = TestSetup.File("h.html", "<html><body><table><tr><th>Name</th><th>Age</th></tr><tr><td>Ann</td><td>31</td></tr></table></body></html>");
         Assert.Equal("Name=Ann;Age=31", Row(Read(f).tables.Single().data.Single()));
+        f = TestSetup.File("t.html", "<table><thead><tr><td>Name</td></tr></thead><tr><td>Ann</td></tr></table>");
+        Assert.Equal("Column0=Name|Column0=Ann", string.Join("|", Read(f).tables.Single().data.Select(Row)));
+    }
+
+    [Fact]
+    public void BeSplitterFindsValuesAtTheStartAndBetweenLikeMarkers()
+    {
+        var s = new BeSplitter();
+        Assert.Equal("x", s.FindFirst("<b>x</b>", new Fld("b", "<b>", "</b>")));
+        Assert.Equal(new[] { "a", "b" }, s.Split("|a|b|", new Fld("p", "|", "|")));
+        var f = new Fld("b", "<b>", "</b>");
+        Assert.Equal(0, s.FindNext("x<b>y", f));
+        Assert.Equal(0, s.FindNext("x<b>y", f, s.FindNext("x<b>y", f)));
     }
 
     [Fact]

@@ -53,7 +53,7 @@ namespace Valdafen
             Dictionary<string, string> datarow = null;
 
             string table_pattern = @"<table[^>]*>(.*?)</table>";
-            string th_pattern = @"<th[^>]*>(.*?)</th>";
+            string th_pattern = @"<th\b[^>]*>(.*?)</th>";
             string tr_pattern = @"<tr[^>]*>(.*?)</tr>";
             string td_pattern = @"<td[^>]*>(.*?)</td>";
 
@@ -73,8 +73,8 @@ namespace Valdafen
 
                 #region Resolve Header    
                 // Any <th> in a table makes all its th cells the header list, and the first tr is
-                // then skipped as the header row.
-                if (tablematch.Value.ToLower().Contains("<th"))
+                // then skipped as the header row. A <thead> is not a th cell.
+                if (Regex.IsMatch(tablematch.Value, @"<th\b", RegexOptions.IgnoreCase))
                 {
                     is_th = true;
                     foreach (Match headerrow in Regex.Matches(tablematch.Value, th_pattern, RegexOptions.IgnoreCase | RegexOptions.Multiline | RegexOptions.Singleline))

@@ -40,10 +40,10 @@ namespace Valdafen
                 {
                     if (key != null)
                     {
-                        if(!string.IsNullOrWhiteSpace(key.KeyName) || ! string.IsNullOrWhiteSpace(key.KeyName))
+                        if(!string.IsNullOrWhiteSpace(key.KeyName) || ! string.IsNullOrWhiteSpace(key.Value))
                         {
                             var kn = key.KeyName;
-                            if(kn == null)
+                            if(string.IsNullOrWhiteSpace(kn))
                             {
                                 kn = "Key" + i;
                                 i++;
