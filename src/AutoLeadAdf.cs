@@ -13,6 +13,7 @@ using System.Windows.Media.Effects;
     public class AutoLeadAdf : BasePropBuilder, IWriter
     {
         Gen g;
+        int same;
 
         public bool SupportManyTablesInOneFile
         {
@@ -61,8 +62,8 @@ using System.Windows.Media.Effects;
                 // The file name is built from the first and last name, cleaned for use as a file
                 // name; rows with the same names collide.
                 var fn = wp.foldername + "\\" + g.CleanFileName(s1 + "_" + s2);
-                // On a collision, g.tag is appended, and the suffixed name is not checked again.
-                if (File.Exists(fn + ".xml")) { fn = fn + g.tag + ".xml"; }
+                // On a collision, g.tag is appended, and a running number when that name is taken too.
+                if (File.Exists(fn + ".xml")) { fn = fn + g.tag + (File.Exists(fn + g.tag + ".xml") ? "_" + ++same : "") + ".xml"; }
                 else
                 {
                     fn += ".xml";

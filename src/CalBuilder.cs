@@ -66,7 +66,7 @@ public class CalBuilder : CalParent, ITextBuilder, IWriter
         StringBuilder icalsb = new StringBuilder();
         icalsb.AppendLine("BEGIN:VCALENDAR");
         icalsb.AppendLine("PRODID:-//Cylafen.example//EN");
-        icalsb.AppendLine("VERSION:3.0");
+        icalsb.AppendLine("VERSION:2.0");
 
         foreach (var row in lines)
         {
@@ -75,7 +75,7 @@ public class CalBuilder : CalParent, ITextBuilder, IWriter
             m.RunSafe(() =>
             {
                 icalsb.AppendLine("BEGIN:VEVENT");
-                icalsb.AppendLine("SUMMARY:" + EventName(row));
+                icalsb.AppendLine("SUMMARY:" + Text(EventName(row)));
                 icalsb.AppendLine("CLASS:PUBLIC");
             // The "Z" in the format is a literal suffix, so these values must be converted to UTC
             // before formatting.
@@ -84,7 +84,7 @@ public class CalBuilder : CalParent, ITextBuilder, IWriter
                 // A blank description is replaced by the event name, which the alarm text also
                 // uses.
                 dscr = string.IsNullOrWhiteSpace(dscr) ? EventName(row) : dscr;
-                icalsb.AppendLine("Description:" + dscr);
+                icalsb.AppendLine("Description:" + Text(dscr));
 
             icalsb.AppendLine(string.Format("DTSTART:{0:yyyyMMddTHHmmssZ}", EventStartDateTime(row).ToUniversalTime()));
             icalsb.AppendLine(string.Format("DTEND:{0:yyyyMMddTHHmmssZ}", EventEndDatetime(row).ToUniversalTime()));
@@ -93,13 +93,13 @@ public class CalBuilder : CalParent, ITextBuilder, IWriter
                 // events instead of updating them.
                 icalsb.AppendLine("UID:" + Guid.NewGuid());
 
-                icalsb.AppendLine(string.Format("LOCATION:{0}", EventLocationName(row)));
+                icalsb.AppendLine(string.Format("LOCATION:{0}", Text(EventLocationName(row))));
                 icalsb.AppendLine("TRANSP:TRANSPARENT");
                 icalsb.AppendLine("X-MICROSOFT-CDO-BUSYSTATUS:BUSY");
 
                 icalsb.AppendLine("BEGIN:VALARM");
                 icalsb.AppendLine("ACTION:DISPLAY");
-                icalsb.AppendLine("DESCRIPTION:" + dscr);
+                icalsb.AppendLine("DESCRIPTION:" + Text(dscr));
                 // The alarm fires 15 minutes before the start.
                 icalsb.AppendLine("TRIGGER:-PT15M");
 
@@ -110,5 +110,13 @@ public class CalBuilder : CalParent, ITextBuilder, IWriter
         }
         icalsb.AppendLine("END:VCALENDAR");
         return icalsb.ToString();
+    }
+
+    /// <summary>
+    /// Escapes a text value as iCalendar asks: backslash, semicolon, comma and line breaks.
+    /// </summary>
+    string Text(string s)
+    {
+        return string.Format("{0}", s).Replace("\\", "\\\\").Replace(";", "\\;").Replace(",", "\\,").Replace("\r\n", "\\n").Replace("\n", "\\n").Replace("\r", "\\n");
     }
 }

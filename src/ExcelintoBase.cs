@@ -11,6 +11,7 @@ using System.Collections.Generic;
         public ExcelintoBase(ObservableCollectionEx<string> files, string topStyle = "")
         {
             this.files = files;
+            style = topStyle;
             m = Manager.getInstance();
             this.op = new ExcelOps();
         }

@@ -73,6 +73,7 @@ public class LatexJalvoro : IWriter
         {
             ret = ret.Replace(item, "");
         }
+        ret = ret.Replace(@"\", @"\textbackslash ");
         foreach (var c in new[] { "&", "%", "_", "#", "$", "{", "}" })
         {
             ret = ret.Replace(c, @"\" + c);

@@ -122,14 +122,16 @@ public class CardsTests
         var m = Select("EventName", "N", "StartDateTime", "S", "EndDateTime", "E", "LocationName", "L", "Description", "D");
         var f = Out("c.ics");
         new CalBuilder(m).Save(Ds(Row("N", "Meet", "S", "2024-05-01 10:00", "E", "2024-05-01 11:30", "L", "Room 1", "D", ""),
-            Row("N", "Lunch", "S", "2024-05-02 12:00", "E", "2024-05-02 13:00", "L", "", "D", "Pasta")),
+            Row("N", "Lunch", "S", "2024-05-02 12:00", "E", "2024-05-02 13:00", "L", "", "D", "Pasta"), Row("N", "Tea", "D", "Milk,\nsugar; lemon")),
             new WriterOptions { filename = f, AllAsOneFile = true });
+        Assert.Contains("VERSION:2.0", File.ReadAllText(f));
 
         var rows = Read(m, f);
         Assert.Equal(C.calFields, rows[0].Keys);
         Assert.Equal(new[] { "Meet", new DateTime(2024, 5, 1, 10, 0, 0).ToString(), new DateTime(2024, 5, 1, 11, 30, 0).ToString(), "Room 1", "Meet" },
             rows[0].Values);
         Assert.Equal(new[] { "Lunch", "", "Pasta" }, new[] { rows[1]["Summary"], rows[1]["Location"], rows[1]["Description"] });
+        Assert.Equal("Milk,\nsugar; lemon", rows[2]["Description"]);
     }
 
     [Fact]

@@ -186,6 +186,9 @@ public class OfficeTests
         Assert.Contains(@"Ann & 31 & 50\% \#1\\", tex);
         Assert.Contains(@"Bob \& Co & 42 & \\", tex);
         Assert.Equal(1, Regex(tex, @"\\begin\{tabular\}"));
+        ds.tables[0].data[0]["Name"] = @"C:\temp";
+        new LatexJalvoro(m).Save(ds, OneFile(f));
+        Assert.Contains(@"C:\textbackslash temp & 31", File.ReadAllText(f));
     }
 
     static int Regex(string s, string p)

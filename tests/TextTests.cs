@@ -224,6 +224,11 @@ public class TextTests
         Assert.Equal("O'Neil", list.Root.Elements().First().Elements().First().Value);
         var d = XDocument.Parse(new Valdafen.XmlBuilder(m).Transform(new Dset(new Tbl("9", rows, true)), false));
         Assert.Single(d.Root.Descendants().Where(e => !e.HasElements).Select(e => e.Name).Distinct());
+        var named = Two();
+        named.sourceName = "Tom & \"Jerry\"";
+        named.tables[0].name = "A<B>";
+        var n = XDocument.Parse(new Valdafen.XmlBuilder(m).Transform(named, false)).Root;
+        Assert.Equal(new[] { "Tom & \"Jerry\"", "A<B>" }, new[] { (string)n.Attribute("name"), (string)n.Element("Data").Attribute("name") });
     }
 
     [Fact]

@@ -113,7 +113,7 @@ namespace Valdafen
             if (string.IsNullOrWhiteSpace(name))
                 res.AppendFormat("\r\n<{0}>", pp == fileTag ? pp + "Sheet" : pp);
             else
-                res.AppendFormat("\r\n<{0} name=\"{1}\">", pp == fileTag ? pp + "Sheet" : pp, name);
+                res.AppendFormat("\r\n<{0} name=\"{1}\">", pp == fileTag ? pp + "Sheet" : pp, System.Security.SecurityElement.Escape(name));
             sheetsCount++;
         }
 
@@ -126,7 +126,7 @@ namespace Valdafen
         internal void FileStart(string p, string filename)
         {
             fileTag = MakeValName(filesCount, p, "File");
-            res.AppendFormat("<{0} name=\"{1}\">", fileTag, filename);
+            res.AppendFormat("<{0} name=\"{1}\">", fileTag, System.Security.SecurityElement.Escape(filename));
             filesCount++;
         }
 

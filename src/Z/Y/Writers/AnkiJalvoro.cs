@@ -103,7 +103,7 @@ namespace Z.Y.Writers
                 // The fields in flds are separated by 0x1F. When the first field equals the
                 // question, it is stripped so the answer holds only the remaining fields.
                 var str = r["Question"] + (char)(0x1F);
-                if (r["Answer"].StartsWith(str))
+                if (r["Answer"].StartsWith(str, StringComparison.Ordinal))
                 {
                     r["Answer"] = r["Answer"].Remove(0, str.Length);
                 }

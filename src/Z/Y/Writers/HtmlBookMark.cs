@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Net;
 using System.Text;
 
 namespace Z.Y.Writers
@@ -81,11 +82,11 @@ namespace Z.Y.Writers
                 if (String.IsNullOrWhiteSpace(title) == true)
                 {
                     if( skipDescription ) text = g.Host(htmlUrl);
-                    sb.AppendFormat(row, htmlUrl, text);
+                    sb.AppendFormat(row, WebUtility.HtmlEncode(htmlUrl), WebUtility.HtmlEncode(text));
                 }
                 else
                 {
-                    sb.AppendFormat(row, htmlUrl, text + " | " + title);
+                    sb.AppendFormat(row, WebUtility.HtmlEncode(htmlUrl), WebUtility.HtmlEncode(text + " | " + title));
                 }
 
             });
