@@ -189,7 +189,7 @@ public class FiltersTests
         Assert.Equal("list", table.name);
         var elements = table.Cast<StrimRecord>().Where(r => r.xelem != null).Select(r => r.xelem.Name + (string)r.xelem.Attribute("n"));
         Assert.Equal("i1,i2,i3", string.Join(",", elements));
-        Assert.Equal("i1,i2,i3", string.Join(",", elements));
+        Assert.Equal("i1,i2,i3", string.Join(",", elements)); // a second pass reads them again
 
         table.Reset();
         var report = new DelimitedBuilder().Save(data, new List<IStrimFilter> { new TablesFilter(m, "list") },
