@@ -11,7 +11,8 @@ class ExcelIntoHtml : ExcelintoBase
         op = new ExcelOps();
         // Must be set before Tags is built from it below.
         this.wikitype = Tags.html;
-        // Prepended once per ConvertFile, ahead of all sheets.
+        // Prepended once per ConvertFile, ahead of all sheets. The caller's top style follows
+        // this block, so its rules win.
         style = @"
 <style>
 body {background-color: powderblue;}
@@ -53,7 +54,7 @@ th {
 </style>
 
 
-";
+" + topStyle;
 
         tags = new Tags(wikitype);
         builder = new HtmlBuilder(tags, man, true, ConvTypes.FlatTable);

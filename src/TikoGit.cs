@@ -859,7 +859,7 @@ internal class RssWriter : BasePropBuilder, IWriter, IStrimWriter
                         if (!string.IsNullOrWhiteSpace(title) || !string.IsNullOrWhiteSpace(description))
                         {
                             // The item link is the channel link plus "#" and the file name.
-                            items.AppendFormat(@record, Escape(title), Escape(description), p["link"] + "#" + Escape(title), g.SafeVal(row.body, "created", DateTime.Now.ToString(RssWriter.rsdf)), "");
+                            items.AppendFormat(@record, Escape(title), Escape(description), p["link"] + "#" + Escape(title), Escape(g.SafeVal(row.body, "created", DateTime.Now.ToString(RssWriter.rsdf))), "");
                         }
                     }
                 }

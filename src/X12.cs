@@ -72,6 +72,7 @@ public class X12 : IParser
 					// name2 and so on.
 					AddFileToDs(ret, tempfilepath, name);
 				}
+				else File.Delete(tempfilepath); // no interchange: the temp file is unused
 				if (interchanges.Count > 1)
 				{
 					for (int i = 1; i < interchanges.Count; i++)
@@ -108,6 +109,7 @@ public class X12 : IParser
 					}
 					else
 					{
+						File.Delete(tempfilepath); // the start's unused temp file; a later one is already deleted
 						tempfilepath = System.IO.Path.GetTempFileName();
 						using (FileStream temp = new FileStream(tempfilepath, FileMode.Create))
 						{

@@ -78,6 +78,7 @@ public class X12ToXml : BaseFileOps, ITextConvert
                             }
                             AddFileToDs(retval, outputFilename, shortf);
                         }
+                        else File.Delete(outputFilename); // no interchange: the temp file is unused
 
                         if (interchanges.Count > 1)
                         {
@@ -121,6 +122,7 @@ public class X12ToXml : BaseFileOps, ITextConvert
                             else
                             {
                                 // write the result
+                                File.Delete(outputFilename); // the start's unused temp file; a later one is already deleted
                                 outputFilename = Path.GetTempFileName();
                                 using (Stream outStream = new FileStream(outputFilename, FileMode.Create))
                                 {

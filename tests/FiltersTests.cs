@@ -220,6 +220,14 @@ public class FiltersTests
         Assert.Equal(3, items.Count); // and the trial notice
         new RssWriter(m).Save(Read(Sqlite()), new List<IStrimFilter> { new TablesFilter(m, "a") }, new WriterOptions { filename = rss + "3.rss" });
         Assert.Single(XDocument.Load(rss + "3.rss").Descendants("item")); // a has no y: the notice alone
+        var dated = Path.Combine(TestSetup.Dir(), "e.sqlite");
+        using (var c = new System.Data.SQLite.SQLiteConnection("Data Source=" + dated))
+        {
+            c.Open();
+            new System.Data.SQLite.SQLiteCommand("CREATE TABLE t (y TEXT, created TEXT); INSERT INTO t VALUES ('v', '1 < 2 & 3');", c).ExecuteNonQuery();
+        }
+        new RssWriter(m).Save(Read(dated), new List<IStrimFilter>(), new WriterOptions { filename = rss + "4.rss" });
+        Assert.Equal("1 < 2 & 3", XDocument.Load(rss + "4.rss").Descendants("pubDate").First().Value);
     }
 
     // MergeXls runs until the output dialog (WPF), which cannot load here.

@@ -20,7 +20,7 @@ namespace Valdafen
         {
             var d = new Dset(g.MakeValName(0, Path.GetFileNameWithoutExtension(f), "Ini"));
 
-            var parser = new IniParser.FileIniDataParser();
+            var parser = new IniParser.FileIniDataParser(new BlankKeyParser());
             // Lines starting with # are comments, and lines that are not INI (such as ; comments)
             // are skipped. Parse errors do not throw here, so the check below rejects files that
             // yield no sections.
@@ -61,6 +61,18 @@ namespace Valdafen
             }
 
             return d;
+        }
+
+        // The INI library refuses a key with no name (a line such as "=value"). Here a run of
+        // spaces, one longer for each such key, stands for the name, so GetData names it Key0, Key1, ...
+        class BlankKeyParser : IniParser.Parser.IniDataParser
+        {
+            string blank = "";
+            protected override string ExtractKey(string s)
+            {
+                var k = base.ExtractKey(s);
+                return k.Length > 0 ? k : blank += " ";
+            }
         }
 
         public string Transform(Dset data, bool dry)
