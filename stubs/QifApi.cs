@@ -4,7 +4,7 @@
 // whose records give their fields through the project's IDictorable, and exports bank
 // transactions. Dates and amounts are read into one form (yyyy-MM-dd, invariant decimals).
 // Written for this project from the QIF file format; only the members its caller
-// (Qif in src/qif.cs) uses.
+// (Qif in src/Qif.cs) uses.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
