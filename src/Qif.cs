@@ -25,12 +25,12 @@ public class Qif : BasePropBuilder, IParser, IWriter
         "Category"
     };
 
-    String f;
+    String inputFile;
 	public Qif (Manager m) : base(m) { }
 
-    public Qif(string f, Manager m) : base(m)
+    public Qif(string inputFile, Manager m) : base(m)
     {
-        this.f = f;
+        this.inputFile = inputFile;
     }
 
     public bool OkToSaveAllInOneFile(Dset data)
@@ -87,12 +87,12 @@ public class Qif : BasePropBuilder, IParser, IWriter
     /// <summary>
     /// Each transaction becomes one row dictionary, in list order.
     /// </summary>
-    Tbl toTbl<T>(List<T> bankTransactions, string name) where T : IDictorable
+    Tbl toTbl<T>(List<T> transactions, string name) where T : IDictorable
     {
         Tbl t = new Tbl(name);
-        foreach (T bt in bankTransactions)
+        foreach (T transaction in transactions)
         {
-             t.data.Add(bt.toDict());
+             t.data.Add(transaction.toDict());
         }
 
         return t;
@@ -104,7 +104,7 @@ public class Qif : BasePropBuilder, IParser, IWriter
 
         string rop = "";
 
-        var dset = GetData(f);
+        var dset = GetData(inputFile);
         dset.sourceName = System.IO.Path.GetFileNameWithoutExtension(fn);
         return rop;
     }
@@ -118,7 +118,7 @@ public class Qif : BasePropBuilder, IParser, IWriter
     {
         BaseFileOps bo = new BaseFileOps();
         string rop = "";
-        var dset = GetData(f);
+        var dset = GetData(inputFile);
 
         dset.sourceName = System.IO.Path.GetFileNameWithoutExtension(fn);
         rop+=bo.SaveDset(dset, dry, ouf, b, ".csv");
@@ -139,7 +139,7 @@ public class Qif : BasePropBuilder, IParser, IWriter
     /// </summary>
     public void Save(List<Dictionary<string, string>> lines, string filename)
     {
-        QifDom exampleDom = new QifDom(null);
+        QifDom qifDom = new QifDom(null);
 
         //decimal format
         string dec = m.O<string>("SelectedDecimal");
@@ -152,33 +152,33 @@ public class Qif : BasePropBuilder, IParser, IWriter
             {
                 config.WriteDecimalFormatMode = WriteDecimalFormatMode.Custom;
                 config.CustomWriteDecimalFormat = System.Globalization.CultureInfo.InvariantCulture.NumberFormat;
-                exampleDom = new QifDom(config);
+                qifDom = new QifDom(config);
             }
             else if (dec == C.DecimalsTypes[2])
             {
                 config.WriteDecimalFormatMode = WriteDecimalFormatMode.Custom;
                 config.CustomWriteDecimalFormat = System.Globalization.CultureInfo.GetCultureInfo("de-DE").NumberFormat;
-                exampleDom = new QifDom(config);
+                qifDom = new QifDom(config);
             }
         }
 
         // Input.
         foreach (Dictionary<string, string> row in lines)
         {
-            BasicTransaction inputOut = new BasicTransaction();
-            inputOut.Date = Prop("Date", row, "");
-            inputOut.Amount = PropDecimal("Amount", row);
-            inputOut.ClearedStatus = Prop("ClearedStatus", row, "");
-            inputOut.Number = Prop("Number", row, "");
-            inputOut.Payee = Prop("Payee", row, "");
-            inputOut.Memo = Prop("Memo", row, "");
-            inputOut.Category = Prop("Category", row, "");
+            BasicTransaction transaction = new BasicTransaction();
+            transaction.Date = Prop("Date", row, "");
+            transaction.Amount = PropDecimal("Amount", row);
+            transaction.ClearedStatus = Prop("ClearedStatus", row, "");
+            transaction.Number = Prop("Number", row, "");
+            transaction.Payee = Prop("Payee", row, "");
+            transaction.Memo = Prop("Memo", row, "");
+            transaction.Category = Prop("Category", row, "");
 
-            exampleDom.BankTransactions.Add(inputOut);
+            qifDom.BankTransactions.Add(transaction);
         }
 
         // Exported as ASCII, so characters outside that range are not kept as they are.
-        exampleDom.Export(filename, System.Text.Encoding.ASCII);
+        qifDom.Export(filename, System.Text.Encoding.ASCII);
     }
 
     /// <summary>
