@@ -6,19 +6,19 @@ using Telvaza;
 namespace ACH_Decomp
 {
     /// <summary>
-    /// Parses one payment file into a single table. The g value picks the record layout: 1 and 2
+    /// Parses one payment file into a single table. The layout value picks the record format: 1 and 2
     /// dispatch on the first character of each line, and 3 dispatches on the first two characters.
-    /// For any other g, lines are read but nothing is converted or logged.
+    /// For any other layout, lines are read but nothing is converted or logged.
     /// </summary>
     public class ACHMain:IParser
     {
         Manager m;
-        int g;
+        int layout;
 
-        public ACHMain(Manager m,int g)
+        public ACHMain(Manager m,int layout)
         {
             this.m = m;
-            this.g = g;
+            this.layout = layout;
         }
 
         /// <summary>
@@ -35,46 +35,46 @@ namespace ACH_Decomp
         }
         public void SaveFile(String inputFile,Tbl t)
         {
-            using (StreamReader checker = new StreamReader(inputFile))
+            using (StreamReader reader = new StreamReader(inputFile))
             {
                 String line;
                 int count = 0;
                 int PECount = 0;
                 int ADCount = 0;
-                // One Conversion serves the whole file, so the table, g and the running counters
+                // One Conversion serves the whole file, so the table, layout and the running counters
                 // it holds persist from record to record.
-                Conversion C = new Conversion(m);
-                C.tbl = t;
-                C.g = g;
-                // Blank lines are skipped. With g 3, a line of one character still makes Substring
+                Conversion conversion = new Conversion(m);
+                conversion.tbl = t;
+                conversion.layout = layout;
+                // Blank lines are skipped. With layout 3, a line of one character still makes Substring
                 // throw, which ends the read.
-                while ((line = checker.ReadLine()) != null)
+                while ((line = reader.ReadLine()) != null)
                 {
                     if (line.Trim().Length == 0)
                         continue;
-                    if (g == 1)
+                    if (layout == 1)
                     {
                         // Contains on a one-character substring amounts to an equality test on the
                         // record type.
                         if (line.Substring(0, 1).Contains("1"))
                         {
-                            C.FHRConv(line);
+                            conversion.FHRConv(line);
                             count++;
 
                         }
                         else if (line.Substring(0, 1).Contains("5"))
                         {
-                            C.BHRConv(line);
+                            conversion.BHRConv(line);
                             count++;
                         }
                         else if (line.Substring(0, 1).Contains("6"))
                         {
-                            // The counter is bumped and copied to C before the call, so SECCheck
+                            // The counter is bumped and copied to conversion before the call, so SECCheck
                             // sees the running number including this line: 1 for the first type 6
                             // line, 2 for the next.
                             PECount++;
-                            C.PECount = PECount;
-                            C.SECCheck(line);
+                            conversion.PECount = PECount;
+                            conversion.SECCheck(line);
                             count++;
                         }
                         else if (line.Substring(0, 1).Contains("7"))
@@ -82,19 +82,19 @@ namespace ACH_Decomp
                             // Same rule as for type 6: ARConv sees the count of type 7 lines so
                             // far, including this one.
                             ADCount++;
-                            C.ADCount = ADCount;
-                            C.ARConv(line);
+                            conversion.ADCount = ADCount;
+                            conversion.ARConv(line);
                             count++;
                         }
                         else if (line.Substring(0, 1).Contains("8"))
                         {
 
-                            C.BCRConv(line);
+                            conversion.BCRConv(line);
                             count++;
                         }
                         else if (line.Substring(0, 1).Contains("9"))
                         {
-                            C.FCRConv(line);
+                            conversion.FCRConv(line);
                             count++;
                         }
                         else
@@ -104,41 +104,41 @@ namespace ACH_Decomp
                             Logger.LogWeb(5, "Unknown line number. Raw ACH line: \n" + line);
                         }
                     }
-                    else if (g == 2)
+                    else if (layout == 2)
                     {
                         if (line.Substring(0, 1).Contains("1"))
                         {
-                            C.FHRConv(line);
+                            conversion.FHRConv(line);
                             count++;
                         }
                         else if (line.Substring(0, 1).Contains("5"))
                         {
-                            C.BHRConv(line);
+                            conversion.BHRConv(line);
                             count++;
                         }
                         else if (line.Substring(0, 1).Contains("6"))
                         {
                             PECount++;
-                            C.PECount = PECount;
-                            C.SECCheck(line);
+                            conversion.PECount = PECount;
+                            conversion.SECCheck(line);
                             count++;
                         }
                         else if (line.Substring(0, 1).Contains("7"))
                         {
                             ADCount++;
-                            C.ADCount = ADCount;
-                            C.ARConv(line);
+                            conversion.ADCount = ADCount;
+                            conversion.ARConv(line);
                             count++;
                         }
                         else if (line.Substring(0, 1).Contains("8"))
                         {
 
-                            C.BCRConv(line);
+                            conversion.BCRConv(line);
                             count++;
                         }
                         else if (line.Substring(0, 1).Contains("9"))
                         {
-                            C.FCRConv(line);
+                            conversion.FCRConv(line);
                             count++;
                         }
                         else
@@ -146,53 +146,53 @@ namespace ACH_Decomp
                             Logger.LogWeb(5, "Unknown line number. Raw ACH line: \n" + line);
                         }
                     }
-                    else if (g == 3)
+                    else if (layout == 3)
                     {
                         // Here the record code is two characters, such as "01" or "16", and
                         // Contains again acts as an equality test.
                         if (line.Substring(0, 2).Contains("01"))
                         {
-                            C.WIRE_FileHeader(line);
+                            conversion.WIRE_FileHeader(line);
                             count++;
                         }
                         else if (line.Substring(0, 2).Contains("02"))
                         {
-                            C.WIRE_GroupHeader(line);
+                            conversion.WIRE_GroupHeader(line);
                             count++;
                         }
                         else if (line.Substring(0, 2).Contains("03"))
                         {
                             PECount++;
-                            C.WIRE_AcctID(line);
+                            conversion.WIRE_AcctID(line);
                             count++;
                         }
                         else if (line.Substring(0, 2).Contains("16"))
                         {
-                            // ADCount counts "16" lines and is set on C before WIRE_TransDetail
+                            // ADCount counts "16" lines and is set on conversion before WIRE_TransDetail
                             // runs.
                             ADCount++;
-                            C.ADCount = ADCount;
-                            C.WIRE_TransDetail(line);
+                            conversion.ADCount = ADCount;
+                            conversion.WIRE_TransDetail(line);
                             count++;
                         }
                         else if (line.Substring(0, 2).Contains("88"))
                         {
-                            C.WIRE_Continuation(line);
+                            conversion.WIRE_Continuation(line);
                             count++;
                         }
                         else if (line.Substring(0, 2).Contains("49"))
                         {
-                            C.WIRE_AccountTrailer(line);
+                            conversion.WIRE_AccountTrailer(line);
                             count++;
                         }
                         else if (line.Substring(0, 2).Contains("98"))
                         {
-                           C.WIRE_GroupTrailer(line);
+                           conversion.WIRE_GroupTrailer(line);
                             count++;
                         }
                         else if (line.Substring(0, 2).Contains("99"))
                         {
-                            C.WIRE_FileTrailer(line);
+                            conversion.WIRE_FileTrailer(line);
                             count++;
                         }
                         else

@@ -6,15 +6,15 @@ namespace ACH_Decomp
 {
     /// <summary>
     /// Turns each record of a payment file into one row of tbl, every field kept as trimmed text
-    /// under its name, with RecordCode first. NACHA records (g 1 and 2) are 94 characters at fixed
-    /// positions; WIRE records (g 3) are comma-separated, their fields named and ordered as the
+    /// under its name, with RecordCode first. NACHA records (layout 1 and 2) are 94 characters at fixed
+    /// positions; WIRE records (layout 3) are comma-separated, their fields named and ordered as the
     /// record classes beside ACHMain declare them.
     /// </summary>
     public class Conversion
     {
         Manager m;
         public Tbl tbl;
-        public int g;
+        public int layout;
         /// <summary>Running number of the entry detail (type 6) being converted, set by the caller.</summary>
         public int PECount;
         /// <summary>Running number of the addenda (type 7) or WIRE detail (16) being converted.</summary>
