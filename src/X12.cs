@@ -37,8 +37,8 @@ public class X12 : IParser
 		// Use ParseMultiple in case there are many interchanges in one file
 		// The Reader will iterate over a group of interchanges.
 		// The Reader can also iterate over a group of functional groups or Transaction sets
-		bool validate = false;
-		X12Parser parser = new X12Parser(validate);
+		bool throwExceptionOnSyntaxErrors = false;
+		X12Parser parser = new X12Parser(throwExceptionOnSyntaxErrors);
 
 		string filepath = f;
 		string tempfilepath = System.IO.Path.GetTempFileName();

@@ -30,13 +30,13 @@ using System.Xml.Linq;
 
             //Maximum filesize.
             int maximumFilesize = 10241440;
-            bool includeCounters = false;
+            bool throwExceptionOnSyntaxErrors = false;
 
             string FileName = f;
-            string pathname = System.IO.Path.GetTempFileName();
+            string tempfilepath = System.IO.Path.GetTempFileName();
 
             // Create a new parser instance.
-            X12Parser parser = new X12Parser(includeCounters);
+            X12Parser parser = new X12Parser(throwExceptionOnSyntaxErrors);
             parser.ParserWarning += new X12Parser.X12ParserWarningEventHandler(parser_ParserWarning);
 
 
@@ -73,19 +73,19 @@ using System.Xml.Linq;
                 using (FileStream fs = new FileStream(FileName, FileMode.Open, FileAccess.Read))
                 {
                     // Perform file-level parsing of the file and assign results to a stream.
-                    List<Interchange> iceList;
-                    iceList = parser.ParseMultiple(fs, encoding);
+                    List<Interchange> interchanges;
+                    interchanges = parser.ParseMultiple(fs, encoding);
 
-                    AddFileToDs(t, iceList);
+                    AddInterchangesToTable(t, interchanges);
                 }
             }
             else //Since the file was too big we do the next class of processing.
             {
                 using (FileStream fs = new FileStream(FileName, FileMode.Open, FileAccess.Read))
                 {
-                    X12StreamReader stream = new X12StreamReader(fs, encoding);
-                    X12FlatTransaction ft = stream.ReadNextTransaction();
-                    X12FlatTransaction nextFt = stream.ReadNextTransaction();
+                    X12StreamReader reader = new X12StreamReader(fs, encoding);
+                    X12FlatTransaction ft = reader.ReadNextTransaction();
+                    X12FlatTransaction nextFt = reader.ReadNextTransaction();
                     // The loop ends when the reader returns a transaction whose first entry is
                     // empty.
                     while (!string.IsNullOrEmpty(nextFt.Transactions.First()))
@@ -98,31 +98,31 @@ using System.Xml.Linq;
                         }
                         else
                         {
-                            List<Interchange> iceList = parser.ParseMultiple(ft.ToString());
-                            AddFileToDs(t, iceList);
+                            List<Interchange> interchanges = parser.ParseMultiple(ft.ToString());
+                            AddInterchangesToTable(t, interchanges);
 
                             ft = nextFt;
                         }
                         //Read ahead successfully.
-                        nextFt = stream.ReadNextTransaction();
+                        nextFt = reader.ReadNextTransaction();
 
                     }
                     //We haven't written our last output yet.
-                    using (FileStream writestream = new FileStream(pathname, FileMode.Create))
+                    using (FileStream writestream = new FileStream(tempfilepath, FileMode.Create))
                     {
                         // This parses the final batch. The file stream opened here only creates or
                         // empties the temporary file, and it is never written.
-                        List<Interchange> iceList = parser.ParseMultiple(ft.ToString());
-                        AddFileToDs(t, iceList);
+                        List<Interchange> interchanges = parser.ParseMultiple(ft.ToString());
+                        AddInterchangesToTable(t, interchanges);
                     }
                 }
             }
 
             return ret;
         }
-        void AddFileToDs(Tbl t, List<Interchange> ops)
+        void AddInterchangesToTable(Tbl t, List<Interchange> interchanges)
         {
-            foreach (var item in ops)
+            foreach (var item in interchanges)
             {
                 item.FillRow("SegmentId", item.SegmentId, t);
             }
@@ -147,10 +147,10 @@ public static class X12Extensions
     /// for a composite part...). The row of the interchange's own ISA segment gets {name: value};
     /// every other row gets {name: its segment id}.
     /// </summary>
-    public static void FillRow(this Interchange i, string name, object value, Tbl t)
+    public static void FillRow(this Interchange interchange, string name, object value, Tbl t)
     {
         var ms = new MemoryStream();
-        i.Serialize(ms);
+        interchange.Serialize(ms);
         ms.Position = 0;
         XElement root = XDocument.Load(ms).Root;
         string[] containers = { "Interchange", "FunctionGroup", "Transaction" };

@@ -37,7 +37,7 @@ public class X12ToXml : BaseFileOps, ITextConvert
                 // Files above this size in bytes are read by streaming, and merged transactions
                 // are kept below it.
                 const int MaximumSize = 10241440;
-                bool streaming = false;
+                bool throwExceptionOnSyntaxErrors = false;
 
                 // Open the ANSI X12 source file
                 string inputFilename = file;
@@ -45,7 +45,7 @@ public class X12ToXml : BaseFileOps, ITextConvert
                 // Create a name and temporary file for saving the output 
 
                 string outputFilename = Path.GetTempFileName();
-                X12Parser parser = new X12Parser(streaming);
+                X12Parser parser = new X12Parser(throwExceptionOnSyntaxErrors);
                 parser.ParserWarning += new X12Parser.X12ParserWarningEventHandler(parser_ParserWarning);
                 FileInfo fi = new FileInfo(inputFilename);
 
@@ -126,8 +126,8 @@ public class X12ToXml : BaseFileOps, ITextConvert
                                 outputFilename = Path.GetTempFileName();
                                 using (Stream outStream = new FileStream(outputFilename, FileMode.Create))
                                 {
-                                    var serializer = parser.ParseMultiple(x12transaction.ToString());
-                                    serializer.First().Serialize(outStream);
+                                    var interchanges = parser.ParseMultiple(x12transaction.ToString());
+                                    interchanges.First().Serialize(outStream);
                                 }
                                 x12transaction = nextx12transaction;
                                 AddFileToDs(retval, outputFilename, shortf + counter);
@@ -136,10 +136,10 @@ public class X12ToXml : BaseFileOps, ITextConvert
                             nextx12transaction = reader.ReadNextTransaction();
                         }
                         // still more segments left
-                        using (Stream outStream2 = new FileStream(outputFilename, FileMode.Create))
+                        using (Stream outStream = new FileStream(outputFilename, FileMode.Create))
                         {
-                            var serializer2 = parser.ParseMultiple(x12transaction.ToString());
-                            serializer2.First().Serialize(outStream2);
+                            var interchanges = parser.ParseMultiple(x12transaction.ToString());
+                            interchanges.First().Serialize(outStream);
                         }
                         AddFileToDs(retval, outputFilename, shortf + counter);
                     }
