@@ -26,9 +26,9 @@ public class X12 : IParser
 		File.Delete(path); // the part's temporary file
 	}
 
-	public Dset GetData(string f)
+	public Dset GetData(string filepath)
 	{
-		string name = Path.GetFileNameWithoutExtension(f);
+		string name = Path.GetFileNameWithoutExtension(filepath);
 		Dset ret = new Dset(name);
 		// This byte limit is used twice: files up to it are parsed whole, and larger files are
 		// split into chunks kept below it.
@@ -40,7 +40,6 @@ public class X12 : IParser
 		bool throwExceptionOnSyntaxErrors = false;
 		X12Parser parser = new X12Parser(throwExceptionOnSyntaxErrors);
 
-		string filepath = f;
 		string tempfilepath = System.IO.Path.GetTempFileName();
 
 		// Parser warnings are only written to the debug log.

@@ -22,9 +22,9 @@ using System.Xml.Linq;
             g = new Gen();
         }
 
-        public Dset GetData(string f)
+        public Dset GetData(string fileName)
         {
-            var ret = new Dset(System.IO.Path.GetFileNameWithoutExtension(f));
+            var ret = new Dset(System.IO.Path.GetFileNameWithoutExtension(fileName));
             var t = new Tbl(ret.sourceName);
             ret.Add(t, false, false);
 
@@ -32,7 +32,6 @@ using System.Xml.Linq;
             int maximumFilesize = 10241440;
             bool throwExceptionOnSyntaxErrors = false;
 
-            string FileName = f;
             string tempfilepath = System.IO.Path.GetTempFileName();
 
             // Create a new parser instance.
@@ -43,7 +42,7 @@ using System.Xml.Linq;
             //First thing to do is to check if the file is in unicode format.
             byte[] bytes = new byte[6];
 
-            using (FileStream fs = new FileStream(FileName, FileMode.Open, FileAccess.Read))
+            using (FileStream fs = new FileStream(fileName, FileMode.Open, FileAccess.Read))
             {
                 fs.Read(bytes, 0, 6);
                 fs.Close();
@@ -67,10 +66,10 @@ using System.Xml.Linq;
 
 
             //This is a small enough file that we can fully read and parse the file passed in.
-            if (new FileInfo(FileName).Length <= maximumFilesize)
+            if (new FileInfo(fileName).Length <= maximumFilesize)
             {
 
-                using (FileStream fs = new FileStream(FileName, FileMode.Open, FileAccess.Read))
+                using (FileStream fs = new FileStream(fileName, FileMode.Open, FileAccess.Read))
                 {
                     // Perform file-level parsing of the file and assign results to a stream.
                     List<Interchange> interchanges;
@@ -81,7 +80,7 @@ using System.Xml.Linq;
             }
             else //Since the file was too big we do the next class of processing.
             {
-                using (FileStream fs = new FileStream(FileName, FileMode.Open, FileAccess.Read))
+                using (FileStream fs = new FileStream(fileName, FileMode.Open, FileAccess.Read))
                 {
                     X12StreamReader reader = new X12StreamReader(fs, encoding);
                     X12FlatTransaction ft = reader.ReadNextTransaction();

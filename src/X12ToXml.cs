@@ -28,9 +28,9 @@ public class X12ToXml : BaseFileOps, ITextConvert
     }
 
 
-    public FileSet Convert(string file)
+    public FileSet Convert(string inputFilename)
     {
-        string shortf = Path.GetFileNameWithoutExtension(file);
+        string shortf = Path.GetFileNameWithoutExtension(inputFilename);
         FileSet retval = new FileSet();
         
             try{
@@ -38,9 +38,6 @@ public class X12ToXml : BaseFileOps, ITextConvert
                 // are kept below it.
                 const int MaximumSize = 10241440;
                 bool throwExceptionOnSyntaxErrors = false;
-
-                // Open the ANSI X12 source file
-                string inputFilename = file;
 
                 // Create a name and temporary file for saving the output 
 
