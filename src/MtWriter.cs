@@ -33,7 +33,7 @@ using System.Windows.Controls;
         {
             // This flag stays true until at least one file is written. The assertion fails if
             // nothing was written.
-            var ret = true;
+            var nothingWritten = true;
             StringBuilder sb = new StringBuilder();
             g.NormalizeColumnsAmountForEveryRow(ds, true);
             if (wop.AllAsOneFile || wop.FolderNameIsEmpty)
@@ -45,7 +45,7 @@ using System.Windows.Controls;
                 {
                     WriteToFile(wop.filename, all);
                     sb.AppendLine("saved into " + wop.filename);
-                    ret = false;
+                    nothingWritten = false;
                 }
             }
             else
@@ -62,13 +62,13 @@ using System.Windows.Controls;
                             WriteToFile(fname, tb);
 
                             sb.AppendLine(fname + " created.");
-                            ret = false;
+                            nothingWritten = false;
                         }
                     }
 
                 }
             }
-            Assertions.IsFalse(ret, "No data converted from input files.");
+            Assertions.IsFalse(nothingWritten, "No data converted from input files.");
             return sb.ToString();
         }
 
@@ -97,7 +97,7 @@ using System.Windows.Controls;
 
                         TransactionLine_ValueDate = PropDate("TransactionLine_ValueDate", item),
                         TransactionLine_BookingDate = PropDate("TransactionLine_BookingDate", item),
-                        TransactionLine_DebitCredit = DebitKredit("TransactionLine_DebitCredit", item),
+                        TransactionLine_DebitCredit = DebitCredit("TransactionLine_DebitCredit", item),
                         TransactionLine_Amount = PropDecimal("TransactionLine_Amount", item),
                         TransactionCodeDescription = Prop("TransactionCodeDescription", item, ""),
                         TransactionDetail_TransactionCode = Prop("TransactionDetail_TransactionCode", item, ""),
@@ -131,11 +131,11 @@ using System.Windows.Controls;
         /// A value defaults to D and becomes C only for c, 1, credit, in or r in any letter case. Any
         /// other text gives D.
         /// </summary>
-        private string DebitKredit(string v, Dictionary<string, string> r)
+        private string DebitCredit(string v, Dictionary<string, string> r)
         {
             var ret = "D";
             var str = Prop(v, r, "").ToLower();
-            if (creds.Contains(str))
+            if (creditWords.Contains(str))
                 ret = "C";
             return ret;
         }
@@ -148,13 +148,13 @@ using System.Windows.Controls;
         {
             var ret = def;
             var str = Prop(v, r, def).ToUpper().Trim();
-            var t = str.Length;
-            if (t == 1)
+            var length = str.Length;
+            if (length == 1)
                 ret = str;
-            else if (t > 1)
+            else if (length > 1)
                 ret = str.Substring(0, 1);
             return ret;
         }
 
-        static List<string> creds = new List<string>() { "c", "1", "credit", "in", "r" };
+        static List<string> creditWords = new List<string>() { "c", "1", "credit", "in", "r" };
     }
