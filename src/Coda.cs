@@ -16,28 +16,28 @@ public class Coda : IParser
     }
     public Dset GetData(string f)
     {
-        var n = System.IO.Path.GetFileNameWithoutExtension(f);
-        var r = new Dset(n);
+        var name = System.IO.Path.GetFileNameWithoutExtension(f);
+        var ret = new Dset(name);
         m.RunSafe(() =>
         {
-            CodaParser.Parser p = new CodaParser.Parser();
-            var q = p.ParseFile(f);
+            CodaParser.Parser parser = new CodaParser.Parser();
+            var statements = parser.ParseFile(f);
             // The counter starts at one, so the tables are named file1, file2 and so on. The first
             // one is never the bare file name.
             int number = 0;
-            foreach (var item in q)
+            foreach (var item in statements)
             {
                 number += 1;
-                r.Add(StatementToTable(r, item, n, number), false, false);
-                foreach (var tra in item.Transactions)
+                ret.Add(StatementToTable(ret, item, name, number), false, false);
+                foreach (var transaction in item.Transactions)
                 {
                     // This only writes to the console and has no effect on the tables.
-                    Console.WriteLine(tra.Account?.Name + ": " + tra.Amount.ToString());
+                    Console.WriteLine(transaction.Account?.Name + ": " + transaction.Amount.ToString());
                 }
             }
         });
 
-        return r;
+        return ret;
     }
 
     Tbl StatementToTable(Dset d, Statement item, string name, int id)
@@ -48,23 +48,23 @@ public class Coda : IParser
             name = name + id;
         }
         var t = new Tbl(name);
-        foreach (var tra in item.Transactions)
+        foreach (var transaction in item.Transactions)
         {
-            t.data.Add(TranToRow(t, item, tra));
+            t.data.Add(TranToRow(t, item, transaction));
         }
         return t;
     }
 
     /// <summary>
-    /// Adds a value under Prefix plus key. A date with no time part is written in short date form.
+    /// Adds a value under prefix plus key. A date with no time part is written in short date form.
     /// </summary>
-    void AddNe(Tbl t, System.Collections.Generic.Dictionary<string, string> row, string theKey, object oval, string Prefix = "")
+    void AddIfNotEmpty(Tbl t, System.Collections.Generic.Dictionary<string, string> row, string theKey, object oval, string prefix = "")
     {
         m.RunSafe(() =>
         {
             if (oval != null)
             {
-                var mapped_key = Prefix + theKey;
+                var mapped_key = prefix + theKey;
                 var val = string.Format("{0}", oval);
                 if (oval is DateTime)
                 {
@@ -90,17 +90,17 @@ public class Coda : IParser
     /// <summary>
     /// Account fields are stored with the prefix, for example AccountName and AccountBic.
     /// </summary>
-    void AddAcc(Tbl t, System.Collections.Generic.Dictionary<string, string> row, string Prefix, AccountOtherParty b)
+    void AddAccount(Tbl t, System.Collections.Generic.Dictionary<string, string> row, string prefix, AccountOtherParty account)
     {
         m.RunSafe(() =>
         {
 
-            if (b != null)
+            if (account != null)
             {
-                AddNe(t, row, "Name", b.Name, Prefix);
-                AddNe(t, row, "CurrencyCode", b.CurrencyCode, Prefix);
-                AddNe(t, row, "Number", b.Number, Prefix);
-                AddNe(t, row, "Bic", b.Bic, Prefix);
+                AddIfNotEmpty(t, row, "Name", account.Name, prefix);
+                AddIfNotEmpty(t, row, "CurrencyCode", account.CurrencyCode, prefix);
+                AddIfNotEmpty(t, row, "Number", account.Number, prefix);
+                AddIfNotEmpty(t, row, "Bic", account.Bic, prefix);
 
             }
         });
@@ -113,12 +113,12 @@ public class Coda : IParser
         {
             if (trans != null)
             {
-                AddNe(t, ret, "StatementSequence", trans.StatementSequence);
-                AddNe(t, ret, "TransactionSequence", trans.TransactionSequence);
-                AddNe(t, ret, "Amount", trans.Amount);
-                AddNe(t, ret, "TransactionDate", trans.TransactionDate);
+                AddIfNotEmpty(t, ret, "StatementSequence", trans.StatementSequence);
+                AddIfNotEmpty(t, ret, "TransactionSequence", trans.TransactionSequence);
+                AddIfNotEmpty(t, ret, "Amount", trans.Amount);
+                AddIfNotEmpty(t, ret, "TransactionDate", trans.TransactionDate);
                 AddDebit(t, ret, "DD", trans.SepaDirectDebit);
-                AddAcc(t, ret, "Account", trans.Account);
+                AddAccount(t, ret, "Account", trans.Account);
             }
         });
         return ret;
@@ -127,19 +127,19 @@ public class Coda : IParser
     /// <summary>
     /// SEPA direct debit fields get the DD prefix, for example DDMandateReference.
     /// </summary>
-    void AddDebit(Tbl t, Dictionary<string, string> row, string Prefix, CodaParser.Values.SepaDirectDebit b)
+    void AddDebit(Tbl t, Dictionary<string, string> row, string prefix, CodaParser.Values.SepaDirectDebit debit)
     {
         m.RunSafe(() =>
         {
 
-            if (b != null)
+            if (debit != null)
             {
-                AddNe(t, row, "CreditorIdentificationCode", b.CreditorIdentificationCode, Prefix);
-                AddNe(t, row, "MandateReference", b.MandateReference, Prefix);
-                AddNe(t, row, "PaidReason", b.PaidReason, Prefix);
-                AddNe(t, row, "Scheme", b.Scheme, Prefix);
-                AddNe(t, row, "SettlementDate", b.SettlementDate, Prefix);
-                AddNe(t, row, "Type", b.Type, Prefix);
+                AddIfNotEmpty(t, row, "CreditorIdentificationCode", debit.CreditorIdentificationCode, prefix);
+                AddIfNotEmpty(t, row, "MandateReference", debit.MandateReference, prefix);
+                AddIfNotEmpty(t, row, "PaidReason", debit.PaidReason, prefix);
+                AddIfNotEmpty(t, row, "Scheme", debit.Scheme, prefix);
+                AddIfNotEmpty(t, row, "SettlementDate", debit.SettlementDate, prefix);
+                AddIfNotEmpty(t, row, "Type", debit.Type, prefix);
             }
         });
     }
