@@ -18,22 +18,22 @@ public class Bai2 : IParser
         var tname = (System.IO.Path.GetFileNameWithoutExtension(fileName));
         var ds = new Dset(fileName);
         var parser = new BankFileParsers.BaiParser();
-        var itm = parser.Parse(fileName);
-        var trans = BankFileParsers.BaiTranslator.Translate(itm);
+        var baiFile = parser.Parse(fileName);
+        var translated = BankFileParsers.BaiTranslator.Translate(baiFile);
         // Each table is built inside its own RunSafe call, so a failure in the details does not
         // stop the summary table from being built.
         m.RunSafe(() =>
         {
-            var Details = BankFileParsers.BaiTranslator.GetDetailInformation(trans);
+            var details = BankFileParsers.BaiTranslator.GetDetailInformation(translated);
             var t = ds.AddNewTable($"{tname}Details");
-            foreach (var i in Details)
+            foreach (var i in details)
             {
                 TranslateDetail(t, i);
             }
         });
         m.RunSafe(() =>
         {
-            var summaries = BankFileParsers.BaiTranslator.GetSummaryInformation(trans);
+            var summaries = BankFileParsers.BaiTranslator.GetSummaryInformation(translated);
             var t = ds.AddNewTable($"{tname}Summary");
             foreach (var i in summaries)
             {

@@ -17,11 +17,11 @@ public class Qfx : IParser
     }
     public Dset GetData(string qfxpath)
     {
-        var transname = (System.IO.Path.GetFileNameWithoutExtension(qfxpath));
+        var tableName = (System.IO.Path.GetFileNameWithoutExtension(qfxpath));
         var ret = new Dset(qfxpath);
-        QFXparser.FileParser fp = new QFXparser.FileParser(qfxpath, m);
-        var result = fp.BuildStatement();
-        var trans = ret.AddNewTable(transname);
+        QFXparser.FileParser parser = new QFXparser.FileParser(qfxpath, m);
+        var result = parser.BuildStatement();
+        var table = ret.AddNewTable(tableName);
 
         foreach (var tr in result.Transactions)
         {
@@ -31,18 +31,18 @@ public class Qfx : IParser
                 // A transaction with every field null adds no row.
                 if (g.AnyNotNull(tr.Type, tr.PostedOn, tr.Amount, tr.TransactionId, tr.RefNumber, tr.Name, tr.Memo))
                 {
-                    var rec = trans.newRecord();
-                    AddIfNotEmpty(trans, rec, "Type", tr.Type);
-                    AddIfNotEmpty(trans, rec, "PostedOn", tr.PostedOn);
-                    AddIfNotEmpty(trans, rec, "Amount", tr.Amount);
-                    AddIfNotEmpty(trans, rec, "TransId", tr.TransactionId);
-                    AddIfNotEmpty(trans, rec, "RefNum", tr.RefNumber);
-                    AddIfNotEmpty(trans, rec, "Name", tr.Name);
-                    AddIfNotEmpty(trans, rec, "Memo", tr.Memo);
-                    AddIfNotEmpty(trans, rec, "AccNum", result.AccountNum);
-                    AddIfNotEmpty(trans, rec, "LBalAm", result.LedgerBalance.Amount);
+                    var rec = table.newRecord();
+                    AddIfNotEmpty(table, rec, "Type", tr.Type);
+                    AddIfNotEmpty(table, rec, "PostedOn", tr.PostedOn);
+                    AddIfNotEmpty(table, rec, "Amount", tr.Amount);
+                    AddIfNotEmpty(table, rec, "TransId", tr.TransactionId);
+                    AddIfNotEmpty(table, rec, "RefNum", tr.RefNumber);
+                    AddIfNotEmpty(table, rec, "Name", tr.Name);
+                    AddIfNotEmpty(table, rec, "Memo", tr.Memo);
+                    AddIfNotEmpty(table, rec, "AccNum", result.AccountNum);
+                    AddIfNotEmpty(table, rec, "LBalAm", result.LedgerBalance.Amount);
                     // This is stored as a string, so the column type is string and not a date.
-                    AddIfNotEmpty(trans, rec, "LBalDt", result.LedgerBalance.AsOf.ToShortDateString());
+                    AddIfNotEmpty(table, rec, "LBalDt", result.LedgerBalance.AsOf.ToShortDateString());
                 }
             });
         }
@@ -50,8 +50,8 @@ public class Qfx : IParser
         // instead.
         if (ret.IsEmptyTables() || ret.OneRowOnly())
         {
-            QfxGeneric f = new QfxGeneric(m);
-            ret = f.GetData(qfxpath);
+            QfxGeneric generic = new QfxGeneric(m);
+            ret = generic.GetData(qfxpath);
         }
         g.NormalizeColumnsAmountForEveryRow(ret, true);
         return ret;

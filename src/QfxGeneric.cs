@@ -43,7 +43,7 @@ using System.Xml;
         string SGMLToXML(string file)
         {
             Sgml.SgmlReader sgmlReader = new Sgml.SgmlReader();
-            var ret = ParseHeader(file);
+            var ret = StripHeader(file);
             sgmlReader.InputStream = new System.IO.StringReader(ret);
             // Setting DocType to OFX lets SgmlReader close the tags that OFX leaves open.
             sgmlReader.DocType = "OFX";
@@ -64,7 +64,7 @@ using System.Xml;
             return string.Join("", split);
         }
 
-        string ParseHeader(string file)
+        string StripHeader(string file)
         {
             // This drops the plain-text OFX header before the first tag. A file with no '<' makes
             // IndexOf return -1, and Substring then throws.
