@@ -20,7 +20,6 @@ using System.Xml;
         BaseFileOps fop;
         public Dset GetData(string qfxpath)
         {
-            var transname = (System.IO.Path.GetFileNameWithoutExtension(qfxpath));
             var ret = new Dset(qfxpath);
             // The temporary file is created and never deleted here.
             var converted = SGMLToXML(fop.readFileBody(qfxpath));
