@@ -20,7 +20,6 @@ using System.Xml;
         BaseFileOps fop;
         public Dset GetData(string qfxpath)
         {
-            var transname = (System.IO.Path.GetFileNameWithoutExtension(qfxpath));
             var ret = new Dset(qfxpath);
             // The temporary file is created and never deleted here.
             var converted = SGMLToXML(fop.readFileBody(qfxpath));
@@ -43,7 +42,7 @@ using System.Xml;
         string SGMLToXML(string file)
         {
             Sgml.SgmlReader sgmlReader = new Sgml.SgmlReader();
-            var ret = ParseHeader(file);
+            var ret = StripHeader(file);
             sgmlReader.InputStream = new System.IO.StringReader(ret);
             // Setting DocType to OFX lets SgmlReader close the tags that OFX leaves open.
             sgmlReader.DocType = "OFX";
@@ -64,7 +63,7 @@ using System.Xml;
             return string.Join("", split);
         }
 
-        string ParseHeader(string file)
+        string StripHeader(string file)
         {
             // This drops the plain-text OFX header before the first tag. A file with no '<' makes
             // IndexOf return -1, and Substring then throws.

@@ -26,9 +26,9 @@ public class X12 : IParser
 		File.Delete(path); // the part's temporary file
 	}
 
-	public Dset GetData(string f)
+	public Dset GetData(string filepath)
 	{
-		string name = Path.GetFileNameWithoutExtension(f);
+		string name = Path.GetFileNameWithoutExtension(filepath);
 		Dset ret = new Dset(name);
 		// This byte limit is used twice: files up to it are parsed whole, and larger files are
 		// split into chunks kept below it.
@@ -37,10 +37,9 @@ public class X12 : IParser
 		// Use ParseMultiple in case there are many interchanges in one file
 		// The Reader will iterate over a group of interchanges.
 		// The Reader can also iterate over a group of functional groups or Transaction sets
-		bool validate = false;
-		X12Parser parser = new X12Parser(validate);
+		bool throwExceptionOnSyntaxErrors = false;
+		X12Parser parser = new X12Parser(throwExceptionOnSyntaxErrors);
 
-		string filepath = f;
 		string tempfilepath = System.IO.Path.GetTempFileName();
 
 		// Parser warnings are only written to the debug log.
