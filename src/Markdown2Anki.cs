@@ -31,11 +31,11 @@ public class Markdown2Anki : IParser
 
         var splitted = SplitCards(lines, flags.ToArray());
         ConvertToAnkiJax(splitted);
-        foreach (var kard in splitted)
+        foreach (var card in splitted)
         {
             var rec = t.newRecord();
             bool first = true;
-            foreach (var part in kard.Parts)
+            foreach (var part in card.Parts)
             {
                 // The part lines already end with <br> from ConvertToAnkiJax, so joining them with
                 // no separator keeps the line breaks.
@@ -58,17 +58,17 @@ public class Markdown2Anki : IParser
     /// <summary>
     /// Each flag line starts a new part of the card; the flag line itself is not kept.
     /// </summary>
-    static List<kard> SplitCards(string[] lines, string[] Flags)
+    static List<Card> SplitCards(string[] lines, string[] Flags)
     {
-        List<kard> ret = new List<kard>();
+        List<Card> ret = new List<Card>();
         for (int i = 0; i < lines.Length; i++)
         {
-            var ioflag = false;
+            var keep = false;
             int j = 0;
-            var kard = new kard();
+            var card = new Card();
 
-            List<string> ca = new List<string>();
-            int ind = -1;
+            List<string> partLines = new List<string>();
+            int partIndex = -1;
             // This scans forward from line i until a --- line or the end of the file. Lines before
             // the first flag are ignored.
             while (j < lines.Length - i)
@@ -76,11 +76,11 @@ public class Markdown2Anki : IParser
                 var result = false;
                 if (lines[i + j].StartsWith(@"---"))
                 {
-                    if (ind != -1 && ca.Count > 0)
+                    if (partIndex != -1 && partLines.Count > 0)
                     {
-                        kard.Parts[ind].lines = ca;
-                        ca = new List<string>();
-                        ioflag = true;
+                        card.Parts[partIndex].lines = partLines;
+                        partLines = new List<string>();
+                        keep = true;
                     }
                     j++;
                     break;
@@ -90,22 +90,22 @@ public class Markdown2Anki : IParser
                 {
                     if (lines[i + j].StartsWith(Flags[z]))
                     {
-                        if (ind != -1 && ca.Count > 0)
+                        if (partIndex != -1 && partLines.Count > 0)
                         {
-                            kard.Parts[ind].lines = ca;
-                            ca = new List<string>();
-                            ioflag = true;
+                            card.Parts[partIndex].lines = partLines;
+                            partLines = new List<string>();
+                            keep = true;
                         }
-                        kard.Parts.Add(new kard.Part());
-                        ind = kard.Parts.Count - 1;
+                        card.Parts.Add(new Card.Part());
+                        partIndex = card.Parts.Count - 1;
                         result = true;
                     }
 
                 }
                 if (!result)
-                    if (ind >= 0)
+                    if (partIndex >= 0)
                     {
-                        ca.Add(lines[i + j]);
+                        partLines.Add(lines[i + j]);
                     }
                 j++;
             }
@@ -114,8 +114,8 @@ public class Markdown2Anki : IParser
             i = i + j - 1;
             // A card is kept only if at least one flagged section had lines before a flag or ---.
             // Trailing lines at the end of the file without --- are dropped.
-            if (ioflag)
-                ret.Add(kard);
+            if (keep)
+                ret.Add(card);
         }
         return ret;
     }
@@ -124,7 +124,7 @@ public class Markdown2Anki : IParser
     /// Converts $$ pairs to \[ \] and single $ to \( \). The open state resets on each line, so
     /// math spread over several lines is not paired.
     /// </summary>
-    static void ConvertToAnkiJax(List<kard> cards)
+    static void ConvertToAnkiJax(List<Card> cards)
     {
         for (int i = 0; i < cards.Count; i++)
         {
@@ -135,7 +135,7 @@ public class Markdown2Anki : IParser
 
                     StringBuilder sb = new StringBuilder(cards[i].Parts[j].lines[n]);
 
-                    var plus_open = false;
+                    var mathOpen = false;
 
                     for (int ii = 0; ii < sb.Length; ii++)
                     {
@@ -143,35 +143,35 @@ public class Markdown2Anki : IParser
                         {
                             if (ii + 1 < sb.Length && sb[ii + 1] == '$')
                             {
-                                if (plus_open)
+                                if (mathOpen)
                                 {
                                     sb[ii] = '\\';
                                     sb[ii + 1] = ']';
-                                    plus_open = false;
+                                    mathOpen = false;
                                 }
                                 else
                                 {
                                     sb[ii] = '\\';
                                     sb[ii + 1] = '[';
-                                    plus_open = true;
+                                    mathOpen = true;
                                 }
                             }
                             else// single $
                             {
-                                if (plus_open)
+                                if (mathOpen)
                                 {
                                     sb[ii] = '\\';
                                     // The insert lengthens the builder, and the loop then steps
                                     // over the inserted parenthesis. For example $x$ becomes
                                     // \(x\).
                                     sb.Insert(ii + 1, ')');
-                                    plus_open = false;
+                                    mathOpen = false;
                                 }
                                 else
                                 {
                                     sb[ii] = '\\';
                                     sb.Insert(ii + 1, '(');
-                                    plus_open = true;
+                                    mathOpen = true;
                                 }
                             }
                         }
@@ -188,7 +188,7 @@ public class Markdown2Anki : IParser
 
 }
 
-class kard
+class Card
 {
     public List<Part> Parts = new List<Part>();
     public class Part
