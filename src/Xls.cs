@@ -190,15 +190,15 @@ public class Xls : Poi, IWriter, IParser
     /// </summary>
     public Dset GetData(string f)
     {
-        HSSFWorkbook xssfwb;
+        HSSFWorkbook workbook;
         using (FileStream file = new FileStream(f, FileMode.Open, FileAccess.Read))
         {
-            xssfwb = new HSSFWorkbook(file);
+            workbook = new HSSFWorkbook(file);
         }
         var dataset = new Dset(Path.GetFileNameWithoutExtension(f));//All the tables of the same file will have the same prefix of time
-        for (int i = 0; i < xssfwb.NumberOfSheets; i++)
+        for (int i = 0; i < workbook.NumberOfSheets; i++)
         {
-            ISheet sheet = xssfwb.GetSheetAt(i);
+            ISheet sheet = workbook.GetSheetAt(i);
             dataset.Add(ParseTable(sheet));
         }
         return dataset;

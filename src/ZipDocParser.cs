@@ -28,7 +28,7 @@
 			g = new Gen();
 		}
 
-		public DocFile ParseExcelData(string f)
+		public DocFile ParseDocFile(string f)
 		{ return new DocFile() { tables = ParseTables(f) }; }
 
 		/// <summary>
@@ -52,11 +52,11 @@
 		/// <summary>
 		/// Parses given file
 		/// </summary>
-		/// <param name="sfi"></param>
-		public XDocument ParseDoc(string sfi, string EntryPath)
+		/// <param name="file"></param>
+		public XDocument ParseDoc(string file, string EntryPath)
 		{
 			// Zip into Document
-			using ZipArchive zip = new ZipArchive(ReadStream(sfi));
+			using ZipArchive zip = new ZipArchive(ReadStream(file));
 			// Disposing the archive on return closes the stream; a missing entry gives a null that
 			// ZipIntoXML then dereferences.
 			return ZipIntoXML(zip.GetEntry(EntryPath));
@@ -66,9 +66,9 @@
 		/// <summary>
 		/// Converts tables into list of DocTable objects
 		/// </summary>
-		/// <param name="sfi"></param>
+		/// <param name="file"></param>
 		/// <returns></returns>
-		List<DocTable> ParseTables(string sfi)
+		List<DocTable> ParseTables(string file)
 		{
 			// Locals
 			List<DocTable> tables = new List<DocTable>();
@@ -78,7 +78,7 @@
 			try
 			{
 				// Read File 
-				Stream st = ReadStream(sfi);
+				Stream st = ReadStream(file);
 
 				// Read
 				ZipArchive zip = new ZipArchive(st);

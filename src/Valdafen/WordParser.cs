@@ -15,7 +15,7 @@ namespace Valdafen
 
             var wp = new ZipDocParser(m);
             // Each table in the document becomes its own Tbl named after the source path.
-            foreach (var t in wp.ParseExcelData(f).tables)
+            foreach (var t in wp.ParseDocFile(f).tables)
             {
                 dset.Add(new Tbl(f, t.Data), false, true);
             }

@@ -16,7 +16,7 @@ namespace Valdafen
         /// Placeholders: {0} latitude, {1} longitude, {2} date as OLE Automation days, {3}
         /// elevation.
         /// </summary>
-        public const string newforma = "\r\n1,1, {0}, {1},{2},  0, 0, 3,         0,     65535,, 0, 0,    0,   {3}, 6, 0,17,0,10.0,2,,,,570";
+        public const string newFormat = "\r\n1,1, {0}, {1},{2},  0, 0, 3,         0,     65535,, 0, 0,    0,   {3}, 6, 0,17,0,10.0,2,,,,570";
         /// <summary>
         /// Four lines, matching the four lines GetData skips when reading.
         /// </summary>
@@ -124,7 +124,7 @@ namespace Valdafen
             var sb = new StringBuilder(header);
             foreach (var d in t.data)
             {
-                sb.AppendFormat(newforma, g.SafeVal(d, "lat",""), g.SafeVal(d, "lon",""), ParseDate(g.SafeVal(d, "time","")), g.SafeVal(d,"ele",""));
+                sb.AppendFormat(newFormat, g.SafeVal(d, "lat",""), g.SafeVal(d, "lon",""), ParseDate(g.SafeVal(d, "time","")), g.SafeVal(d,"ele",""));
             }
             return sb.ToString();
         }

@@ -19,18 +19,18 @@ namespace Valdafen
 
         public Dset GetData(string file)
         {
-            var currenfile = file;
+            var localFile = file;
             // URLs are downloaded first, and everything after works on the local copy.
             if (file.StartsWith("http://") || file.StartsWith("https://"))
             {
-                currenfile = bp.downloadFile(file);
+                localFile = bp.downloadFile(file);
             }
 
             // The set is named after the file without its extension.
-            var dset = new Dset(Path.GetFileNameWithoutExtension(currenfile));
+            var dset = new Dset(Path.GetFileNameWithoutExtension(localFile));
 
             var xp = new XmlIntoFlatData(m);
-            var tb = new Tbl(currenfile, xp.GetXmlData(currenfile));
+            var tb = new Tbl(localFile, xp.GetXmlData(localFile));
 
             dset.Add(tb, false, false);
             return dset;
@@ -38,28 +38,28 @@ namespace Valdafen
 
         DStrim IStrimReader.GetData(string file)
         {
-            var currenfile = file;
+            var localFile = file;
             if (file.StartsWith("http://") || file.StartsWith("https://"))
             {
-                currenfile = bp.downloadFile(file);
+                localFile = bp.downloadFile(file);
             }
 
             // The path is kept so Reset can reopen the same file.
-            this.cf = currenfile;
-            var fs = new FileStrim(currenfile);
-            var t = new TblStrim(Path.GetFileNameWithoutExtension(currenfile), currenfile, fs, this);
+            this.openedFile = localFile;
+            var fs = new FileStrim(localFile);
+            var t = new TblStrim(Path.GetFileNameWithoutExtension(localFile), localFile, fs, this);
             fs.tables.Add(t);
             var ds = new DStrim(m, null);
             ds.files.Add(fs);
 
-            reader = System.Xml.XmlReader.Create(bp.ReadStream(cf));
+            reader = System.Xml.XmlReader.Create(bp.ReadStream(openedFile));
             // The reader starts on the document's root element.
             reader.MoveToContent();
 
             return ds;
         }
 
-        private string cf = null;
+        private string openedFile = null;
         private XmlReader reader;
 
         /// <summary>
@@ -94,7 +94,7 @@ namespace Valdafen
         public void Reset()
         {
             consumed = false;
-            reader = System.Xml.XmlReader.Create(bp.ReadStream(cf));
+            reader = System.Xml.XmlReader.Create(bp.ReadStream(openedFile));
             reader.MoveToContent();
         }
     }
