@@ -157,14 +157,14 @@ public class ExcelOps
     }
 
 
-    public ExcellCell GetCellFromAddress(string col)
+    public ExcellCell GetCellFromAddress(string address)
     {
         // An address with no digit yields pos -1, which makes Substring throw. Letters must come
         // before digits, as in "AB12".
-        int pos = col.IndexOfAny("0123456789".ToCharArray());
-        string col2 = col.Substring(0, pos);
-        int rownum = int.Parse(col.Substring(pos));
-        ExcellCell retval = new ExcellCell() { col = col2, row = rownum, colNum = ColumnNumber(col2) };
+        int pos = address.IndexOfAny("0123456789".ToCharArray());
+        string letters = address.Substring(0, pos);
+        int rownum = int.Parse(address.Substring(pos));
+        ExcellCell retval = new ExcellCell() { col = letters, row = rownum, colNum = ColumnNumber(letters) };
         return retval;
     }
 

@@ -6,16 +6,16 @@ using System.Xml.Linq;
     public class TagsToTables : IParser
     {
         Manager m;
-        string[] v;
+        string[] tagNames;
         BaseFileOps b;
         Gen g;
         /// <summary>
-        /// Each tag name in v becomes a table named after that tag.
+        /// Each tag name in tagNames becomes a table named after that tag.
         /// </summary>
-        public TagsToTables(Manager m, params string[] v)
+        public TagsToTables(Manager m, params string[] tagNames)
         {
             this.m = m;
-            this.v = v;
+            this.tagNames = tagNames;
             b = new BaseFileOps(m);
             g = new Gen();
         }
@@ -26,12 +26,12 @@ using System.Xml.Linq;
             Dset ds = new Dset(n);
             XDocument x = b.ReadXDocument(f);
 
-            foreach (string v in this.v)
+            foreach (string tagName in this.tagNames)
             {
                 m.RunSafe(() =>
                 {
-                    var t = ds.AddNewTable(v);
-                    readTagIntoTable(t, v, x);
+                    var t = ds.AddNewTable(tagName);
+                    readTagIntoTable(t, tagName, x);
                 });
             }
             g.NormalizeColumnsAmountForEveryRow(ds);
@@ -39,12 +39,12 @@ using System.Xml.Linq;
             return ds;
         }
 
-        void readTagIntoTable(Tbl table, string v, XDocument x)
+        void readTagIntoTable(Tbl table, string tagName, XDocument x)
         {
 
             // The match is on the local name with no namespace, so tags that live in a namespace
             // are not found.
-            foreach (XElement xr in x.Descendants(XName.Get(v)))
+            foreach (XElement xr in x.Descendants(XName.Get(tagName)))
             {
                 var row = new Dictionary<string, string>();
                 // Leaf elements contribute their text under their own name; elements with child
@@ -80,11 +80,11 @@ using System.Xml.Linq;
         /// <summary>
         /// Assignment by indexer means a duplicate name keeps the last value.
         /// </summary>
-        private void AddNameValue(Dictionary<string, string> row, string v1, string v2)
+        private void AddNameValue(Dictionary<string, string> row, string name, string value)
         {
             m.RunSafe(() =>
             {
-                row[v1] = v2;
+                row[name] = value;
             });
         }
 
