@@ -72,18 +72,18 @@ public class AccessMdb : IParser,IWriter
 	public string ConnectionString(string path2file)
 	{
 		// The Jet provider is used for .mdb files and ACE for .accdb, in any case.
-		var vs = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + path2file;
+		var connStr = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + path2file;
 		if (Path.GetExtension(path2file).ToLower() == ".accdb")
 		{
-			vs = @"Provider=Microsoft.ACE.OLEDB.12.0;Data Source="  + path2file;
+			connStr = @"Provider=Microsoft.ACE.OLEDB.12.0;Data Source="  + path2file;
 		}
 		var pass = m.O<string>("FilePassword");
 		if (!string.IsNullOrWhiteSpace(pass))
 		{
 			// The password is appended without any quoting.
-			vs +=  string.Format(";Jet OLEDB:Database Password={0};",pass);
+			connStr +=  string.Format(";Jet OLEDB:Database Password={0};",pass);
 		}
-		return vs;
+		return connStr;
 	}
 	public List<string> ReadTablesList()
 	{

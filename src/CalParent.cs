@@ -31,11 +31,11 @@ public class CalParent : BasePropBuilder
     /// <summary>
     /// Returns an empty string instead of a time when the text is blank or cannot be parsed.
     /// </summary>
-    public string TimeOnly(string mess)
+    public string TimeOnly(string text)
     {
         string res = "";
         DateTime mydate;
-        if (!String.IsNullOrWhiteSpace(mess) && DateTime.TryParse(mess, out mydate))
+        if (!String.IsNullOrWhiteSpace(text) && DateTime.TryParse(text, out mydate))
         {
             res = mydate.ToString("HH:mm");
         }

@@ -15,17 +15,17 @@ class ConnectionStringParser : IParser
     {
         // The first override argument is a format string, and {0} is replaced by the input path to
         // form the OLE DB connection string.
-        string filepath = string.Format(m.O<string[]>("OverrideParserArgs")[0],f);
+        string connStr = string.Format(m.O<string[]>("OverrideParserArgs")[0],f);
 
-        OleDbConnection OleDbConn = new OleDbConnection(filepath);
+        OleDbConnection connection = new OleDbConnection(connStr);
 
-        OleDbConn.Open();
+        connection.Open();
         // The schema result is discarded. This connection is closed here, and GetDset opens its
         // own.
-        OleDbConn.GetSchema("Tables", new string[4] { null, null, null, "Table" });
-        OleDbConn.Close();
+        connection.GetSchema("Tables", new string[4] { null, null, null, "Table" });
+        connection.Close();
        
-        return db.GetDset(f, false,filepath);
+        return db.GetDset(f, false,connStr);
 
     }
 

@@ -114,12 +114,12 @@ public class JsonIntoFlatData : BaseFileOps, IParser
 		// Each file starts with no rows.
 		data = new List<Dictionary<string, string>>();
 		row = new Dictionary<string, string>();
-		var l = readFileBody(file);
+		var json = readFileBody(file);
 		JToken token = null;
 		// Parse errors are turned into an assertion failure with the parser message attached.
 		try
 		{
-			token = JToken.Parse(l);
+			token = JToken.Parse(json);
 		}
 		catch (Exception e)
 		{
@@ -277,11 +277,11 @@ public class JsonIntoFlatData : BaseFileOps, IParser
 public class ColumnSchema
 {
 	public ColumnSchema() { }
-	public ColumnSchema(string cname, Type type, int lengh = 0)
+	public ColumnSchema(string cname, Type type, int length = 0)
 	{
 		OriginalName = cname;
 		DataType = type;
-		Length = lengh;
+		Length = length;
 	}
 
 	public int Length { get; internal set; }

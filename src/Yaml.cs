@@ -105,7 +105,7 @@ using YamlDotNet.Serialization;
         }
 
 
-        protected void ConvertInto(string s, YamlNode val)
+        protected void ConvertInto(string name, YamlNode val)
         {
             switch (val.NodeType)
             {
@@ -114,17 +114,17 @@ using YamlDotNet.Serialization;
                     // null Value.
                     foreach (var vv in (val as YamlMappingNode))
                     {
-                        string xn = (vv.Key as YamlScalarNode).Value;
-                        ConvertInto(xn, vv.Value);
+                        string key = (vv.Key as YamlScalarNode).Value;
+                        ConvertInto(key, vv.Value);
                     }
                     break;
                 case YamlNodeType.Scalar:
-                    AddNameValue(s, (val as YamlScalarNode).Value);
+                    AddNameValue(name, (val as YamlScalarNode).Value);
                     break;
                 case YamlNodeType.Sequence:
                     foreach (var vv in (val as YamlSequenceNode))
                     {
-                        ConvertInto(s, vv);
+                        ConvertInto(name, vv);
                     }
                     break;
                 // Aliases are skipped, so anchored values do not appear at the points where they

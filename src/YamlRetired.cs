@@ -74,9 +74,9 @@ using System.Windows.Media.Effects;
         /// The row still open after the walk is flushed here, so the last record is not lost; an
         /// empty document yields no rows.
         /// </summary>
-        List<Dictionary<string, string>> GetTable(object i, string root)
+        List<Dictionary<string, string>> GetTable(object doc, string root)
         {
-            ConvertInto(root, i);
+            ConvertInto(root, doc);
             if (row.Count > 0)
             {
                 // Flush
@@ -107,13 +107,13 @@ using System.Windows.Media.Effects;
         /// Mapping keys become column names; sequence items inherit the parent key, so a list of
         /// scalars under "tag" becomes repeated "tag" values, each starting a new row.
         /// </summary>
-        protected void ConvertInto(string s, object val)
+        protected void ConvertInto(string name, object val)
         {
             if (val is Dictionary<object, object>)
             {
-                Dictionary<object, object> dctArr = (Dictionary<object, object>)val;
+                Dictionary<object, object> map = (Dictionary<object, object>)val;
 
-                foreach (var pair in dctArr)
+                foreach (var pair in map)
                 {
                     string key = String.Format("{0}",pair.Key);
                     ConvertInto(key, pair.Value);
@@ -133,12 +133,12 @@ using System.Windows.Media.Effects;
             {
                 foreach (var vv in (IEnumerable<object>)val)
                 {
-                    ConvertInto(s, vv);
+                    ConvertInto(name, vv);
                 }
             }
             else if (val is string)
             {
-                AddNameValue(s, val);
+                AddNameValue(name, val);
             }
             else
             {

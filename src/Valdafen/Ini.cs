@@ -42,15 +42,15 @@ namespace Valdafen
                     {
                         if(!string.IsNullOrWhiteSpace(key.KeyName) || ! string.IsNullOrWhiteSpace(key.Value))
                         {
-                            var kn = key.KeyName;
-                            if(string.IsNullOrWhiteSpace(kn))
+                            var keyName = key.KeyName;
+                            if(string.IsNullOrWhiteSpace(keyName))
                             {
-                                kn = "Key" + i;
+                                keyName = "Key" + i;
                                 i++;
                             }
                             // Null values are stored as empty strings. A key name repeated within
                             // a section makes Add throw.
-                            line.Add(kn, key.Value == null ? "" : key.Value);
+                            line.Add(keyName, key.Value == null ? "" : key.Value);
                         }
                     }
                 }
@@ -78,11 +78,11 @@ namespace Valdafen
         public string Transform(Dset data, bool dry)
         {
             var sb = new StringBuilder();
-            var t = 0;
-            foreach (var tt in data.tables)
+            var index = 0;
+            foreach (var table in data.tables)
             {
-                AppendTable(sb, tt, t);
-                t++;
+                AppendTable(sb, table, index);
+                index++;
             }
 
             return sb.ToString();
