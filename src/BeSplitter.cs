@@ -254,7 +254,7 @@ public class BeSplitter
 		// append, so this relies on FindNext setting them.
 		while (HasData(flds))
 		{
-			var was = AppendTemplateAndClean(sb, flds, template);
+			AppendTemplateAndClean(sb, flds, template);
 			position = FindRecords(body, flds, position);
 		}
 
@@ -273,7 +273,7 @@ public class BeSplitter
 
 		while (HasData(flds))
 		{
-			var was = AppendXmlAndClean(sb, flds);
+			AppendXmlAndClean(sb, flds);
 			position = FindRecords(body, flds, position);
 		}
 

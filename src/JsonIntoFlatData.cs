@@ -49,16 +49,14 @@ public class JsonIntoFlatData : BaseFileOps, IParser
 	public List<Dictionary<string, string>> GetJsonData(string file)
 	{
 		ReadAndTransform(file);
-		var h = new List<string>();
-		return GetTable(out h);
+		return GetTable(out _);
 	}
 
 	public string ConvertToString(ITextBuilder builder, string file)
 	{
 		ReadAndTransform(file);
-		var h = new List<string>();
 
-		var t = GetTable(out h);
+		var t = GetTable(out _);
 		return builder.Transform(t);
 	}
 
@@ -66,8 +64,7 @@ public class JsonIntoFlatData : BaseFileOps, IParser
 	{
 		ReadAndTransform(file);
 
-		var h = new List<string>();
-		var t = GetTable(out h);
+		var t = GetTable(out _);
 		var res = builder.Transform(t);
 
 		if (!dry)
@@ -83,8 +80,7 @@ public class JsonIntoFlatData : BaseFileOps, IParser
 	{
 		ReadAndTransform(file);
 
-		var h = new List<string>();
-		var t = GetTable(out h);
+		var t = GetTable(out _);
 		var res = builder.Transform(t);
 
 		string result;
@@ -216,9 +212,8 @@ public class JsonIntoFlatData : BaseFileOps, IParser
 
 			var token = val.Value;
 			var name = val.Key;
-			var ttype = token.Type;
 
-			switch (ttype)
+			switch (token.Type)
 			{
 				case JTokenType.Date:
 					AddNameValue(name, token.Value<DateTime>());

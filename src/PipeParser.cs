@@ -31,8 +31,6 @@ public class PipeParser : IParser
 
         UnwrapQuotes u = new UnwrapQuotes(true);
         // Quotes are removed after parsing, so a quoted separator is split by the parser first.
-        Dset ret2 = u.Process(ret, false);
-
-        return ret2;
+        return u.Process(ret, false);
     }
 }

@@ -251,8 +251,7 @@ public class Poi
         var res = "";
         m.RunSafe(() =>
         {
-            NPOI.SS.UserModel.CellType c1 = c.CellType;
-            switch (c1)
+            switch (c.CellType)
             {
                 case NPOI.SS.UserModel.CellType.Blank:
                     res = "";

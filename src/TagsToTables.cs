@@ -51,8 +51,7 @@ using System.Xml.Linq;
                 // elements contribute only their attributes.
                 if (!xr.HasElements)
                 {
-                    string name = "";
-                    name = xr.Name.LocalName.ToString();
+                    string name = xr.Name.LocalName.ToString();
                     AddNameValue(row, name, xr.Value);
                     if (xr.HasAttributes)
                     {

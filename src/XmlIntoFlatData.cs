@@ -51,10 +51,8 @@
 		/// <returns></returns>
 		public List<Dictionary<string, string>> GetXmlData(string f)
 		{
-			// The discarded header is only there to satisfy the out parameter.
 			this.ReadAndTransform(f);
-			List<string> header = new List<string>();
-			return this.GetTable(out header);
+			return this.GetTable(out _);
 		}
 
 		/// <summary>
@@ -102,8 +100,7 @@
 				data.Add(row);
 
 			// Generate Table
-			List<string> header = new List<string>();
-			return this.GetTable(out header);
+			return this.GetTable(out _);
 		}
 
 		/// <summary>

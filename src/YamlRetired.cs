@@ -66,8 +66,7 @@ using System.Windows.Media.Effects;
         public string Transform(Dset data, bool dry)
         {
             var serializer = new YamlDotNet.Serialization.SerializerBuilder().Build();
-            var asYaml = serializer.Serialize(data);
-            return asYaml;
+            return serializer.Serialize(data);
         }
 
         /// <summary>

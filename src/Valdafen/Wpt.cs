@@ -36,7 +36,6 @@ namespace Valdafen
             // Sets the flag on the shared manager options, so it stays false for anything that
             // reads them after this parser.
             m.Opzz["FirstRowIsHeader"] = false;
-            var p = new CsvOp();
             var dParser = new DelimitedParser(null);
 
 

@@ -70,8 +70,7 @@ namespace Valdafen
         {
             var line = new StrimRecord();
             line.body = new Dictionary<string, string>();
-            var nType = reader.NodeType;
-            if (nType == XmlNodeType.Element) {
+            if (reader.NodeType == XmlNodeType.Element) {
                 // ReadFrom consumes the whole element and leaves the reader past its end.
                 var o = XNode.ReadFrom(reader) as XElement;
                 if (o != null) { line.xelem = o; }
@@ -87,8 +86,7 @@ namespace Valdafen
         {
             if (consumed) { consumed = false; return !reader.EOF; }
             //move to next records since its positioned at the beginning.
-            var res = reader.Read();
-            return res;
+            return reader.Read();
         }
 
         public void Reset()
