@@ -221,7 +221,7 @@ namespace dBASE.NET
             // Every column starts as a Character field as wide as its longest value, capped at
             // 254. The schema below may replace it. Example: a longest value of 300 characters
             // gives width 254.
-            DbfField ret = new DbfField(name, DbfFieldType.Character, ln > max ? max : (byte)ln, (byte)0);
+            DbfField ret = new DbfField(name, DbfFieldType.Character, ln > max ? max : (byte)ln, 0);
             m.RunSafe(() =>
             {
                 var CType = typeof(DBNull);
@@ -238,7 +238,7 @@ namespace dBASE.NET
                         case TypeCode.DBNull:
                             break;
                         case TypeCode.Boolean:
-                            ret = new DbfField(name, DbfFieldType.Logical, (byte)1, 0);
+                            ret = new DbfField(name, DbfFieldType.Logical, 1, 0);
                             break;
                         case TypeCode.Char:
                             ret = new DbfField(name, DbfFieldType.Character, 1, 0);
@@ -465,8 +465,8 @@ namespace dBASE.NET.Encoders
                 // "ab" becomes "ab   " and "abcdefg" becomes "abcde". Null or empty input writes
                 // field.DefaultValue without padding.
                 value = value.Length > field.Length
-                    ? value.Substring(0, (int)field.Length)
-                    : value.PadRight((int)field.Length, ' ');
+                    ? value.Substring(0, field.Length)
+                    : value.PadRight(field.Length, ' ');
             }
 
             // The length counts characters, so the byte count equals field.Length only when each
@@ -579,7 +579,7 @@ namespace dBASE.NET.Encoders
             // Anything other than a DateTime, null included, writes field.DefaultValue.
             if (data is DateTime)
             {
-                value = ((DateTime)data).ToString(DateEncoder.format).PadLeft((int)field.Length, ' ');
+                value = ((DateTime)data).ToString(DateEncoder.format).PadLeft(field.Length, ' ');
             }
             else
             {
@@ -686,10 +686,10 @@ namespace dBASE.NET.Encoders
             // The invariant culture keeps the point as decimal separator, and null converts to an
             // empty string, which writes all spaces. Text longer than the field keeps its leftmost
             // characters: length 5 and 3.14159 give "3.141".
-            string value = Convert.ToString(data, CultureInfo.InvariantCulture).PadLeft((int)field.Length, ' ');
+            string value = Convert.ToString(data, CultureInfo.InvariantCulture).PadLeft(field.Length, ' ');
 
             if (value.Length > field.Length)
-                value = value.Substring(0, (int)field.Length);
+                value = value.Substring(0, field.Length);
 
             return encoding.GetBytes(value);
         }
@@ -807,7 +807,7 @@ namespace dBASE.NET.Encoders
                 value = (bool)data ? "Y" : "N";
             }
 
-            value = value.PadLeft((int)field.Length, ' ');
+            value = value.PadLeft(field.Length, ' ');
 
             return encoding.GetBytes(value);
         }
@@ -1052,16 +1052,16 @@ namespace dBASE.NET.Encoders
                 {
                     if (splitChops[1].Length > field.Precision) // greater than the set field precision we need to truncate the string
                     {
-                        splitChops[1] = splitChops[1].Substring(0, (int)field.Precision); // get precision number of digits found after the '.' point
+                        splitChops[1] = splitChops[1].Substring(0, field.Precision); // get precision number of digits found after the '.' point
                     }
                     else // else add 0s till precision is met
                     {
-                        splitChops[1] = splitChops[1].PadRight((int)field.Precision, '0');
+                        splitChops[1] = splitChops[1].PadRight(field.Precision, '0');
                     }
                 }
                 else if (field.Precision > 0) // else append zeros instead of spaces (legacy reasons)
                 {
-                    splitChops = new[] { splitChops[0], new string('0', (int)field.Precision) };
+                    splitChops = new[] { splitChops[0], new string('0', field.Precision) };
                 }
 
                 // With Precision 2 and Length 12, "266.221094" becomes "266.22" and then "
@@ -1072,8 +1072,8 @@ namespace dBASE.NET.Encoders
                 // Text longer than the field keeps its leftmost characters, so fraction digits are
                 // lost first.
                 value = value.Length > field.Length
-                 ? value.Substring(0, (int)field.Length)
-                 : value.PadLeft((int)field.Length, ' ');
+                 ? value.Substring(0, field.Length)
+                 : value.PadLeft(field.Length, ' ');
             }
 
             return encoding.GetBytes(value);
