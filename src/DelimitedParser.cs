@@ -17,7 +17,7 @@ public class DelimitedParser : BaseFileOps
 	/// readDataAfter uses the last occurrence of the marker and also skips one more character after
 	/// it. A match at position 0 is ignored.
 	/// </summary>
-	public List<Dictionary<string, string>> linesFromFile(string s, bool Volumizing = false, string readDataAfter = null, int skipLines = 0)
+	public List<Dictionary<string, string>> linesFromFile(string s, bool validNames = false, string readDataAfter = null, int skipLines = 0)
 	{
 
 		var body = readFileBody(s);
@@ -28,10 +28,10 @@ public class DelimitedParser : BaseFileOps
 				body = body.Substring(pos + readDataAfter.Length + 1);
 			}
 		}
-		return linesFromData(Volumizing, skipLines, body);
+		return linesFromData(validNames, skipLines, body);
 	}
 
-	public List<Dictionary<string, string>> linesFromData(bool Volumizing, int skipLines, string body)
+	public List<Dictionary<string, string>> linesFromData(bool validNames, int skipLines, string body)
 	{
 		var ret = new List<Dictionary<string, string>>();
 
@@ -64,7 +64,7 @@ public class DelimitedParser : BaseFileOps
 				var colNam = "Column" + j;
 				if (HeaderOn && j < header.Count)
 				{
-					if (Volumizing)
+					if (validNames)
 					{
 						colNam = g.MakeValName(j, header[j], "Column");
 					}
