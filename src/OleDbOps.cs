@@ -126,7 +126,7 @@ public class OleDbOps
         return ret;
     }
 
-    public void FillSchema(Tbl ret, DataTable dTable, Dictionary<string, ColumnSchema> schema)
+    public void FillSchema(Tbl tbl, DataTable dTable, Dictionary<string, ColumnSchema> schema)
     {
         try
         {
@@ -146,7 +146,7 @@ public class OleDbOps
         {
             m.HandleException(e);
         }
-        ret.Schema = schema;
+        tbl.Schema = schema;
     }
 
     public void FillData(string table, List<Dictionary<string, string>> res, DataSet dtSet, DataTable dTable)

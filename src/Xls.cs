@@ -81,11 +81,11 @@ public class Xls : Poi, IWriter, IParser
                 foreach (var row in oneOfTheTables.data)
                 {
 
-                    IRow xlsxRow = sheet.CreateRow(rowIndex);
+                    IRow sheetRow = sheet.CreateRow(rowIndex);
                     int cellIndex = 0;
                     foreach (var key in row.Keys)
                     {
-                        xlsxRow.CreateCell(cellIndex).SetCellValue(row[key]);
+                        sheetRow.CreateCell(cellIndex).SetCellValue(row[key]);
                         cellIndex++;
                         // The old format allows at most 255 columns here, so extra cells in a row
                         // are dropped.
@@ -149,11 +149,11 @@ public class Xls : Poi, IWriter, IParser
         foreach (var row in t.data)
         {
 
-            IRow xlsxRow = sheet.CreateRow(rowIndex);
+            IRow sheetRow = sheet.CreateRow(rowIndex);
             int cellIndex = 0;
             foreach (var key in row.Keys)
             {
-                xlsxRow.CreateCell(cellIndex).SetCellValue(row[key]);
+                sheetRow.CreateCell(cellIndex).SetCellValue(row[key]);
                 cellIndex++;
 
                 if (cellIndex >= 255) break;//Cannot have more than 255 columns
