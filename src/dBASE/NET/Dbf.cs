@@ -224,14 +224,12 @@ namespace dBASE.NET
             DbfField ret = new DbfField(name, DbfFieldType.Character, ln > max ? max : (byte)ln, 0);
             m.RunSafe(() =>
             {
-                var CType = typeof(DBNull);
                 // A column missing from the schema, or typed as Object, DBNull or Empty, keeps the
                 // Character field.
                 if (t.Schema.ContainsKey(name))
                 {
                     ColumnSchema sc = t.Schema[name];
-                    CType = sc.DataType;
-                    switch (Type.GetTypeCode(CType))
+                    switch (Type.GetTypeCode(sc.DataType))
                     {
                         case TypeCode.Empty:
                         case TypeCode.Object:
