@@ -81,11 +81,11 @@ public class Xls : Poi, IWriter, IParser
                 foreach (var row in oneOfTheTables.data)
                 {
 
-                    IRow xlsxRow = sheet.CreateRow(rowIndex);
+                    IRow sheetRow = sheet.CreateRow(rowIndex);
                     int cellIndex = 0;
                     foreach (var key in row.Keys)
                     {
-                        xlsxRow.CreateCell(cellIndex).SetCellValue(row[key]);
+                        sheetRow.CreateCell(cellIndex).SetCellValue(row[key]);
                         cellIndex++;
                         // The old format allows at most 255 columns here, so extra cells in a row
                         // are dropped.
@@ -149,11 +149,11 @@ public class Xls : Poi, IWriter, IParser
         foreach (var row in t.data)
         {
 
-            IRow xlsxRow = sheet.CreateRow(rowIndex);
+            IRow sheetRow = sheet.CreateRow(rowIndex);
             int cellIndex = 0;
             foreach (var key in row.Keys)
             {
-                xlsxRow.CreateCell(cellIndex).SetCellValue(row[key]);
+                sheetRow.CreateCell(cellIndex).SetCellValue(row[key]);
                 cellIndex++;
 
                 if (cellIndex >= 255) break;//Cannot have more than 255 columns
@@ -190,15 +190,15 @@ public class Xls : Poi, IWriter, IParser
     /// </summary>
     public Dset GetData(string f)
     {
-        HSSFWorkbook xssfwb;
+        HSSFWorkbook workbook;
         using (FileStream file = new FileStream(f, FileMode.Open, FileAccess.Read))
         {
-            xssfwb = new HSSFWorkbook(file);
+            workbook = new HSSFWorkbook(file);
         }
         var dataset = new Dset(Path.GetFileNameWithoutExtension(f));//All the tables of the same file will have the same prefix of time
-        for (int i = 0; i < xssfwb.NumberOfSheets; i++)
+        for (int i = 0; i < workbook.NumberOfSheets; i++)
         {
-            ISheet sheet = xssfwb.GetSheetAt(i);
+            ISheet sheet = workbook.GetSheetAt(i);
             dataset.Add(ParseTable(sheet));
         }
         return dataset;

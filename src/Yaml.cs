@@ -66,8 +66,7 @@ using YamlDotNet.Serialization;
         public string Transform(Dset data, bool dry)
         {
             var serializer = new YamlDotNet.Serialization.SerializerBuilder().Build();
-            var asYaml = serializer.Serialize(data);
-            return asYaml;
+            return serializer.Serialize(data);
         }
 
         /// <summary>
@@ -105,7 +104,7 @@ using YamlDotNet.Serialization;
         }
 
 
-        protected void ConvertInto(string s, YamlNode val)
+        protected void ConvertInto(string name, YamlNode val)
         {
             switch (val.NodeType)
             {
@@ -114,17 +113,17 @@ using YamlDotNet.Serialization;
                     // null Value.
                     foreach (var vv in (val as YamlMappingNode))
                     {
-                        string xn = (vv.Key as YamlScalarNode).Value;
-                        ConvertInto(xn, vv.Value);
+                        string key = (vv.Key as YamlScalarNode).Value;
+                        ConvertInto(key, vv.Value);
                     }
                     break;
                 case YamlNodeType.Scalar:
-                    AddNameValue(s, (val as YamlScalarNode).Value);
+                    AddNameValue(name, (val as YamlScalarNode).Value);
                     break;
                 case YamlNodeType.Sequence:
                     foreach (var vv in (val as YamlSequenceNode))
                     {
-                        ConvertInto(s, vv);
+                        ConvertInto(name, vv);
                     }
                     break;
                 // Aliases are skipped, so anchored values do not appear at the points where they
