@@ -4,14 +4,14 @@ using System.Linq;
 using System.Text;
 using System.Windows.Controls;
 
-public class LatexJalvoro : IWriter
+public class LatexWriter : IWriter
 {
     Manager man;
     BaseFileOps bp;
-    public LatexJalvoro()
+    public LatexWriter()
     {
     }
-    public LatexJalvoro(Manager man)
+    public LatexWriter(Manager man)
     {
         this.man = man;
         this.bp = new BaseFileOps(man);

@@ -14,11 +14,11 @@ using YamlDotNet.Serialization;
  * 
  * 
  */
-class Ps1Jalvoro : IDSetBuilder
+class Ps1Builder : IDSetBuilder
 {
     Manager man;
     Gen g;
-    public Ps1Jalvoro(Manager man)
+    public Ps1Builder(Manager man)
     {
         this.man = man;
         g = new Gen();
