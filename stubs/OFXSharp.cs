@@ -1,7 +1,7 @@
 // Stand-in for the OFXSharp library (not served by any registry): reads an OFX bank or credit-card
 // statement, OFX 1.x (SGML, through the Sgml stand-in) or 2.x (XML), into an OFXDocument with its
 // account, balances, sign-on data and transactions. Written for this project from the OFX file
-// format; only the members its caller (Ofx in src/TikoGit.cs) uses.
+// format; only the members its caller (Ofx in src/Ofx.cs) uses.
 using System;
 using System.Collections.Generic;
 using System.Globalization;

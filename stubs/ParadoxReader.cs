@@ -1,6 +1,6 @@
 // Stand-in for the ParadoxReader library (not served by any registry): reads Paradox 3.x-7 table
 // files (.DB, with memo and BLOb data from the .MB file beside it) for the Paradox parser in
-// src/TikoGit.cs. Written from that caller and the Paradox table file format; only the members the
+// src/Paradox.cs. Written from that caller and the Paradox table file format; only the members the
 // caller uses.
 using System;
 using System.Buffers.Binary;
