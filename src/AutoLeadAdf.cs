@@ -57,11 +57,11 @@ using System.Windows.Media.Effects;
         {
             m.RunSafe(() =>
             {
-                var s1 = PropX("adf_first", row);
-                var s2 = PropX("adf_last", row);
+                var firstName = PropX("adf_first", row);
+                var lastName = PropX("adf_last", row);
                 // The file name is built from the first and last name, cleaned for use as a file
                 // name; rows with the same names collide.
-                var fn = wp.foldername + "\\" + g.CleanFileName(s1 + "_" + s2);
+                var fn = wp.foldername + "\\" + g.CleanFileName(firstName + "_" + lastName);
                 // On a collision, g.tag is appended, and a running number when that name is taken too.
                 if (File.Exists(fn + ".xml")) { fn = fn + g.tag + (File.Exists(fn + g.tag + ".xml") ? "_" + ++same : "") + ".xml"; }
                 else

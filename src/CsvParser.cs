@@ -18,9 +18,9 @@ public class CsvParser : IParser
         char separator = csd.Detect(f);
         // using normal parser for detected separator
         DelimitedParser fp = new DelimitedParser(new CsvOp(new char[] { separator }));
-        var ldict = fp.linesFromFile(f);
-        var version1 = new Tbl(f, ldict);
-        res.Add(version1, false, false);
+        var lines = fp.linesFromFile(f);
+        var table = new Tbl(f, lines);
+        res.Add(table, false, false);
         // Wrapping quotes are removed after splitting, so a quoted separator has already split its
         // field.
         UnwrapQuotes uq = new UnwrapQuotes(true); // delete excessive external quotes in fields

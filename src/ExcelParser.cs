@@ -9,7 +9,7 @@ public class ExcelParser : IParser
         // get name of file
         var name = Path.GetFileNameWithoutExtension(f);
         // create new parent root Dset
-        var rootTable = new Dset(name);
+        var fileData = new Dset(name);
         // parse excel file to get its document structure
         Telvaza.Excel.ZipExcelParser ze = new Telvaza.Excel.ZipExcelParser(m);
         Telvaza.Excel.ExcelFile excelFile = ze.ParseExcelData(f);
@@ -25,8 +25,8 @@ public class ExcelParser : IParser
             // Each table is named after the file and the sheet, so sheets with the same name in
             // different files stay distinct.
             Tbl sheetTable = new Tbl(name + " " + sheet.sheetName, data, true);
-            rootTable.Add(sheetTable, false, false);
+            fileData.Add(sheetTable, false, false);
         }
-        return rootTable;
+        return fileData;
     }
 }

@@ -10,7 +10,7 @@ public class GpxBuilder : BasePropBuilder, ITextBuilder, IWriter
     private string TrkName;
 
     public const string head = "<?xml version=\"1.0\" encoding=\"UTF-8\"?><gpx version=\"1.1\" creator=\"converter.example\" xmlns=\"http://www.topografix.com/GPX/1/1\" xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\">";
-    public const string name = "<trk> <name>{0}</name> <cmt/> <trkseg>";
+    public const string trkStart = "<trk> <name>{0}</name> <cmt/> <trkseg>";
     public const string trkpt = "<trkpt lat =\"{0}\" lon =\"{1}\">";
     public const string ele = "<ele>{0}</ele>";
     public const string time = "<time>{0}</time>";
@@ -35,7 +35,7 @@ public class GpxBuilder : BasePropBuilder, ITextBuilder, IWriter
         // constructor, goes to SecurityElement.Escape as is.
         Assertions.IsTrue(lines.Count > 0, "No data converted from input files.");
         StringBuilder sb = new StringBuilder(head);
-        sb.AppendFormat(name, SecurityElement.Escape(TrkName));
+        sb.AppendFormat(trkStart, SecurityElement.Escape(TrkName));
         TransformLines(lines, sb);
         sb.AppendLine("</trkseg></trk></gpx>");
         return sb.ToString();
@@ -90,7 +90,7 @@ public class GpxBuilder : BasePropBuilder, ITextBuilder, IWriter
                 // the check after the loops then fails.
                 if (table.data.Count > 0)
                 {
-                    sb.AppendFormat(name, SecurityElement.Escape(table.name));
+                    sb.AppendFormat(trkStart, SecurityElement.Escape(table.name));
                     TransformLines(table.data, sb);
                     nothingSaved = false;
                     sb.AppendLine("</trkseg></trk>");
@@ -112,7 +112,7 @@ public class GpxBuilder : BasePropBuilder, ITextBuilder, IWriter
                 if (table.data.Count > 0)
                 {
                     StringBuilder sb = new StringBuilder(head);
-                    sb.AppendFormat(name, SecurityElement.Escape(table.name));
+                    sb.AppendFormat(trkStart, SecurityElement.Escape(table.name));
                     TransformLines(table.data, sb);
                     sb.AppendLine("</trkseg></trk>");
                     sb.AppendLine("</gpx>");

@@ -12,9 +12,9 @@ public class HtmlBuilder : BaseFileOps, ITextBuilder, IWriter, IDSetBuilder
     private ConvTypes ct;
     private bool warned;
     /// <summary>
-    /// In f102 the value {0} sits between the opening tag {1} and the closing tag {2}.
+    /// In cellFormat the value {0} sits between the opening tag {1} and the closing tag {2}.
     /// </summary>
-    private const string f102 = "{1} {0} {2}";
+    private const string cellFormat = "{1} {0} {2}";
 
     public const string Style = "\r\n<style>\r\nbody {background-color: powderblue;}\r\nh1   {color: blue;}\r\np    {color: red;}\r\n\r\ntable {\r\n    font-size:16px;\r\n    font-family: 'Trebuchet MS', Arial, Helvetica, sans-serif;\r\n    border-collapse: collapse;\r\n    border-spacing: 0;\r\n    width: 100%;\r\n}\r\n\r\n td,  th {\r\n    border: 1px solid #ddd;\r\n    text-align: left;\r\n    padding: 8px;\r\n}\r\n\r\ntr:nth-child(even){background-color: #f2f2f2}\r\n\r\nth {\r\n    padding-top: 11px;\r\n    padding-bottom: 11px;\r\n    background-color: #4CAF50;\r\n    color: white;\r\n}\r\n\r\n.lbl {\r\n    padding-top: 11px;\r\n    padding-bottom: 11px;\r\n    background-color: #4CAF50;\r\n    color: #f2f2f2;\r\n    width:200px;\r\n}\r\n\r\n\r\n</style>\r\n\r\n\r\n";
 
@@ -108,8 +108,8 @@ public class HtmlBuilder : BaseFileOps, ITextBuilder, IWriter, IDSetBuilder
             AddIfNotEmpty(sb, tags.tr_begin);
             // Each column becomes a row: a label cell holding the key, then a cell holding the
             // encoded value.
-            sb.AppendFormat(f102, Encode(key), tags.td_lbl_begin, tags.td_end);
-            sb.AppendFormat(f102, Encode(cols[key]), tags.td_begin, tags.td_end);
+            sb.AppendFormat(cellFormat, Encode(key), tags.td_lbl_begin, tags.td_end);
+            sb.AppendFormat(cellFormat, Encode(cols[key]), tags.td_begin, tags.td_end);
             AddIfNotEmpty(sb, tags.tr_end);
         }
         AddIfNotEmpty(sb, tags.table_end);
@@ -163,7 +163,7 @@ public class HtmlBuilder : BaseFileOps, ITextBuilder, IWriter, IDSetBuilder
                 // Only CRLF pairs are removed. A lone CR or LF stays inside the cell.
                 value = value.Replace("\r\n", "");
             }
-            sb.AppendFormat(f102, Encode(value), tags.td_begin, tags.td_end);
+            sb.AppendFormat(cellFormat, Encode(value), tags.td_begin, tags.td_end);
         }
         AddIfNotEmpty(sb, tags.tr_end);
     }
@@ -176,8 +176,8 @@ public class HtmlBuilder : BaseFileOps, ITextBuilder, IWriter, IDSetBuilder
         foreach (string key in cols.Keys)
         {
             // When end_header_row is set, a second header row repeats it once per column.
-            endRow.AppendFormat(f102, tags.end_header_row, tags.th_begin, tags.th_end);
-            sb.AppendFormat(f102, Encode(key), tags.th_begin, tags.th_end);
+            endRow.AppendFormat(cellFormat, tags.end_header_row, tags.th_begin, tags.th_end);
+            sb.AppendFormat(cellFormat, Encode(key), tags.th_begin, tags.th_end);
         }
         AddIfNotEmpty(sb, tags.tr_end);
         AddIfNotEmpty(endRow, tags.tr_end);

@@ -42,14 +42,14 @@ public class Ini2 : BasePropBuilder, IParser, IDSetBuilder
             // anonymous key values line amounter
             int keyAmount = 0;
             // for each line (or named group - section
-            foreach (var keys in sec.Keys)
+            foreach (var key in sec.Keys)
             {
                 // Rows are kept only for non-null keys with a non-blank key name. Both sides of
                 // the OR test the same value, so the test amounts to a single non-blank check.
-                if (keys != null && (!string.IsNullOrWhiteSpace(keys.KeyName) || !string.IsNullOrWhiteSpace(keys.KeyName)))
+                if (key != null && (!string.IsNullOrWhiteSpace(key.KeyName) || !string.IsNullOrWhiteSpace(key.KeyName)))
                 {
                     Dictionary<string, string> row = new Dictionary<string, string>();
-                    var keyName = keys.KeyName;
+                    var keyName = key.KeyName;
                     // The null branch can never run once the filter above has passed, so the
                     // generated "Key" + n names are never produced here.
                     if(keyName == null)
@@ -63,7 +63,7 @@ public class Ini2 : BasePropBuilder, IParser, IDSetBuilder
                     row.Add(Name, keyName);
                     // A null value is stored as an empty string so that every row carries all four
                     // columns.
-                    row.Add(Value, keys.Value == null ? "" : keys.Value);
+                    row.Add(Value, key.Value == null ? "" : key.Value);
                     table.data.Add(row);
                 }
             }

@@ -41,13 +41,13 @@ internal class InsertInto : ITextBuilder
         var sb = new StringBuilder();
     
         sb.AppendFormat("\r\n INSERT INTO [{0}] ( ", tableName.Replace("]", "]]"));
-        bool fl = true;
+        bool first = true;
         foreach (var c in cols)
         {
-            if (fl)
+            if (first)
             {
                 sb.AppendFormat("[{0}]",c.Replace("]", "]]"));
-                fl = false;
+                first = false;
             }
             else
             {
@@ -68,20 +68,20 @@ internal class InsertInto : ITextBuilder
 
         sb.AppendLine(") VALUES ");
 
-        fl = true;
+        first = true;
         foreach (var row in lines)
         {
             
-            var nl=MakeLine(row);
-            if (fl)
+            var line=MakeLine(row);
+            if (first)
             {
-                sb.Append(nl);
-                fl = false;
+                sb.Append(line);
+                first = false;
             }
             else
             {
                 // Rows after the first are joined with a leading comma.
-                sb.Append("," + nl);
+                sb.Append("," + line);
             }
             
         }
@@ -99,13 +99,13 @@ internal class InsertInto : ITextBuilder
         var sb = new StringBuilder();
         sb.Append("(");
         
-        bool fl=true;
+        bool first=true;
         foreach (var val in row.Values)
         {
-            if (fl)
+            if (first)
             {
                 sb.AppendFormat("'{0}'",val.Replace("'","''"));
-                fl = false;
+                first = false;
             }
             else
             {

@@ -102,16 +102,16 @@ public class KmlTrackBuilder : BasePropBuilder, ITextBuilder, IWriter
 
             Gen g = new Gen();
 
-            string tag = "_" + g.tag + resExt();
+            string suffix = "_" + g.tag + resExt();
 
             res = "Files saved into " + wp.foldername;
             foreach (var t in ds.tables)
             {
                 if (t.data.Count > 0)
                 {
-                    WriteToFile(wp.foldername, t.name + tag, TransformLines(t.data));
+                    WriteToFile(wp.foldername, t.name + suffix, TransformLines(t.data));
                     // File saved  
-                    res = res + "\r\nCreated " + t.name + tag;
+                    res = res + "\r\nCreated " + t.name + suffix;
                     noDataToSave = false;
 
                 }

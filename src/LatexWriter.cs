@@ -27,19 +27,19 @@ public class LatexWriter : IWriter
     {
         sb.AppendLine(@"\section{" + texSafe(t.name ?? "") + "}");
         sb.AppendLine(@"\begin{center}");
-        string formattingstr = "";
-        string headeing = "";
+        string columnSpec = "";
+        string heading = "";
         // The keys of the first row decide the columns. This relies on the normalization done in
         // Save so every row has the same keys in the same order. Save passes no empty table.
         foreach (var item in t.data[0].Keys)
         {
-            formattingstr += "m{5em} |";
-            headeing += texSafe(item) + " & ";
+            columnSpec += "m{5em} |";
+            heading += texSafe(item) + " & ";
         }
-        sb.AppendLine(@"\begin{tabular}{| " + formattingstr + "} ");
+        sb.AppendLine(@"\begin{tabular}{| " + columnSpec + "} ");
         sb.AppendLine("\\hline");
         // This removes the trailing "& " before the row ends with a double backslash.
-        sb.AppendLine(headeing.Remove(headeing.Length - 2, 2) + @"\\");
+        sb.AppendLine(heading.Remove(heading.Length - 2, 2) + @"\\");
         foreach (var item in t.data)
         {
             sb.AppendLine();

@@ -26,7 +26,7 @@ public class Ofx : BasePropBuilder, IParser, IWriter
     /// <summary>
     /// Dates in the OFX output use the form yyyyMMddHHmmss, for example 20240131153000.
     /// </summary>
-    public const string formaco = "yyyyMMddHHmmss";
+    public const string dateFormat = "yyyyMMddHHmmss";
     #endregion
 
     public bool SupportManyTablesInOneFile
@@ -245,7 +245,7 @@ public class Ofx : BasePropBuilder, IParser, IWriter
         {
             // A DTPOSTED value that is missing or cannot be parsed counts (and is written) as the
             // current start, so it never widens the range.
-            DateTime DTPOSTED = pd(Prop("DTPOSTED", line, ""), start);
+            DateTime DTPOSTED = ParseDate(Prop("DTPOSTED", line, ""), start);
             // min date
             if (DTPOSTED < start)
             {
@@ -260,24 +260,24 @@ public class Ofx : BasePropBuilder, IParser, IWriter
             // max date
             if (DTPOSTED > end) end = DTPOSTED;
 
-            bankStatements.AppendLine(t4 + "<STMTTRN>");
-            bankStatements.AppendLine(t4 + "    <TRNTYPE>" + Prop("TRNTYPE", line, "OTHER") + "</TRNTYPE>");
-            bankStatements.AppendLine(t4 + "    <DTPOSTED>" + form(DTPOSTED) + "</DTPOSTED>");
-            bankStatements.AppendLine(t4 + "    <TRNAMT>" + Prop("TRNAMT", line, "0") + "</TRNAMT>");
-            bankStatements.AppendLine(t4 + "    <FITID>" + Prop("FITID", line, "") + "</FITID>");
-            bankStatements.AppendLine(t4 + "    <CHECKNUM>" + Prop("CHECKNUM", line, "") + "</CHECKNUM>");
-            bankStatements.AppendLine(t4 + "    <REFNUM>" + Prop("REFNUM", line, "") + "</REFNUM>");
-            bankStatements.AppendLine(t4 + "    <MEMO>" + Prop("MEMO", line, "") + "</MEMO>");
-            bankStatements.AppendLine(t4 + "</STMTTRN>");
+            bankStatements.AppendLine(indent + "<STMTTRN>");
+            bankStatements.AppendLine(indent + "    <TRNTYPE>" + Prop("TRNTYPE", line, "OTHER") + "</TRNTYPE>");
+            bankStatements.AppendLine(indent + "    <DTPOSTED>" + FormatDate(DTPOSTED) + "</DTPOSTED>");
+            bankStatements.AppendLine(indent + "    <TRNAMT>" + Prop("TRNAMT", line, "0") + "</TRNAMT>");
+            bankStatements.AppendLine(indent + "    <FITID>" + Prop("FITID", line, "") + "</FITID>");
+            bankStatements.AppendLine(indent + "    <CHECKNUM>" + Prop("CHECKNUM", line, "") + "</CHECKNUM>");
+            bankStatements.AppendLine(indent + "    <REFNUM>" + Prop("REFNUM", line, "") + "</REFNUM>");
+            bankStatements.AppendLine(indent + "    <MEMO>" + Prop("MEMO", line, "") + "</MEMO>");
+            bankStatements.AppendLine(indent + "</STMTTRN>");
         }
 
         // The server date and the end date use the same value.
         content.AppendLine(String.Format(bankData,
-            form(end),
+            FormatDate(end),
             O("ORG"),
             O("CURDEF"),
-            form(start),
-            form(end),
+            FormatDate(start),
+            FormatDate(end),
             O("BANKID"),
             O("BRANCHID"),
             O("ACCTID"),
@@ -287,7 +287,7 @@ public class Ofx : BasePropBuilder, IParser, IWriter
         // A DTASOF option that cannot be parsed falls back to end.
         content.AppendLine(String.Format(footer,
             O("BALAMT"),
-            form(pd(O("DTASOF"), end))));
+            FormatDate(ParseDate(O("DTASOF"), end))));
 
         return content.ToString();
     }
@@ -295,12 +295,12 @@ public class Ofx : BasePropBuilder, IParser, IWriter
     /// <summary>
     /// Returns an empty string for DateTime.MinValue, so an unset date produces an empty element.
     /// </summary>
-    public string form(DateTime d)
+    public string FormatDate(DateTime d)
     {
         string s = "";
         if (d != DateTime.MinValue)
         {
-            s = d.ToString(formaco);
+            s = d.ToString(dateFormat);
         }
         return s;
     }
@@ -312,7 +312,7 @@ public class Ofx : BasePropBuilder, IParser, IWriter
         return m.O<string>("Val4" + key);
     }
 
-    public DateTime pd(string v, DateTime d) // parse date
+    public DateTime ParseDate(string v, DateTime d) // parse date
     {
         DateTime outdate;
         if (DateTime.TryParse(v, null, System.Globalization.DateTimeStyles.AllowWhiteSpaces, out outdate))
@@ -321,7 +321,7 @@ public class Ofx : BasePropBuilder, IParser, IWriter
         }
         return d;
     }
-    public static string t4 = "\t\t\t\t";
+    public static string indent = "\t\t\t\t";
 
 
 }// class Ofx

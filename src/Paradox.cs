@@ -180,8 +180,8 @@ public class Paradox : IParser, IWriter
         // The Jet 4.0 provider treats the folder as the database and each table as a file within
         // it.
         var conStr = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + wp.foldername + ";Extended Properties=Paradox 4.x;";
-        using OleDbConnection command = new OleDbConnection(conStr);
-        command.Open();
+        using OleDbConnection connection = new OleDbConnection(conStr);
+        connection.Open();
 
         // prepare data
         g.NormalizeColumnsAmountForEveryRow(ds, true);
@@ -193,7 +193,7 @@ public class Paradox : IParser, IWriter
             // characters collide.
             if (table.name.Length > 8)
                 table.name = table.name.Substring(0, 8);
-            db.SaveTable(table, command);
+            db.SaveTable(table, connection);
             sb.AppendLine(table.name + " Saved");
         }
 

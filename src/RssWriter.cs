@@ -31,7 +31,7 @@ internal class RssWriter : BasePropBuilder, IWriter, IStrimWriter
     /// <summary>
     /// RFC 822 style date pattern. Note that zzz gives an offset with a colon, for example +02:00.
     /// </summary>
-    public static string rsdf = "ddd, dd MMM yyyy HH:mm:ss zzz"; // https://msdn.microsoft.com/en-us/library/8kb3ddd4%28v=vs.110%29.aspx
+    public static string rssDateFormat = "ddd, dd MMM yyyy HH:mm:ss zzz"; // https://msdn.microsoft.com/en-us/library/8kb3ddd4%28v=vs.110%29.aspx
     // https://msdn.microsoft.com/en-us/library/czx8s2ax%28v=vs.110%29.aspx
 
     public string resExt()
@@ -54,7 +54,7 @@ internal class RssWriter : BasePropBuilder, IWriter, IStrimWriter
         p["link"] = Opx("Rss4link");
         p["description"] = Opx("Rss4description");
         p["copyright"] = Opx("Rss4copyright");
-        p["lastBuildDate"] = DateTime.Now.ToString(RssWriter.rsdf);
+        p["lastBuildDate"] = DateTime.Now.ToString(RssWriter.rssDateFormat);
         // line build
 
         StringBuilder s = new StringBuilder();
@@ -70,7 +70,7 @@ internal class RssWriter : BasePropBuilder, IWriter, IStrimWriter
                 t,
                 d,
                 PropX("link", line, ""),
-                PropX("pubDate", line, DateTime.Now.ToString(RssWriter.rsdf)),
+                PropX("pubDate", line, DateTime.Now.ToString(RssWriter.rssDateFormat)),
                 PropX("category", line, ""));
             }
         }
@@ -80,7 +80,7 @@ internal class RssWriter : BasePropBuilder, IWriter, IStrimWriter
         {
             // The arguments fill the record's slots in this order: title, description, link=date,
             // pubDate=URL, category=site.
-            s.AppendFormat(RssWriter.record, Escape(Manager.Tiko25app), Escape(Manager.Tiko25app), DateTime.Now.ToString(RssWriter.rsdf), "http://www.cylafen.com/p/buy.html", "cylafen.com");
+            s.AppendFormat(RssWriter.record, Escape(Manager.Tiko25app), Escape(Manager.Tiko25app), DateTime.Now.ToString(RssWriter.rssDateFormat), "http://www.cylafen.com/p/buy.html", "cylafen.com");
         }
         p["items"] = s.ToString();
 
@@ -127,7 +127,7 @@ internal class RssWriter : BasePropBuilder, IWriter, IStrimWriter
         p["link"] = Opx("Rss4link");
         p["description"] = Opx("Rss4description");
         p["copyright"] = Opx("Rss4copyright");
-        p["lastBuildDate"] = DateTime.Now.ToString(RssWriter.rsdf);
+        p["lastBuildDate"] = DateTime.Now.ToString(RssWriter.rssDateFormat);
         // line build ============= row building
         foreach (var file in data.files)
         {
@@ -145,7 +145,7 @@ internal class RssWriter : BasePropBuilder, IWriter, IStrimWriter
                         if (!string.IsNullOrWhiteSpace(title) || !string.IsNullOrWhiteSpace(description))
                         {
                             // The item link is the channel link plus "#" and the file name.
-                            items.AppendFormat(@record, Escape(title), Escape(description), p["link"] + "#" + Escape(title), Escape(g.SafeVal(row.body, "created", DateTime.Now.ToString(RssWriter.rsdf))), "");
+                            items.AppendFormat(@record, Escape(title), Escape(description), p["link"] + "#" + Escape(title), Escape(g.SafeVal(row.body, "created", DateTime.Now.ToString(RssWriter.rssDateFormat))), "");
                         }
                     }
                 }
@@ -153,7 +153,7 @@ internal class RssWriter : BasePropBuilder, IWriter, IStrimWriter
         }
         if (man.Profile.r != 5)
         {
-            items.AppendFormat(@record, Escape(Manager.Tiko25app), Escape(Manager.Tiko25app), DateTime.Now.ToString(RssWriter.rsdf), "http://www.cylafen.com/p/buy.html", "cylafen.com");
+            items.AppendFormat(@record, Escape(Manager.Tiko25app), Escape(Manager.Tiko25app), DateTime.Now.ToString(RssWriter.rssDateFormat), "http://www.cylafen.com/p/buy.html", "cylafen.com");
         }
         p["items"] = items.ToString();
 

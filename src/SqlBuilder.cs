@@ -95,12 +95,12 @@ public class SqlBuilder:ITextBuilder
 
         foreach (var k in t.data[0].Keys)
         {
-            string cn = co.AddColHeader(i, k);
+            string columnName = co.AddColHeader(i, k);
             if (t.Schema != null)
             {
-                if (t.Schema.ContainsKey(k) && !t.Schema.ContainsKey(cn))
+                if (t.Schema.ContainsKey(k) && !t.Schema.ContainsKey(columnName))
                 {
-                    t.Schema.Add(cn, t.Schema[k]);
+                    t.Schema.Add(columnName, t.Schema[k]);
                 }
             }
             i++;
@@ -115,21 +115,21 @@ public class SqlBuilder:ITextBuilder
         AddHeader(lines[0], co);
         co.CreateTable("", tn, true);
 
-        int rn = 0;
+        int rowNumber = 0;
         foreach (var l in lines)
         {
-            co.StartRow(rn);
-            co.addRow(rn, l, null);
-            co.EndRow(rn);
-            rn++;
+            co.StartRow(rowNumber);
+            co.addRow(rowNumber, l, null);
+            co.EndRow(rowNumber);
+            rowNumber++;
         }
         return co.ResultString();
     }
 
-    public void AddHeader(Dictionary<string, string> ab, SqlConnector co)
+    public void AddHeader(Dictionary<string, string> row, SqlConnector co)
     {
         int i = 0;
-        foreach (var k in ab.Keys)
+        foreach (var k in row.Keys)
         {
             co.AddColHeader(i, k);
             i++;
@@ -140,10 +140,10 @@ public class SqlBuilder:ITextBuilder
     /// Clears co first, so each returned string holds exactly one statement even though co is
     /// shared across rows.
     /// </summary>
-    string CreateInsert(int row, string ifp, Dictionary<string,string> l, SqlConnector co)
+    string CreateInsert(int row, string insertHead, Dictionary<string,string> l, SqlConnector co)
     {
         co.ClearResult();
-        co.AddRaw(ifp + "(");
+        co.AddRaw(insertHead + "(");
         co.addRow(row, l, null);
         co.AddRaw(");");
         return co.ResultString();
@@ -156,21 +156,21 @@ public class SqlBuilder:ITextBuilder
     /// </summary>
     public List<string> CreateInserts(Tbl t)
     {
-        var sb = new List<string>();
+        var inserts = new List<string>();
         var co = new SqlConnector(man);
         if (t.data.Count > 0)
         {
             AddHeader(t.data[0], co);
-            string ifp=co.InsertIntoFrontPart(t);
-            int rn = 0;
+            string insertHead=co.InsertIntoFrontPart(t);
+            int rowNumber = 0;
             foreach (var l in t.data)
             {
-                sb.Add(CreateInsert(rn, ifp, l,co));
+                inserts.Add(CreateInsert(rowNumber, insertHead, l,co));
 
-                rn++;
+                rowNumber++;
             }
         }
-        return sb;
+        return inserts;
     }
 
 

@@ -15,7 +15,7 @@ public class SqlDsetBuilder : IDSetBuilder
 	/// </summary>
 	public string Transform(Dset data, bool dry)
 	{
-		var e = true;
+		var allEmpty = true;
 		int i = 0;
 		Gen g = new Gen();
 
@@ -24,15 +24,15 @@ public class SqlDsetBuilder : IDSetBuilder
 		var sb = new StringBuilder();
 		foreach (var t in data.tables)
 		{
-			if (t.data.Count > 0) e = false;
+			if (t.data.Count > 0) allEmpty = false;
 			// The table index i is passed together with the table name to build the SQL table
 			// name.
-			var x = new SqlBuilder(g.MakeValName(i, t.name, "table"), m);
-			sb.AppendLine(x.Transform(t));
+			var builder = new SqlBuilder(g.MakeValName(i, t.name, "table"), m);
+			sb.AppendLine(builder.Transform(t));
 			i++;
 			sb.AppendLine();
 		}
-		Assertions.IsFalse(e, "No data converted from input files.");
+		Assertions.IsFalse(allEmpty, "No data converted from input files.");
 		return sb.ToString();
 	}
 }

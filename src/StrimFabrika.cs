@@ -148,7 +148,7 @@ class WholeFileReader : IStrimReader
         var result = new StrimRecord();
         result.body = new Dictionary<string, string>();
         result.body["body"] = bf.readFileBody(cf);
-        result.body["created"] = bf.readFileDate(cf).ToString(RssWriter.rsdf);
+        result.body["created"] = bf.readFileDate(cf).ToString(RssWriter.rssDateFormat);
         return result;
     }
 

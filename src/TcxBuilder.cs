@@ -12,7 +12,7 @@ public class TcxBuilder : BasePropBuilder, ITextBuilder, IWriter
     /// <summary>
     /// {0} fills both Notes and Id with the track or table name.
     /// </summary>
-    public const string name= @" <Activity Sport=""""> <Notes>{0}</Notes> <Id>{0}</Id> <Lap StartTime=""""> <TotalTimeSeconds></TotalTimeSeconds> <DistanceMeters></DistanceMeters> <MaximumSpeed></MaximumSpeed> <Calories></Calories> <AverageHeartRateBpm> <Value></Value> </AverageHeartRateBpm> <MaximumHeartRateBpm> <Value></Value> </MaximumHeartRateBpm> <Intensity>Active</Intensity> <TriggerMethod>Manual</TriggerMethod> <Track>";
+    public const string activityStart= @" <Activity Sport=""""> <Notes>{0}</Notes> <Id>{0}</Id> <Lap StartTime=""""> <TotalTimeSeconds></TotalTimeSeconds> <DistanceMeters></DistanceMeters> <MaximumSpeed></MaximumSpeed> <Calories></Calories> <AverageHeartRateBpm> <Value></Value> </AverageHeartRateBpm> <MaximumHeartRateBpm> <Value></Value> </MaximumHeartRateBpm> <Intensity>Active</Intensity> <TriggerMethod>Manual</TriggerMethod> <Track>";
     /// <summary>
     /// Leaves Trackpoint open so optional altitude and time can follow. TransformLines closes it.
     /// </summary>
@@ -40,7 +40,7 @@ public class TcxBuilder : BasePropBuilder, ITextBuilder, IWriter
         
         // Built with the one-argument constructor, TrkName is null, and string.Format renders it
         // as empty Notes and Id.
-        sb.AppendFormat(name, TrkName );
+        sb.AppendFormat(activityStart, TrkName );
         
         TransformLines(lines, sb);
 
@@ -110,7 +110,7 @@ public class TcxBuilder : BasePropBuilder, ITextBuilder, IWriter
                 {
                     // The previous table's Activity is closed before the next one opens.
                     if (!noDataToSave) sb.Append("</Track></Lap></Activity>");
-                    sb.AppendFormat(TcxBuilder.name, t.name);
+                    sb.AppendFormat(TcxBuilder.activityStart, t.name);
                     
                     TransformLines(t.data, sb);
 
@@ -131,7 +131,7 @@ public class TcxBuilder : BasePropBuilder, ITextBuilder, IWriter
             Gen g = new Gen();
 
             // Per-table files are named table name + "_" + g.tag + ".tcx".
-            string tag = "_" + g.tag + ".tcx";
+            string suffix = "_" + g.tag + ".tcx";
 
             res = res + "Files saved into " + wp.foldername;
             foreach (var t in ds.tables)
@@ -141,7 +141,7 @@ public class TcxBuilder : BasePropBuilder, ITextBuilder, IWriter
                 if (t.data.Count > 0)
                 {
                    
-                    sb.AppendFormat(TcxBuilder.name, t.name);
+                    sb.AppendFormat(TcxBuilder.activityStart, t.name);
 
                     TransformLines(t.data, sb);
 
@@ -150,8 +150,8 @@ public class TcxBuilder : BasePropBuilder, ITextBuilder, IWriter
                     sb.AppendLine(TcxBuilder.tail);
 
                     // Only tables with rows get a file.
-                    WriteToFile(wp.foldername, t.name + tag, sb.ToString());
-                    res = res + "\r\nCreated " + t.name + tag;
+                    WriteToFile(wp.foldername, t.name + suffix, sb.ToString());
+                    res = res + "\r\nCreated " + t.name + suffix;
                 }
             }
         }

@@ -83,11 +83,11 @@ public class ZipWriter : BaseFileOps, IWriter
         // single header row.
         g.NormalizeColumnsAmountForEveryRow(ds, true);
         ExcelOps eo = new ExcelOps();
-        int totRos = ds.TotalCount;
-        Assertions.IsTrue(totRos > 0, "No data converted from input files.");
+        int totalRows = ds.TotalCount;
+        Assertions.IsTrue(totalRows > 0, "No data converted from input files.");
         // Dimension spans one column past MaxCols and one row past the data for the header, e.g. 3
         // columns and 10 rows give "A1:D11".
-        string dim = "A1:" + eo.ColumnAdress(ds.MaxCols + 1) + (totRos + 1);
+        string dim = "A1:" + eo.ColumnAdress(ds.MaxCols + 1) + (totalRows + 1);
 
         StringBuilder sb = new StringBuilder(string.Format(dataHead, dim));
         // write headers
@@ -103,8 +103,8 @@ public class ZipWriter : BaseFileOps, IWriter
                 // the row instead of a wrong index.
                 if (sharedStrings.ContainsKey(val))
                 {
-                    int val2 = sharedStrings[val];
-                    sb.AppendFormat(COL, eo.ColumnAdress(c) + r, val2);
+                    int index = sharedStrings[val];
+                    sb.AppendFormat(COL, eo.ColumnAdress(c) + r, index);
                 }
                 c++;
             }
@@ -125,8 +125,8 @@ public class ZipWriter : BaseFileOps, IWriter
                 var val = value == null ? string.Empty : value;
                 if (sharedStrings.ContainsKey(val))
                 {
-                    int val2 = sharedStrings[val];
-                    sb.AppendFormat(COL, eo.ColumnAdress(c) + r, val2);
+                    int index = sharedStrings[val];
+                    sb.AppendFormat(COL, eo.ColumnAdress(c) + r, index);
                 }
                 else
                 {
@@ -146,7 +146,7 @@ public class ZipWriter : BaseFileOps, IWriter
     /// The header row is taken from the keys of the first row only, so every row is expected to
     /// share those keys in the same order.
     /// </summary>
-    private string CreateSheetData(List<Dictionary<string, string>> table, Dictionary<string, int> sharedStrings, out int rn, int startrow = 1)
+    private string CreateSheetData(List<Dictionary<string, string>> table, Dictionary<string, int> sharedStrings, out int nextRow, int startrow = 1)
     {
         ExcelOps eo = new ExcelOps();
 
@@ -173,8 +173,8 @@ public class ZipWriter : BaseFileOps, IWriter
                 // if data row contains emptry cells
                 if (sharedStrings.ContainsKey(val))
                 {
-                    int val2 = sharedStrings[val];
-                    sb.AppendFormat(COL, eo.ColumnAdress(c) + r, val2);
+                    int index = sharedStrings[val];
+                    sb.AppendFormat(COL, eo.ColumnAdress(c) + r, index);
                 }
                 c++;
             }
@@ -194,8 +194,8 @@ public class ZipWriter : BaseFileOps, IWriter
                 var val = value == null ? string.Empty : value;// to watch no null elements from source
                 if (sharedStrings.ContainsKey(val))
                 {
-                    int val2 = sharedStrings[val];
-                    sb.AppendFormat(COL, eo.ColumnAdress(c) + r, val2);
+                    int index = sharedStrings[val];
+                    sb.AppendFormat(COL, eo.ColumnAdress(c) + r, index);
                 }
                 c++;
             }
@@ -204,8 +204,8 @@ public class ZipWriter : BaseFileOps, IWriter
             sb.Append("</row>"); // close row
         }
         sb.Append(dataEnd);
-        // rn returns the next free row number, which is one past the last data row.
-        rn = r;
+        // nextRow returns the next free row number, which is one past the last data row.
+        nextRow = r;
         return sb.ToString();
     }
     
@@ -243,15 +243,15 @@ public class ZipWriter : BaseFileOps, IWriter
     {
         
         
-        Dictionary<string, int> sharedStringsvp = new Dictionary<string, int>();
+        Dictionary<string, int> sharedStrings = new Dictionary<string, int>();
         int i = 0;
         // put headers
         foreach (var key in table[0].Keys)
         {
             var val = key == null ? string.Empty : key;
-            if( !sharedStringsvp.ContainsKey(val))
+            if( !sharedStrings.ContainsKey(val))
             {
-                sharedStringsvp.Add(val, i);
+                sharedStrings.Add(val, i);
                 i++;
             }
         }
@@ -262,15 +262,15 @@ public class ZipWriter : BaseFileOps, IWriter
             foreach (var value in values.Values)
             {
                 var val = value == null ? string.Empty : value;
-                if (!sharedStringsvp.ContainsKey(val))
+                if (!sharedStrings.ContainsKey(val))
                 {
-                    sharedStringsvp.Add(val, i);
+                    sharedStrings.Add(val, i);
                     i++;
                 }
             }
         }
         
-        return sharedStringsvp;
+        return sharedStrings;
     }
 
     /// <summary>
@@ -334,9 +334,9 @@ public class ZipWriter : BaseFileOps, IWriter
     /// <param name="sheetName"></param>
     /// <param name="style"></param>
     /// <returns></returns>
-    async protected Task WriteExcelXmlIntoArchive(string sfi, string sheetdata,  string sharedStrings, string sheetName="sheet1", string style = "xcelCal/default-styles.xml")
+    async protected Task WriteExcelXmlIntoArchive(string file, string sheetdata,  string sharedStrings, string sheetName="sheet1", string style = "xcelCal/default-styles.xml")
     {
-        FileStream stream = new FileStream(sfi, FileMode.Open);
+        FileStream stream = new FileStream(file, FileMode.Open);
         ZipArchive z = new ZipArchive(stream, ZipArchiveMode.Update);
         // write source data file
         var sn = "xl/worksheets/" + sheetName + ".xml";

@@ -208,7 +208,7 @@ public class FiltersTests
         var item = XDocument.Load(rss + ".rss").Descendants("item").First();
         Assert.Equal("note", item.Element("title").Value);
         Assert.Equal("a & <b>", item.Element("description").Value);
-        Assert.Equal(File.GetLastWriteTime(f).ToString(RssWriter.rsdf), item.Element("pubDate").Value);
+        Assert.Equal(File.GetLastWriteTime(f).ToString(RssWriter.rssDateFormat), item.Element("pubDate").Value);
         var csv = new DelimitedBuilder().Save(Read(f), new List<IStrimFilter>(), new WriterOptions { foldername = TestSetup.Dir(), extenstion = ".csv" });
         Assert.Contains("note-", Created(csv).Single());
 

@@ -43,12 +43,12 @@ namespace Valdafen
             var i = 0;
             var g = new Gen();
 
-            var ttag = "Table";
+            var rootTag = "Table";
 
             if (string.IsNullOrWhiteSpace(d.sourceName))
-                res.FileStart(ttag);
+                res.FileStart(rootTag);
             else
-                res.FileStart(ttag, d.sourceName);
+                res.FileStart(rootTag, d.sourceName);
             foreach (var t in d.tables)
             {
                 var datatag = "Data";
@@ -69,7 +69,7 @@ namespace Valdafen
                     res.WorkSheetEnd(datatag);
             }
 
-            res.FileEnd(ttag);
+            res.FileEnd(rootTag);
             return res.ResultString();
         }
 
@@ -99,10 +99,10 @@ namespace Valdafen
             return res.ResultString();
         }
 
-        private void AddHeader(Dictionary<string, string> ab, XmlConnector co)
+        private void AddHeader(Dictionary<string, string> row, XmlConnector co)
         {
             var i = 0;
-            foreach (var c in ab.Keys)
+            foreach (var c in row.Keys)
             {
                 co.AddColHeader(i, c);
                 i++;

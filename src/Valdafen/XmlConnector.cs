@@ -109,11 +109,11 @@ namespace Valdafen
         /// </summary>
         internal void WorkSheetStart(string p, string name = "")
         {
-            var pp = MakeValName(sheetsCount, p, "Sheet");
+            var sheetTag = MakeValName(sheetsCount, p, "Sheet");
             if (string.IsNullOrWhiteSpace(name))
-                res.AppendFormat("\r\n<{0}>", pp == fileTag ? pp + "Sheet" : pp);
+                res.AppendFormat("\r\n<{0}>", sheetTag == fileTag ? sheetTag + "Sheet" : sheetTag);
             else
-                res.AppendFormat("\r\n<{0} name=\"{1}\">", pp == fileTag ? pp + "Sheet" : pp, System.Security.SecurityElement.Escape(name));
+                res.AppendFormat("\r\n<{0} name=\"{1}\">", sheetTag == fileTag ? sheetTag + "Sheet" : sheetTag, System.Security.SecurityElement.Escape(name));
             sheetsCount++;
         }
 
@@ -142,8 +142,8 @@ namespace Valdafen
         /// </summary>
         internal void WorkSheetEnd(string p)
         {
-            var pp = MakeValName(sheetsCount - 1, p, "Sheet");
-            res.AppendFormat("\r\n</{0}>", pp == fileTag ? pp + "Sheet" : pp);
+            var sheetTag = MakeValName(sheetsCount - 1, p, "Sheet");
+            res.AppendFormat("\r\n</{0}>", sheetTag == fileTag ? sheetTag + "Sheet" : sheetTag);
             colhash = new Dictionary<string, string>();
             firstValLine = true;
             firstValCell = true;
@@ -162,19 +162,19 @@ namespace Valdafen
             foreach (var c in rw)
             {
                 string n = colpref + j;
-                var qq = Noq(c);
+                var value = NullToEmpty(c);
                 if (j < cols.Count)
-                    n = Noq(cols[j]);
+                    n = NullToEmpty(cols[j]);
 
                 // Values holding a double quote, angle bracket or ampersand go into CDATA. Others
                 // are written as plain element text.
-                if (qq.IndexOf("\"") >= 0 || qq.IndexOf("<") >= 0 || qq.IndexOf(">") >= 0 || qq.IndexOf("&") >= 0)
+                if (value.IndexOf("\"") >= 0 || value.IndexOf("<") >= 0 || value.IndexOf(">") >= 0 || value.IndexOf("&") >= 0)
                 {
-                    res.AppendFormat("\r\n\t\t<{0}><![CDATA[{1}]]></{0}>", n, qq);
+                    res.AppendFormat("\r\n\t\t<{0}><![CDATA[{1}]]></{0}>", n, value);
                     addCdata = false;
                 }
                 else
-                    res.AppendFormat("\r\n\t\t<{0}>{1}</{0}>", n, qq);
+                    res.AppendFormat("\r\n\t\t<{0}>{1}</{0}>", n, value);
                 j++;
             }
         }
@@ -182,7 +182,7 @@ namespace Valdafen
         /// string.Format turns null into an empty string, so a null cell is written as an empty
         /// element.
         /// </summary>
-        public string Noq(string q)
+        public string NullToEmpty(string q)
         {
             return string.Format("{0}", q);
         }
@@ -196,14 +196,14 @@ namespace Valdafen
             foreach (var c in rw.Keys)
             {
                 var n = MakeValName(j, c, colpref);
-                var qq = Noq(rw[c]);
-                if (qq.IndexOf("\"") >= 0 || qq.IndexOf("<") >= 0 || qq.IndexOf(">") >= 0 || qq.IndexOf("&") >= 0)
+                var value = NullToEmpty(rw[c]);
+                if (value.IndexOf("\"") >= 0 || value.IndexOf("<") >= 0 || value.IndexOf(">") >= 0 || value.IndexOf("&") >= 0)
                 {
-                    res.AppendFormat("\r\n\t\t<{0}><![CDATA[{1}]]></{0}>", n, qq);
+                    res.AppendFormat("\r\n\t\t<{0}><![CDATA[{1}]]></{0}>", n, value);
                     addCdata = false;
                 }
                 else
-                    res.AppendFormat("\r\n\t\t<{0}>{1}</{0}>", n, qq);
+                    res.AppendFormat("\r\n\t\t<{0}>{1}</{0}>", n, value);
                 j++;
             }
         }

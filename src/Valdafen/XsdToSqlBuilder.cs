@@ -31,10 +31,10 @@ namespace Valdafen
             return res.ResultString();
         }
 
-        private void AddHeader(Dictionary<string, string> ab, SqlConnector co)
+        private void AddHeader(Dictionary<string, string> row, SqlConnector co)
         {
             var i = 0;
-            foreach (var c in ab.Keys)
+            foreach (var c in row.Keys)
             {
                 co.AddColHeader(i, c);
                 i++;
