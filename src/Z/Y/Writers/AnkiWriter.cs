@@ -34,23 +34,23 @@ namespace Z.Y.Writers
         public string Save(Dset ds, WriterOptions wp)
         {
             int r = man.Profile.r;
-            var n = Path.GetFileNameWithoutExtension(wp.filename);
+            var deckName = Path.GetFileNameWithoutExtension(wp.filename);
             // This only checks that tables exist; the later check makes sure at least one card was
             // actually added.
             Assertions.IsTrue(ds.tables.Count > 0, "No data converted from input files.");
-            var first = true;
-            var anki = new AnkiSharp.Anki(n);
+            var noCards = true;
+            var anki = new AnkiSharp.Anki(deckName);
             foreach (var t in ds.tables)
             {
-                foreach (var r1 in t.data)
+                foreach (var row in t.data)
                 {
-                    var q = Prop("Question", r1, "");
+                    var q = Prop("Question", row, "");
                     var a = "";
                     // Answer1 through Answer6 are combined, each one labelled with its selected
                     // column name; empty answers are skipped.
                     for (int i = 1; i < 7; i++)
                     {
-                        var c = Prop("Answer" + i, r1, "");
+                        var c = Prop("Answer" + i, row, "");
                         if (!string.IsNullOrWhiteSpace(c))
                         {
                             a += SelectedCol("Answer" + i) + ":" + c + "\r\n";
@@ -63,11 +63,11 @@ namespace Z.Y.Writers
                         // when r is 5.
                         if (r != 5) { a += C.unlckForDataUrl; };
                         anki.AddItem( q,  a );
-                        first = false;
+                        noCards = false;
                     }
                 }
             }
-            Assertions.IsFalse(first, "No data converted from input files.");
+            Assertions.IsFalse(noCards, "No data converted from input files.");
             // The deck is written to the target file's folder, under the name given to the Anki
             // constructor.
             anki.CreateApkgFile(Path.GetDirectoryName(wp.filename));
@@ -88,16 +88,16 @@ namespace Z.Y.Writers
         {
             string n = g.MakeValName(0, Path.GetFileNameWithoutExtension(f), "t");
             string folder = UnZip(f);
-            string json = folder + @"\collection.anki2";
+            string collectionFile = folder + @"\collection.anki2";
             // The newer collection file is preferred when it exists.
             if (File.Exists(folder + @"\collection.anki21"))
             {
-                json = folder + @"\collection.anki21";
+                collectionFile = folder + @"\collection.anki21";
             }
             Sqlite db = new Sqlite(man);
             Dset ds = new Dset(n);
             // The question is cast to VARCHAR(255), which limits its length.
-            ds.tables.Add(db.GetSQL("Select CAST(sfld AS VARCHAR(255))  as [Question],flds as [Answer]  from [notes];", json, n));
+            ds.tables.Add(db.GetSQL("Select CAST(sfld AS VARCHAR(255))  as [Question],flds as [Answer]  from [notes];", collectionFile, n));
             foreach (var r in ds.tables[0].data)
             {
                 // The fields in flds are separated by 0x1F. When the first field equals the
