@@ -89,7 +89,7 @@ public class Paradox : IParser, IWriter
 
                                 // Alpha columns keep their declared size, so the length survives
                                 // on save.
-                                oneTable.Schema[fname] = new ColumnSchema(fname, "".GetType(), (int)ft.fSize);
+                                oneTable.Schema[fname] = new ColumnSchema(fname, "".GetType(), ft.fSize);
                                 break;
                             }
 
