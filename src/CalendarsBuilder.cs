@@ -43,9 +43,7 @@ public class CalendarsBuilder : CalParent, ITextBuilder
     }
     public string CreateKey(DateTime d)
     {
-        string res = d.ToString("yyMMdd");
-
-        return res;
+        return d.ToString("yyMMdd");
     }
     public string EventFormat( Dictionary<string, string> r)
     {

@@ -24,7 +24,6 @@ public class CsvParser : IParser
         // Wrapping quotes are removed after splitting, so a quoted separator has already split its
         // field.
         UnwrapQuotes uq = new UnwrapQuotes(true); // delete excessive external quotes in fields
-        var rese = uq.Process(res, false);
-        return rese;
+        return uq.Process(res, false);
     }
 }

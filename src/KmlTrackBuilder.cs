@@ -64,8 +64,7 @@ public class KmlTrackBuilder : BasePropBuilder, ITextBuilder, IWriter
                 // A missing Time gets a fixed fallback, so every coord still has its when element.
                 var time = Prop("Time", row, "2021-01-01T00:00:01Z");
                 var ele = Prop("Altitude", row, "0");
-                var tr = string.Format(record, time, lon, lat, ele);
-                sb.Append(tr);
+                sb.Append(string.Format(record, time, lon, lat, ele));
 
             }
 

@@ -41,7 +41,6 @@ namespace Valdafen
             var res = new XmlConnector(m);
 
             var i = 0;
-            var g = new Gen();
 
             var rootTag = "Table";
 
@@ -112,7 +111,6 @@ namespace Valdafen
         public string Save(Dset ds, WriterOptions wp)
         {
             Assertions.IsTrue(ds.tables.Count > 0, "No data converted from input files.");
-            var data = string.Empty;
             // Both checks run before WriteToFile, so nothing is written when either fails.
             Assertions.IsTrue(ds.tables[0].data.Count > 0, "No data converted from input files.");
             WriteToFile(wp.filename, Transform(ds, false));

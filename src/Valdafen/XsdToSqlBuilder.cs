@@ -27,7 +27,6 @@ namespace Valdafen
             var res = new SqlConnector(man);
             AddHeader(lines[0], res);
 
-            var g = new Gen();
             return res.ResultString();
         }
 
