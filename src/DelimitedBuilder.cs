@@ -91,10 +91,10 @@ public class DelimitedBuilder : BaseFileOps, ITextBuilder, IWriter, IDSetBuilder
     /// Each bad character is replaced by a space rather than escaped. With quoting on, "a\"b"
     /// becomes "a b" wrapped in quotes, so a quote inside a value can never close the field early.
     /// </summary>
-    public string Safe(string i)
+    public string Safe(string value)
     {
         // Formatting through "{0}" turns a null value into an empty string instead of throwing.
-        string result = string.Format("{0}", i);
+        string result = string.Format("{0}", value);
         foreach (char c in bad)
         {
             result = result.Replace(c, ' ');

@@ -18,10 +18,10 @@ public class JsonBuilder : ITextBuilder, IDSetBuilder, IWriter
         return "";
     }
 
-    public JsonBuilder(Manager manager, string tableName, bool multyEntry=false, bool javascript=false)
+    public JsonBuilder(Manager manager, string tableName, bool multiEntry=false, bool javascript=false)
     {
         this.manager = manager;
-        multientry = multyEntry;
+        multientry = multiEntry;
         tn = tableName;
         js = javascript;
     }
@@ -30,9 +30,9 @@ public class JsonBuilder : ITextBuilder, IDSetBuilder, IWriter
         this.manager = manager;
          js = javascript;
     }
-    public JsonBuilder(string tableName, bool multyEntry = false)
+    public JsonBuilder(string tableName, bool multiEntry = false)
     {
-        multientry = multyEntry;
+        multientry = multiEntry;
     }
 
     public string Transform(List<Dictionary<string, string>> lines)
