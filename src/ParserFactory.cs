@@ -36,7 +36,7 @@ public class ParserFactory
 					ret = new ACHMain(m, 1);
 					break;
 				case ".apkg":
-					ret = new AnkiWriter(m);
+					ret = new AnkiJalvoro(m);
 					break;
 				case "bai":
 					ret = new Bai2(m);

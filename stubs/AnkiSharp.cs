@@ -1,7 +1,7 @@
 // Stand-in for the AnkiSharp library (not served by any registry): writes an Anki deck package
 // (.apkg), a zip holding "collection.anki2" (an SQLite collection with one Basic front/back note
 // type, one deck, one note and one card per item) and a "media" file with an empty JSON map.
-// Only the members that src/Z/Y/Writers/AnkiWriter.cs calls.
+// Only the members that src/Z/Y/Writers/AnkiJalvoro.cs calls.
 using System;
 using System.Collections.Generic;
 using System.Data.SQLite;

@@ -212,7 +212,7 @@ public class CardsTests
         var ds = new ParserFactory(m).CreateParser(md).GetData(md);
         new Markdown2Ankiops().SetOps(m.Opzz);
         var f = Out("deck.apkg");
-        Assert.Equal("Saved into :" + f, new AnkiWriter(m).Save(ds, new WriterOptions { filename = f }));
+        Assert.Equal("Saved into :" + f, new AnkiJalvoro(m).Save(ds, new WriterOptions { filename = f }));
 
         // GetData joins the unzipped folder with "\collection.anki2" (a Windows path), so the notes
         // are read here from the unzipped collection.
@@ -225,7 +225,7 @@ public class CardsTests
         Assert.Equal("What is \\(x\\)?<br>\u001fAnswer:It is<br>**one**<br>\r\n" + C.unlckForDataUrl, note["flds"]);
 
         m.Opzz.Remove("SelectedColumn4Answer1");
-        Assert.Throws<AssertionException>(() => new AnkiWriter(m).Save(ds, new WriterOptions { filename = f }));
+        Assert.Throws<AssertionException>(() => new AnkiJalvoro(m).Save(ds, new WriterOptions { filename = f }));
     }
 
     // ---- leads, bookmarks, feeds ----

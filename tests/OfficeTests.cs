@@ -178,7 +178,7 @@ public class OfficeTests
         ds.tables[0].name = "My_Table";
         ds.tables[0].data[0]["Note_1"] = "50% #1";
         ds.Add(new Tbl("Empty"));
-        new LatexWriter(m).Save(ds, OneFile(f));
+        new LatexJalvoro(m).Save(ds, OneFile(f));
         var tex = File.ReadAllText(f);
         Assert.Contains(@"\title{This is demo table", tex);
         Assert.Contains(@"\section{My\_Table}", tex);
@@ -187,7 +187,7 @@ public class OfficeTests
         Assert.Contains(@"Bob \& Co & 42 & \\", tex);
         Assert.Equal(1, Regex(tex, @"\\begin\{tabular\}"));
         ds.tables[0].data[0]["Name"] = @"C:\temp";
-        new LatexWriter(m).Save(ds, OneFile(f));
+        new LatexJalvoro(m).Save(ds, OneFile(f));
         Assert.Contains(@"C:\textbackslash temp & 31", File.ReadAllText(f));
     }
 

@@ -121,9 +121,9 @@ public class TextTests
     public void Ps1QuotesKeysAndValues()
     {
         var ds = new Dset(Table("t", "First Name", "O'Neil"));
-        var ps = new Ps1Builder(m).Transform(ds, false);
+        var ps = new Ps1Jalvoro(m).Transform(ds, false);
         Assert.Contains("'First Name' = 'O''Neil'", ps);
-        Assert.Contains("= 'O\u2019\u2019Neil'", new Ps1Builder(m).Transform(new Dset(Table("t", "a", "O\u2019Neil")), false));
+        Assert.Contains("= 'O\u2019\u2019Neil'", new Ps1Jalvoro(m).Transform(new Dset(Table("t", "a", "O\u2019Neil")), false));
     }
 
     [Fact]

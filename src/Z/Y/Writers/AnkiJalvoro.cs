@@ -4,13 +4,13 @@ using System.IO;
 
 namespace Z.Y.Writers
 {
-    public class AnkiWriter : BasePropBuilder, IWriter, IParser
+    public class AnkiJalvoro : BasePropBuilder, IWriter, IParser
     {
         Manager man;
         TemplateEngine te;
         Gen g = new Gen();
 
-        public AnkiWriter(Manager man) : base(man)
+        public AnkiJalvoro(Manager man) : base(man)
         {
             this.man = man;
             te = new TemplateEngine(man);

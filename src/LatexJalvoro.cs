@@ -4,14 +4,14 @@ using System.Linq;
 using System.Text;
 using System.Windows.Controls;
 
-public class LatexWriter : IWriter
+public class LatexJalvoro : IWriter
 {
     Manager man;
     BaseFileOps bp;
-    public LatexWriter()
+    public LatexJalvoro()
     {
     }
-    public LatexWriter(Manager man)
+    public LatexJalvoro(Manager man)
     {
         this.man = man;
         this.bp = new BaseFileOps(man);

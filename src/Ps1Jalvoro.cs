@@ -14,11 +14,11 @@ using YamlDotNet.Serialization;
  * 
  * 
  */
-class Ps1Builder : IDSetBuilder
+class Ps1Jalvoro : IDSetBuilder
 {
     Manager man;
     Gen g;
-    public Ps1Builder(Manager man)
+    public Ps1Jalvoro(Manager man)
     {
         this.man = man;
         g = new Gen();
