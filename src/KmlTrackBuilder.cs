@@ -64,8 +64,7 @@ public class KmlTrackBuilder : BasePropBuilder, ITextBuilder, IWriter
                 // A missing Time gets a fixed fallback, so every coord still has its when element.
                 var time = Prop("Time", row, "2021-01-01T00:00:01Z");
                 var ele = Prop("Altitude", row, "0");
-                var tr = string.Format(record, time, lon, lat, ele);
-                sb.Append(tr);
+                sb.Append(string.Format(record, time, lon, lat, ele));
 
             }
 
@@ -102,16 +101,16 @@ public class KmlTrackBuilder : BasePropBuilder, ITextBuilder, IWriter
 
             Gen g = new Gen();
 
-            string tag = "_" + g.tag + resExt();
+            string suffix = "_" + g.tag + resExt();
 
             res = "Files saved into " + wp.foldername;
             foreach (var t in ds.tables)
             {
                 if (t.data.Count > 0)
                 {
-                    WriteToFile(wp.foldername, t.name + tag, TransformLines(t.data));
+                    WriteToFile(wp.foldername, t.name + suffix, TransformLines(t.data));
                     // File saved  
-                    res = res + "\r\nCreated " + t.name + tag;
+                    res = res + "\r\nCreated " + t.name + suffix;
                     noDataToSave = false;
 
                 }

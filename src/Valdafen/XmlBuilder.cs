@@ -3,75 +3,6 @@ using System.Collections.Generic;
 
 namespace Valdafen
 {
-    /// <summary>
-    /// Wiki table output. Only the cell layout differs between wiki flavours; the row and cell
-    /// markup comes from the tags.
-    /// </summary>
-    public class WikiBuilder : HtmlBuilder
-    {
-        internal string wikitype;
-
-        public WikiBuilder(Tags theTags, string theWikitype, Manager m ) : base(theTags,  m, true, ConvTypes.FlatTable)
-        {
-            wikitype = theWikitype;
-        }
-
-        public override void MakeLine(System.Text.StringBuilder sb, Dictionary<string, string> cols)
-        {
-            AddIfNotEmpty(sb, tags.tr_begin);
-            var i = 0;
-            foreach (var c in cols.Keys)
-            {
-                i++;
-                // For MediaWiki the last cell gets no td_end, so the row ends right after its
-                // value. Other flavours close every cell.
-                if (wikitype == Tags.MediaWiki)
-                    if (i < cols.Keys.Count)
-                        sb.AppendFormat("{1} {0} {2}", cols[c], tags.td_begin, tags.td_end);
-                    else
-                        sb.AppendFormat("{1} {0}", cols[c], tags.td_begin);
-                else
-                    sb.AppendFormat("{1} {0} {2}", cols[c], tags.td_begin, tags.td_end);
-            }
-            // Confluence rows get one more td_begin after the last cell.
-            if (wikitype == Tags.Confluence)
-                sb.Append(tags.td_begin);
-            AddIfNotEmpty(sb, tags.tr_end);
-        }
-
-        public override void MakeHeader(System.Text.StringBuilder sb, Dictionary<string, string> cols)
-        {
-            AddIfNotEmpty(sb, tags.tr_begin);
-            var i = 0;
-            foreach (var c in cols.Keys)
-            {
-                i++;
-                // Same rule for headers. The last MediaWiki header keeps a trailing space instead
-                // of th_end.
-                if (wikitype == Tags.MediaWiki)
-                    if (i < cols.Keys.Count)
-                        sb.AppendFormat("{1} {0} {2}", c, tags.th_begin, tags.th_end);
-                    else
-                        sb.AppendFormat("{1} {0} ", c, tags.th_begin);
-                else
-                    sb.AppendFormat("{1} {0} {2}", c, tags.th_begin, tags.th_end);
-            }
-
-            // Confluence header rows get one more th_begin after the last header.
-            if (wikitype == Tags.Confluence)
-                sb.Append(tags.th_begin);
-            AddIfNotEmpty(sb, tags.tr_end);
-            // Markdown's separator row follows the header, one end_header_row a column.
-            if (!string.IsNullOrWhiteSpace(tags.end_header_row))
-            {
-                AddIfNotEmpty(sb, tags.tr_begin);
-                foreach (var c in cols.Keys)
-                    sb.AppendFormat("{1} {0} {2}", tags.end_header_row, tags.th_begin, tags.th_end);
-                AddIfNotEmpty(sb, tags.tr_end);
-            }
-        }
-    }
-
     public class XmlBuilder : BaseFileOps, ITextBuilder, IDSetBuilder, IWriter
     {
         private string tn;
@@ -110,14 +41,13 @@ namespace Valdafen
             var res = new XmlConnector(m);
 
             var i = 0;
-            var g = new Gen();
 
-            var ttag = "Table";
+            var rootTag = "Table";
 
             if (string.IsNullOrWhiteSpace(d.sourceName))
-                res.FileStart(ttag);
+                res.FileStart(rootTag);
             else
-                res.FileStart(ttag, d.sourceName);
+                res.FileStart(rootTag, d.sourceName);
             foreach (var t in d.tables)
             {
                 var datatag = "Data";
@@ -138,7 +68,7 @@ namespace Valdafen
                     res.WorkSheetEnd(datatag);
             }
 
-            res.FileEnd(ttag);
+            res.FileEnd(rootTag);
             return res.ResultString();
         }
 
@@ -168,10 +98,10 @@ namespace Valdafen
             return res.ResultString();
         }
 
-        private void AddHeader(Dictionary<string, string> ab, XmlConnector co)
+        private void AddHeader(Dictionary<string, string> row, XmlConnector co)
         {
             var i = 0;
-            foreach (var c in ab.Keys)
+            foreach (var c in row.Keys)
             {
                 co.AddColHeader(i, c);
                 i++;
@@ -181,7 +111,6 @@ namespace Valdafen
         public string Save(Dset ds, WriterOptions wp)
         {
             Assertions.IsTrue(ds.tables.Count > 0, "No data converted from input files.");
-            var data = string.Empty;
             // Both checks run before WriteToFile, so nothing is written when either fails.
             Assertions.IsTrue(ds.tables[0].data.Count > 0, "No data converted from input files.");
             WriteToFile(wp.filename, Transform(ds, false));

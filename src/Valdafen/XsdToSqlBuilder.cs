@@ -27,14 +27,13 @@ namespace Valdafen
             var res = new SqlConnector(man);
             AddHeader(lines[0], res);
 
-            var g = new Gen();
             return res.ResultString();
         }
 
-        private void AddHeader(Dictionary<string, string> ab, SqlConnector co)
+        private void AddHeader(Dictionary<string, string> row, SqlConnector co)
         {
             var i = 0;
-            foreach (var c in ab.Keys)
+            foreach (var c in row.Keys)
             {
                 co.AddColHeader(i, c);
                 i++;
