@@ -179,7 +179,7 @@ public class CardsTests
         var rows = new List<Dictionary<string, string>> { Row("N", "A", "S", "2024-05-02 09:00", "E", "2024-05-02 10:00"),
             Row("N", "B", "S", "2024-05-02 11:00", "E", "2024-05-02 12:00") };
 
-        var filled = new CalendarReplasor(m, Month(), "{$MonthName}:{$2}{$3}{$4}{$41}").Transform(rows);
+        var filled = new CalendarReplacer(m, Month(), "{$MonthName}:{$2}{$3}{$4}{$41}").Transform(rows);
         Assert.Equal("May 2024:()(1)(2A@09:00-10:00B@11:00-12:00)()", filled);
 
         var grid = new CalendarsBuilder(m, Month()).Transform(rows).Replace("\r", "").Split('\n');

@@ -7,11 +7,11 @@ using System.Linq;
 /// Fills a month template by replacing "{$MonthName}" and the cell markers "{$0}" to "{$41}" (6
 /// weeks of 7 days) with day cells or empty cells.
 /// </summary>
-public class CalendarReplasor: CalParent,ITextBuilder
+public class CalendarReplacer: CalParent,ITextBuilder
 {
     CalTags ct;
     string template;
-    public CalendarReplasor(Manager man, CalTags cltags, string Template): base(man)
+    public CalendarReplacer(Manager man, CalTags cltags, string Template): base(man)
     {
         ct=cltags;
         template = Template;
