@@ -36,10 +36,10 @@ namespace Telvaza.Excel
         /// The entry stream is closed once the document is loaded, so the result does not depend on
         /// the archive staying open.
         /// </summary>
-        public XDocument ZipIntoXML(ZipArchiveEntry z)
+        public XDocument ZipIntoXML(ZipArchiveEntry entry)
         {
             XDocument xdoc = null;
-            using (Stream stream = z.Open())
+            using (Stream stream = entry.Open())
             {
                 xdoc = XDocument.Load(stream);
             }
@@ -52,22 +52,22 @@ namespace Telvaza.Excel
         /// and left out. A failure opening the archive returns whatever was collected, possibly
         /// nothing.
         /// </summary>
-        List<ExcelSheet> ParseSheets(string sfi)
+        List<ExcelSheet> ParseSheets(string file)
         {
             List<ExcelSheet> sheets = new List<ExcelSheet>();
             try
             {
-                ZipArchive zar = new ZipArchive(base.ReadStream(sfi));
+                ZipArchive zip = new ZipArchive(base.ReadStream(file));
                 // GetEntry gives null when the workbook has no shared strings part; ReadSheet
                 // accepts that.
-                ZipArchiveEntry ssEntry = zar.GetEntry("xl/sharedStrings.xml");
+                ZipArchiveEntry ssEntry = zip.GetEntry("xl/sharedStrings.xml");
                 
                         XNamespace xmlns = (XNamespace)"http://schemas.openxmlformats.org/spreadsheetml/2006/main";
-                        XNamespace ons = (XNamespace)"http://schemas.openxmlformats.org/officeDocument/2006/relationships";
-                XDocument elm = ZipIntoXML(zar.GetEntry("xl/workbook.xml"));
-                var q = elm.Root.Element(xmlns + "sheets").Elements(xmlns + "sheet");
+                        XNamespace relationshipsNs = (XNamespace)"http://schemas.openxmlformats.org/officeDocument/2006/relationships";
+                XDocument workbook = ZipIntoXML(zip.GetEntry("xl/workbook.xml"));
+                var sheetElements = workbook.Root.Element(xmlns + "sheets").Elements(xmlns + "sheet");
 
-                foreach (var e in q.Select(e => e).ToList())
+                foreach (var e in sheetElements.Select(e => e).ToList())
                 {
                     try
                     {
@@ -75,9 +75,9 @@ namespace Telvaza.Excel
                         s.sheetName = e.Attribute("name").Value;
                         // The relationship id in the relationships namespace is what links the
                         // sheet to its part in workbook.xml.rels.
-                        s.id = e.Attribute(ons + "id").Value;
+                        s.id = e.Attribute(relationshipsNs + "id").Value;
                         s.Data = new List<ExcelRow>();
-                        ReadSheet(s, zar, ssEntry);
+                        ReadSheet(s, zip, ssEntry);
                         sheets.Add(s);
                     }
                     catch (Exception e1)
@@ -85,7 +85,7 @@ namespace Telvaza.Excel
                         m.HandleException(e1);
                     }
                 }
-                zar.Dispose();
+                zip.Dispose();
             }
             catch(Exception e2)
             {
@@ -98,56 +98,56 @@ namespace Telvaza.Excel
         /// Returns the Target of the relationship whose Id matches the sheet, or null when none
         /// does. A Target of "worksheets/sheet1.xml" becomes the entry "xl/worksheets/sheet1.xml".
         /// </summary>
-        string GetNameOfTheFile(ExcelSheet d,ZipArchive z)
+        string GetNameOfTheFile(ExcelSheet sheet,ZipArchive zip)
         {
-            string rtn = string.Empty;
-            using (Stream stream = z.GetEntry("xl/_rels/workbook.xml.rels").Open())
+            string target = string.Empty;
+            using (Stream stream = zip.GetEntry("xl/_rels/workbook.xml.rels").Open())
             {
-                XDocument xdoc1 = XDocument.Load(stream);
-                rtn = (from x in xdoc1.Descendants()
-                       where (string)x.Attribute("Id") == d.id
+                XDocument rels = XDocument.Load(stream);
+                target = (from x in rels.Descendants()
+                       where (string)x.Attribute("Id") == sheet.id
                        select (string)x.Attribute("Target")).FirstOrDefault();
             }
-            return rtn;
+            return target;
         }
-        void ReadSheet(ExcelSheet d, ZipArchive z, ZipArchiveEntry sharedString)
+        void ReadSheet(ExcelSheet sheet, ZipArchive zip, ZipArchiveEntry sharedStringsEntry)
         {
             // A target is relative to xl/, or absolute from the package root.
-            string target = GetNameOfTheFile(d, z);
-            ZipArchiveEntry wssEntry = z.GetEntry(target?.StartsWith("/") == true ? target.Substring(1) : "xl/" + target);
+            string target = GetNameOfTheFile(sheet, zip);
+            ZipArchiveEntry sheetEntry = zip.GetEntry(target?.StartsWith("/") == true ? target.Substring(1) : "xl/" + target);
             // Shared strings are loaded again for each sheet; each entry's text joins all its runs.
-            d.sharedStrings = new List<string>();
-            if (sharedString != null)
+            sheet.sharedStrings = new List<string>();
+            if (sharedStringsEntry != null)
             {
-                using (Stream ssr = sharedString.Open())
+                using (Stream sharedStringsStream = sharedStringsEntry.Open())
                 {
-                    XDocument xdoc1 = XDocument.Load(ssr);
-                    d.sharedStrings = xdoc1.Root.Elements().Select(ci => ci.Value).ToList();
+                    XDocument sharedStringsDoc = XDocument.Load(sharedStringsStream);
+                    sheet.sharedStrings = sharedStringsDoc.Root.Elements().Select(ci => ci.Value).ToList();
                 }
             }
             // A sheet whose part is missing keeps an empty Data list and is still added.
-            if (wssEntry == null) return;
-            using (Stream wssr = wssEntry.Open())
+            if (sheetEntry == null) return;
+            using (Stream sheetStream = sheetEntry.Open())
             {
-                XDocument wss = XDocument.Load(wssr);
+                XDocument sheetDoc = XDocument.Load(sheetStream);
                 XNamespace xmlns = (XNamespace)"http://schemas.openxmlformats.org/spreadsheetml/2006/main";
-                XElement sheetdata = wss.Root.Element(xmlns + "sheetData");
-                XElement dim = wss.Root.Element(xmlns + "dimension");
+                XElement sheetdata = sheetDoc.Root.Element(xmlns + "sheetData");
+                XElement dim = sheetDoc.Root.Element(xmlns + "dimension");
                 
                 if (dim != null && dim.Attribute("ref") != null && dim.Attribute("ref").Value != null)
                 {
                     // A ref of "A1:C10" gives ["A1", "C10"]; a single cell "A1" gives a
                     // one-element array.
-                    d.dimension = dim.Attribute("ref").Value.Split(':');
+                    sheet.dimension = dim.Attribute("ref").Value.Split(':');
                 }
 
                 List<string> kkk = new List<string>();
-                d.Data = new List<ExcelRow>();
+                sheet.Data = new List<ExcelRow>();
                 if (sheetdata.Elements().Any())
                 {
                     foreach (var row in sheetdata.Elements())
                     {
-                        Dictionary<string, string> lr = new Dictionary<string, string>();
+                        Dictionary<string, string> rowData = new Dictionary<string, string>();
                         
                         foreach (var cell in row.Elements())
                         {
@@ -158,24 +158,24 @@ namespace Telvaza.Excel
                                 var val = (cell.Element(xmlns + "v") ?? cell.Elements().First()).Value;
                                 if (cell.Attribute("r") != null)
                                 {
-                                    var posR = cell.Attribute("r").Value;
+                                    var cellRef = cell.Attribute("r").Value;
                                     // t="s" makes the value a shared string index. A value that
                                     // does not parse as an int drops the cell, and an index past
                                     // the list throws, which loses the whole sheet.
                                     if ((string)cell.Attribute("t") == "s")
                                     {
                                         int id = 0;
-                                        bool check = int.TryParse(val, out id);
-                                       if(check) lr.Add(posR, d.sharedStrings[id]);
+                                        bool parsed = int.TryParse(val, out id);
+                                       if(parsed) rowData.Add(cellRef, sheet.sharedStrings[id]);
                                         
                                     }
-                                    else lr.Add(posR, val);
+                                    else rowData.Add(cellRef, val);
                                 }
                             }
                         }
                         // Row data is keyed by cell reference such as "B3"; RowNum is the row's r
                         // attribute as text, and a row without it throws.
-                        d.Data.Add(new ExcelRow() { RowData = lr ,RowNum= (row.Attribute("r").Value)});
+                        sheet.Data.Add(new ExcelRow() { RowData = rowData ,RowNum= (row.Attribute("r").Value)});
                     }
                 }
             }
