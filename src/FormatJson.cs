@@ -9,10 +9,10 @@ public class FormatJson : BaseFileOps, ITextConvert
         {
             Gen g = new Gen(); 
           
-            string ufz = Path.GetFileNameWithoutExtension(file);
+            string name = Path.GetFileNameWithoutExtension(file);
             // Parsing to an object and serialising it again with Indented re-indents the JSON
             // while keeping its content (date-like strings stay strings).
             var jsonObj = JsonConvert.DeserializeObject(readFileBody(file), new JsonSerializerSettings { DateParseHandling = DateParseHandling.None });
-            return new FileSet(JsonConvert.SerializeObject(jsonObj, Newtonsoft.Json.Formatting.Indented), ufz);
+            return new FileSet(JsonConvert.SerializeObject(jsonObj, Newtonsoft.Json.Formatting.Indented), name);
         }
     }

@@ -9,7 +9,7 @@ public class FormatXml : BaseFileOps, ITextConvert
     {
         Gen g = new Gen();
         
-        string ufz = Path.GetFileNameWithoutExtension(file);
+        string name = Path.GetFileNameWithoutExtension(file);
 
         XmlDocument doc = new XmlDocument();
         // With the resolver set to null, external entities and DTDs are not fetched while the
@@ -19,7 +19,7 @@ public class FormatXml : BaseFileOps, ITextConvert
         string body = readFileBody(file);
         doc.LoadXml(body);
 
-        return new FileSet(Beautify(doc), ufz);   
+        return new FileSet(Beautify(doc), name);   
     }
 
     public string Beautify(XmlDocument doc)

@@ -10,12 +10,12 @@ public class JsonToXml : BaseFileOps, ITextConvert
         public FileSet Convert(string file)
         {
             Gen g = new Gen();
-            string ufz = Path.GetFileNameWithoutExtension(file);
+            string name = Path.GetFileNameWithoutExtension(file);
 
-            string SelectedJson = readFileBody(file);
+            string json = readFileBody(file);
             // DeserializeXNode needs a single root element, so the name is built from the file
             // name, with "Root" as the default.
-            string RootName = g.MakeValName(0, Path.GetFileNameWithoutExtension(ufz), "Root");
-            return new FileSet(JsonConvert.DeserializeXNode(SelectedJson, RootName).ToString(), ufz);
+            string rootName = g.MakeValName(0, Path.GetFileNameWithoutExtension(name), "Root");
+            return new FileSet(JsonConvert.DeserializeXNode(json, rootName).ToString(), name);
         }
     }

@@ -9,7 +9,7 @@ public class XmlToJson : BaseFileOps, ITextConvert
     {
         Gen g = new Gen();
         
-        string ufz = Path.GetFileNameWithoutExtension(file);
+        string name = Path.GetFileNameWithoutExtension(file);
         
         XmlDocument doc = new XmlDocument();
         // The resolver is null, so nothing external is resolved while loading.
@@ -19,6 +19,6 @@ public class XmlToJson : BaseFileOps, ITextConvert
 
         // JSON comes straight from the XML tree, and attributes and text follow Newtonsoft's
         // XML-to-JSON rules.
-        return new FileSet(JsonConvert.SerializeXmlNode(doc), ufz);
+        return new FileSet(JsonConvert.SerializeXmlNode(doc), name);
     }
 }
