@@ -8,7 +8,7 @@ public class Sort : ITransformer, IDsetFilter
 	StringBuilder sb;
 	Gen g;
 	Manager m;
-	bool AscIfTrue = true;
+	bool ascending = true;
 	string sortCol = String.Empty;
 
 	public Sort(Manager man)
@@ -34,7 +34,7 @@ public class Sort : ITransformer, IDsetFilter
 		string sortType = m.O<string>("SortType");
 
 		// Any value other than "Ascending" sorts descending.
-		AscIfTrue = m.O<string>("SortDir") == "Ascending" ? true : false;
+		ascending = m.O<string>("SortDir") == "Ascending" ? true : false;
 
 		if (sortType == "Numeric")
 		{
@@ -53,13 +53,13 @@ public class Sort : ITransformer, IDsetFilter
 		return lines;
 	}
 
-	public int CompareString(Dictionary<string, string> x1, Dictionary<string, string> y1)
+	public int CompareString(Dictionary<string, string> xRow, Dictionary<string, string> yRow)
 	{
-		var x = x1.TryGetValue(sortCol, out var x8) ? x8 : "";
-		var y = y1.TryGetValue(sortCol, out var y8) ? y8 : "";
+		var x = xRow.TryGetValue(sortCol, out var xValue) ? xValue : "";
+		var y = yRow.TryGetValue(sortCol, out var yValue) ? yValue : "";
 
 		int result;
-		if (AscIfTrue)
+		if (ascending)
 		{
 			// CompareTo on strings is culture-sensitive.
 			result = x.CompareTo(y);
@@ -70,19 +70,19 @@ public class Sort : ITransformer, IDsetFilter
 		return result;
 	}
 
-	public int CompareDecimal(Dictionary<string, string> x1, Dictionary<string, string> y1)
+	public int CompareDecimal(Dictionary<string, string> xRow, Dictionary<string, string> yRow)
 	{
-		var x3 = x1.TryGetValue(sortCol, out var x8) ? x8 : "";
-		var y3 = y1.TryGetValue(sortCol, out var y8) ? y8 : "";
+		var xText = xRow.TryGetValue(sortCol, out var xValue) ? xValue : "";
+		var yText = yRow.TryGetValue(sortCol, out var yValue) ? yValue : "";
 
 		Decimal x = Decimal.MinValue;
 		Decimal y = Decimal.MinValue;
 
-		Decimal.TryParse(x3, out x);
-		Decimal.TryParse(y3, out y);
+		Decimal.TryParse(xText, out x);
+		Decimal.TryParse(yText, out y);
 
 		int result;
-		if (AscIfTrue)
+		if (ascending)
 		{
 			result = x.CompareTo(y);
 		}
@@ -92,19 +92,19 @@ public class Sort : ITransformer, IDsetFilter
 		return result;
 	}
 
-	public int CompareDate(Dictionary<string, string> x1, Dictionary<string, string> y1)
+	public int CompareDate(Dictionary<string, string> xRow, Dictionary<string, string> yRow)
 	{
-		var x3 = x1.TryGetValue(sortCol, out var x8) ? x8 : "";
-		var y3 = y1.TryGetValue(sortCol, out var y8) ? y8 : "";
+		var xText = xRow.TryGetValue(sortCol, out var xValue) ? xValue : "";
+		var yText = yRow.TryGetValue(sortCol, out var yValue) ? yValue : "";
 
 		DateTime x = DateTime.MinValue;
 		DateTime y = DateTime.MinValue;
 
-		DateTime.TryParse(x3, out x);
-		DateTime.TryParse(y3, out y);
+		DateTime.TryParse(xText, out x);
+		DateTime.TryParse(yText, out y);
 
 		int result;
-		if (AscIfTrue)
+		if (ascending)
 		{
 			result = x.CompareTo(y);
 		}
