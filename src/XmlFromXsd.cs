@@ -55,27 +55,27 @@ public class XmlFromXsd : BaseFileOps, ITextConvert
             #endregion
             // An empty root name leaves the choice of root element to the generator.
             System.Xml.XmlQualifiedName rootElement = XmlQualifiedName.Empty;
-            int maxList = 50;
-            int maxdepth = 50;
+            int maxThreshold = 50;
+            int listLength = 50;
             UnicodeEncoding encoding = new UnicodeEncoding();
             System.IO.StringWriter sw = new System.IO.StringWriter();
             XmlTextWriter writer = new XmlTextWriter(sw);
             writer.Formatting = Formatting.Indented;
-            XmlSampleGenerator xsg = new XmlSampleGenerator(schemas, rootElement);
+            XmlSampleGenerator generator = new XmlSampleGenerator(schemas, rootElement);
             // Both limits are 50; the checks for a positive value mean zero leaves the generator's
             // defaults in place.
-            if (maxList > 0) xsg.MaxThreshold = maxList;
-            if (maxdepth > 0) xsg.ListLength = maxdepth;
+            if (maxThreshold > 0) generator.MaxThreshold = maxThreshold;
+            if (listLength > 0) generator.ListLength = listLength;
 
-            xsg.WriteXml(writer);
+            generator.WriteXml(writer);
 
-            string sout = sw.ToString();
+            string sample = sw.ToString();
             // Empty output raises an assertion failure, which is reported without the extra
             // message the general catch shows.
-            Assertions.NonEmptyString(sout, "No data was generated from incoming XSD.\r\n" +
+            Assertions.NonEmptyString(sample, "No data was generated from incoming XSD.\r\n" +
            "Schema could be stored into multiple XSD files.\r\n" +
            "Please make sure they all specified in step 1. "); ;
-            result.files.Add(new Filez{body= g.FormatXml(sout), name=shortname + "_sample" });
+            result.files.Add(new Filez{body= g.FormatXml(sample), name=shortname + "_sample" });
         }
         catch (AssertionException e)
         {
@@ -92,14 +92,14 @@ public class XmlFromXsd : BaseFileOps, ITextConvert
         return result;
     }
 
-    public string TargetScheme(XmlDocument doc) { 
+    public string TargetNamespace(XmlDocument doc) { 
     
         string ret = String.Empty;
         // A schema without targetNamespace makes Value throw. RunSafe absorbs that, and the result
         // stays empty.
         m.RunSafe(delegate{
-            var research = doc.DocumentElement.Attributes["targetNamespace"].Value;
-            if (string.IsNullOrWhiteSpace(research) == false) ret = research;
+            var value = doc.DocumentElement.Attributes["targetNamespace"].Value;
+            if (string.IsNullOrWhiteSpace(value) == false) ret = value;
         });
 
         return ret;
@@ -117,8 +117,8 @@ public class XmlFromXsd : BaseFileOps, ITextConvert
         {
             // Root candidates come from this one file, while types still resolve against all input
             // items.
-            var x = this.ReadXmlDocument(file);
-            string targetScheme = TargetScheme(x);
+            var xsd = this.ReadXmlDocument(file);
+            string targetNamespace = TargetNamespace(xsd);
 
             #region xmlschema
             schemas.XmlResolver = new XmlUrlResolver();
@@ -133,7 +133,7 @@ public class XmlFromXsd : BaseFileOps, ITextConvert
 
             #endregion
 
-            XmlElement info = x.DocumentElement;
+            XmlElement info = xsd.DocumentElement;
             string scheme = info.LocalName;
             bool nothing = true;
             foreach (XmlNode n in info.ChildNodes)
@@ -146,27 +146,27 @@ public class XmlFromXsd : BaseFileOps, ITextConvert
                 {
                     var name = n.Attributes["name"].Value;
                     XmlQualifiedName rootElement = new XmlQualifiedName(name);
-                    int maxList = 50;
-                    int maxdepth = 50;
+                    int maxThreshold = 50;
+                    int listLength = 50;
                     // Roots must carry the target namespace, or the generator will not find them
                     // in the schema set.
-                    if (targetScheme != string.Empty) rootElement = new XmlQualifiedName(name,targetScheme);
+                    if (targetNamespace != string.Empty) rootElement = new XmlQualifiedName(name,targetNamespace);
 
                     UnicodeEncoding encoding = new UnicodeEncoding();
                     System.IO.StringWriter sw = new System.IO.StringWriter();
                     XmlTextWriter writer = new XmlTextWriter(sw);
                     writer.Formatting = Formatting.Indented;
-                    XmlSampleGenerator xsg = new XmlSampleGenerator(schemas, rootElement);
-                    if (maxList > 0) xsg.MaxThreshold = maxList;
-                    if (maxdepth > 0) xsg.ListLength = maxdepth;
-                    xsg.WriteXml(writer);
-                    string sout = sw.ToString();
+                    XmlSampleGenerator generator = new XmlSampleGenerator(schemas, rootElement);
+                    if (maxThreshold > 0) generator.MaxThreshold = maxThreshold;
+                    if (listLength > 0) generator.ListLength = listLength;
+                    generator.WriteXml(writer);
+                    string sample = sw.ToString();
                   
                     // Empty results are skipped. Each remaining root gets its own file; for
                     // "orders.xsd" with element "item" the name is "orders_item_sample".
-                    if (!string.IsNullOrWhiteSpace(sout))
+                    if (!string.IsNullOrWhiteSpace(sample))
                     {
-                        result.files.Add(new Filez { body = g.FormatXml(sout), name = shortname + "_" + name + "_sample" });
+                        result.files.Add(new Filez { body = g.FormatXml(sample), name = shortname + "_" + name + "_sample" });
                         nothing = false;
                     }
 
