@@ -8,7 +8,7 @@ public class XmlVerticalTable
 {
     private List<Dictionary<string, string>> data;
     Dictionary<string, string> row;
-    public List<Dictionary<string, string>> GetVeticalTable(string f)
+    public List<Dictionary<string, string>> GetVerticalTable(string f)
     {
         data = new List<Dictionary<string, string>>();
         BaseFileOps op = new BaseFileOps();
@@ -24,10 +24,10 @@ public class XmlVerticalTable
     public void AddNameValue(int deep, string Name)
     {
         NewRow();
-        Taggo(deep, Name);
+        SetTag(deep, Name);
     }
 
-    public void Taggo(int deep, string Value)
+    public void SetTag(int deep, string Value)
     {
         var key = "Tag" + deep;
         // When the current row already has a value at this depth, a new row starts, so a row never
@@ -41,11 +41,11 @@ public class XmlVerticalTable
 
     public void AddNameValueSameLevel(int deep, string Name, string Value=null)
     {
-        Taggo(deep, Name);
+        SetTag(deep, Name);
         // A leaf's name goes at its depth and its value one level deeper. For <a><b>1</b></a> the
         // rows are {}, {Tag0:a} and {Tag1:b, Tag2:1}; the first is empty because the initial row
         // is pushed before "a" is written.
-        if (Value != null) Taggo(deep + 1, Value);
+        if (Value != null) SetTag(deep + 1, Value);
     }
 
     public void NewRow()
@@ -60,22 +60,22 @@ public class XmlVerticalTable
 
         AddNameValue(deep, root.Name.LocalName.ToString());
         deep++;
-        bool z = false;
+        bool leafRowStarted = false;
         foreach (var el in root.Elements())
         {
-            string print = "";
-            print = el.Name.LocalName.ToString();
+            string name = "";
+            name = el.Name.LocalName.ToString();
             if (!el.HasElements)
             {
                 // Only the first leaf under a parent forces a fresh row; later leaves fill rows
                 // through the depth check.
-                if (!z)
+                if (!leafRowStarted)
                 {
                     NewRow();
-                    z = true;
+                    leafRowStarted = true;
                 }
 
-                AddNameValueSameLevel(deep, print, el.Value);
+                AddNameValueSameLevel(deep, name, el.Value);
                  
                 if (el.HasAttributes)
                 {

@@ -277,7 +277,7 @@ public class ConvertTests
     public void XmlVerticalTablePutsEachLevelInItsOwnColumn()
     {
         var f = TestSetup.File("v.xml", "<a><b>1</b><c x='2'><d>3</d></c></a>");
-        var rows = new XmlVerticalTable().GetVeticalTable(f).Where(r => r.Count > 0)
+        var rows = new XmlVerticalTable().GetVerticalTable(f).Where(r => r.Count > 0)
             .Select(r => string.Join(",", r.Select(kv => kv.Key + "=" + kv.Value)));
         Assert.Equal(new[] { "Tag0=a", "Tag1=b,Tag2=1", "Tag1=x,Tag2=2", "Tag1=c", "Tag2=d,Tag3=3" }, rows);
     }
