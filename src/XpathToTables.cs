@@ -7,18 +7,18 @@ using System.Xml.Linq;
     public class XpathToTables : IParser
     {
         Manager m;
-        string[] v;
-        BaseFileOps b;
+        string[] xpaths;
+        BaseFileOps fileOps;
         Gen g;
 
         /// <summary>
-        /// Each expression in v becomes one table named after that expression.
+        /// Each expression in xpaths becomes one table named after that expression.
         /// </summary>
-        public XpathToTables(Manager m, params string[] v)
+        public XpathToTables(Manager m, params string[] xpaths)
         {
             this.m = m;
-            this.v = v;
-            b = new BaseFileOps(m);
+            this.xpaths = xpaths;
+            fileOps = new BaseFileOps(m);
             g = new Gen();
         }
 
@@ -29,42 +29,42 @@ using System.Xml.Linq;
             var n = Path.GetFileNameWithoutExtension(f);
             Dset ds = new Dset(n);
 
-            XmlDocument x = b.ReadXmlDocument(f);
-            foreach (string v in this.v)
+            XmlDocument doc = fileOps.ReadXmlDocument(f);
+            foreach (string xpath in xpaths)
             {
                 // A failing expression is handled by RunSafe, so the remaining expressions still
                 // run; the table may already have been added empty.
                 m.RunSafe(() =>
                 {
-                    var t = ds.AddNewTable(v);
-                    readTagIntoTable(t, v, x);
+                    var t = ds.AddNewTable(xpath);
+                    readTagIntoTable(t, xpath, doc);
                 });
             }
             g.NormalizeColumnsAmountForEveryRow(ds);
             return ds;
         }
 
-        void readTagIntoTable(Tbl table, string v, XmlDocument x)
+        void readTagIntoTable(Tbl table, string xpath, XmlDocument doc)
         {
             // The "na" prefix maps to the KML namespace, so expressions must use na: to match KML
             // elements.
-            XmlNamespaceManager nsmgr = new XmlNamespaceManager(x.NameTable);
+            XmlNamespaceManager nsmgr = new XmlNamespaceManager(doc.NameTable);
             nsmgr.AddNamespace("na", "http://www.opengis.net/kml/2.2");
 
-            var places = x.SelectNodes(v, nsmgr);
+            var places = doc.SelectNodes(xpath, nsmgr);
             // This cast assumes element results; an expression that selects attributes or text
             // nodes fails inside RunSafe.
-            foreach (XmlElement xr in places)
+            foreach (XmlElement element in places)
             {
                 var row = new Dictionary<string, string>();
-                if (!xr.HasChildNodes)
+                if (!element.HasChildNodes)
                 {
                     string name = "";
-                    name = xr.Name.ToString();
-                    AddNameValue(row, name, xr.InnerText);
-                    if (xr.HasAttributes)
+                    name = element.Name.ToString();
+                    AddNameValue(row, name, element.InnerText);
+                    if (element.HasAttributes)
                     {
-                        foreach (XmlAttribute xa in xr.Attributes)
+                        foreach (XmlAttribute xa in element.Attributes)
                         {
                             AddNameValue(row, xa.Name.ToString(), xa.Value.ToString());
                         }
@@ -72,15 +72,15 @@ using System.Xml.Linq;
                 }
                 else
                 {
-                    if (xr.HasAttributes)
+                    if (element.HasAttributes)
                     {
-                        foreach (XmlAttribute xa in xr.Attributes)
+                        foreach (XmlAttribute xa in element.Attributes)
                         {
                             AddNameValue(row, xa.Name.ToString(), xa.Value.ToString());
                         }
                     }
                     // Each leaf element below it gives its text.
-                    foreach (XmlNode leaf in xr.SelectNodes(".//*[not(*)]"))
+                    foreach (XmlNode leaf in element.SelectNodes(".//*[not(*)]"))
                     {
                         AddNameValue(row, leaf.Name, leaf.InnerText);
                     }
@@ -88,12 +88,12 @@ using System.Xml.Linq;
                 table.data.Add(row);
             }
         }
-        private void AddNameValue(Dictionary<string, string> row, string v1, string v2)
+        private void AddNameValue(Dictionary<string, string> row, string name, string value)
         {
             // Later duplicate names overwrite earlier ones in the same row.
             m.RunSafe(() =>
             {
-                row[v1] = v2;
+                row[name] = value;
             });
         }
     }
