@@ -23,7 +23,7 @@
 		/// <summary>
 		/// Merges all xml files
 		/// </summary>
-		public async Task Merge(string sav)
+		public async Task Merge(string outFile)
 		{
 			// Start with first doc
 			int count = m.InputItems.Count;
@@ -34,14 +34,14 @@
 			// First Doc
 			var orig = await this.FileIntoDoc(m.InputItems[0]);
 			// The first document's root name becomes the root of the merged output.
-			var dor = orig;
+			var merged = orig;
 
 			// Iterate
 			for (var i = 1; i < count; i++)
 			{
 				// File
-				var ff = m.InputItems[i];
-				var d = await this.FileIntoDoc(ff);
+				var file = m.InputItems[i];
+				var d = await this.FileIntoDoc(file);
 
 				// Join
 				try
@@ -49,32 +49,32 @@
 					// The option is cast directly, so a missing or non-bool value throws and is
 					// reported as a merge failure.
 					if ((bool)m.Opzz["RemoveDups"])
-						dor = Union(dor, d);
+						merged = Union(merged, d);
 					else
-						dor = Concat(dor, d);
+						merged = Concat(merged, d);
 				}
 				catch (Exception e)
 				{
 					Logger.LogWeb(4, e.ToString());
 					// The error is logged before the throw so the full exception is kept.
-					Assertions.Throw("File cannot be merged:" + Path.GetFileName(ff) + " Error:" + e.Message);
+					Assertions.Throw("File cannot be merged:" + Path.GetFileName(file) + " Error:" + e.Message);
 				}
 			}
 
 			// Save 
-			await this.SaveDocInFile(sav, dor);
+			await this.SaveDocInFile(outFile, merged);
 		}
 
 		/// <summary>
 		/// Saves doc in file
 		/// </summary>
-		/// <param name="sav"></param>
-		/// <param name="dor"></param>
+		/// <param name="outFile"></param>
+		/// <param name="doc"></param>
 		/// <returns></returns>
-		public async Task SaveDocInFile(string sav, XDocument dor)
+		public async Task SaveDocInFile(string outFile, XDocument doc)
 		{
 			// Saves synchronously despite the async signature.
-			dor.Save(sav);
+			doc.Save(outFile);
 		}
 
 
@@ -137,15 +137,15 @@
 		/// <summary>
 		/// Formats file
 		/// </summary>
-		/// <param name="of"></param>
+		/// <param name="outFile"></param>
 		/// <returns></returns>
-		public async Task Format(string of)
+		public async Task Format(string outFile)
 		{
 			// First Doc
 			var orig = await this.FileIntoDoc(m.InputItems[0]);
 
 			// Save 
-			await this.SaveDocInFile(of, orig);
+			await this.SaveDocInFile(outFile, orig);
 		}
 
 	} // Cls
