@@ -24,7 +24,7 @@ using Telvaza;
         public int CountNodes(string file)
         {
             var count = 0;
-            var a =
+            var stream =
             ReadStream(file);
             using (XmlReader reader = XmlReader.Create(file))
             {
@@ -43,7 +43,7 @@ using Telvaza;
                     }
                 }
             }
-            a.Close();
+            stream.Close();
             return count;
         }
 

@@ -43,18 +43,18 @@ class ExcelIntoSql : ExcelintoBase
     /// <summary>
     /// Without HeaderOn every column still gets a header entry, with an empty name.
     /// </summary>
-    void AddHeader(Dictionary<string, string> ab, SqlConnector co)
+    void AddHeader(Dictionary<string, string> columns, SqlConnector con)
     {
         int i = 0;
-        foreach (var item in ab.Values)
+        foreach (var item in columns.Values)
         {
             if (HeaderOn)
             {
-                co.AddColHeader(i, item);
+                con.AddColHeader(i, item);
             }
             else
             {
-                co.AddColHeader(i, "");
+                con.AddColHeader(i, "");
             }
             i++;
         }

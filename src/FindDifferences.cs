@@ -48,8 +48,8 @@ class FindDifferences : IDSetBuilder, IWriter
     private Dset Diff(Tbl t1, Tbl t2, StringBuilder stat)
     {
         var dcomp = new DictionaryComparer();
-        string t1nt2 =  string.Format("Differences between {0} and {1}", t1.name, t2.name);
-        var ret = new Dset(t1nt2);
+        string title =  string.Format("Differences between {0} and {1}", t1.name, t2.name);
+        var ret = new Dset(title);
         var only = t1.data.Except(t2.data,  dcomp).ToList();
         var name = string.Format("{2} records into {0} but not in {1} ",t1.name, t2.name, only.Count);
         ret.Add(new Tbl(name, only));
@@ -62,7 +62,7 @@ class FindDifferences : IDSetBuilder, IWriter
             stat.AppendFormat("\r\n {0} and {1} have indentical data.", t1.name, t2.name);
             return ret;
         }
-        stat.AppendLine(t1nt2);
+        stat.AppendLine(title);
         stat.AppendLine(name);
         stat.AppendLine(name2);
 

@@ -92,9 +92,9 @@ public class MdbToXml : BaseAp, IAp {
         }
 
         
-            IDSetBuilder sqb = new XmlBuilder(m);
+            IDSetBuilder builder = new XmlBuilder(m);
             // The dry flag is passed on unchanged, so preview and save share this path.
-            RunDSetBuilderWithUnlockPromtOnSave(sqb, rez, dry);
+            RunDSetBuilderWithUnlockPromtOnSave(builder, rez, dry);
 
   
 

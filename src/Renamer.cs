@@ -119,7 +119,7 @@ class Renamer : IDSetBuilder
                 newName = RemoveSpecialCharacters(newName);
             }
 
-            string ne = newName;
+            string baseName = newName;
 
             // Rename targets are always built with a backslash, so only Windows-style paths are
             // produced, and this is the name checked for collisions in the loop below.
@@ -131,7 +131,7 @@ class Renamer : IDSetBuilder
             {
                 if (newFilesList.Contains(newFile))
                 {
-                    newName = ne + "_" + i;
+                    newName = baseName + "_" + i;
                     newFile = dir + "\\" + newName + ext;
                 }
                 else
@@ -216,9 +216,9 @@ class Renamer : IDSetBuilder
         return res;
     }
 
-    int ValidateWord(string newName,string konst)
+    int ValidateWord(string newName,string optionKey)
     {
-        string word = m.O<string>(konst);
+        string word = m.O<string>(optionKey);
 
         // The search is ordinal, case sensitive and finds the first match only.
         int pos = newName.IndexOf(word);
@@ -264,9 +264,9 @@ class Renamer : IDSetBuilder
 
     }
 
-    private int ValidateNumberPosition(string newName, string konst)
+    private int ValidateNumberPosition(string newName, string optionKey)
     {
-        string pos = m.O<object>(konst) + "";
+        string pos = m.O<object>(optionKey) + "";
         int n = 0;
         bool res = int.TryParse(pos, out n);
         Assertions.IsTrue(res, "Position character# must be number.");

@@ -10,9 +10,9 @@ public class XsdToSql : BaseFileOps, ITextConvert
 {
 public FileSet Convert(string file)
 {
-    string tname = Path.GetFileNameWithoutExtension(file);
+    string name = Path.GetFileNameWithoutExtension(file);
     BaseFileOps bop = new BaseFileOps();
-    var xml1 = bop.ReadXDocument(file);
+    var xsd = bop.ReadXDocument(file);
     XslCompiledTransform xslt = new XslCompiledTransform();
     // XsltSettings(true, true) turns on the document() function and embedded scripts for this
     // stylesheet.
@@ -23,13 +23,13 @@ public FileSet Convert(string file)
     {
         using (XmlWriter xwriter = XmlWriter.Create(swriter, xslt.OutputSettings))
         {
-            xslt.Transform(xml1.CreateReader(), xwriter);
+            xslt.Transform(xsd.CreateReader(), xwriter);
             // The text is read inside the inner using, before the XmlWriter is disposed.
             sqlData = swriter.ToString();
         }
     }
 
-    return new FileSet( sqlData, tname);
+    return new FileSet( sqlData, name);
             
 }
 

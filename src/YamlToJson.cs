@@ -31,13 +31,13 @@ using System.Windows.Media.Effects;
 
             // The JSON-compatible serializer emits JSON syntax, but its layout is then reformatted
             // by Json.NET.
-            var jsonWriter = new YamlDotNet.Serialization.SerializerBuilder().JsonCompatible().Build();
-            var writer = jsonWriter.Serialize(deserializedObject);
+            var serializer = new YamlDotNet.Serialization.SerializerBuilder().JsonCompatible().Build();
+            var json = serializer.Serialize(deserializedObject);
 
             var sb = new StringBuilder();
             // No trailing semicolon is added after the assigned value.
             if (js) sb.Append("var MyData =");
-            sb.Append(FormatJson(writer));
+            sb.Append(FormatJson(json));
             return new FileSet(sb.ToString(), fn);
         }
 

@@ -18,9 +18,9 @@ namespace DalreRa
             g = new Gen();
         }
 
-        public void ProcessFile(string f, string of)
+        public void ProcessFile(string f, string outFolder)
         {
-            string nam = Path.GetFileNameWithoutExtension(f);
+            string name = Path.GetFileNameWithoutExtension(f);
             // The first frame is rendered and cloned into a bitmap that this method then owns.
             var j = new Dicom.Imaging.DicomImage(f).RenderImage().AsClonedBitmap();
             // Watermarking depends on the profile value; it is skipped only when r is 5.
@@ -28,12 +28,12 @@ namespace DalreRa
             {
                 bp.WaterMark(j);
             }
-            string to = of + "\\" + nam + ".jpg";
+            string to = outFolder + "\\" + name + ".jpg";
             // An existing JPEG is not overwritten; g.tag is appended to the name instead. The
             // suffixed name itself is not checked again.
             if (File.Exists(to))
             {
-                to = of + "\\" + nam + g.tag + ".jpg";
+                to = outFolder + "\\" + name + g.tag + ".jpg";
             }
             j.Save(to);
             man.AppendResult("\r\n Saved:" + to);

@@ -57,19 +57,19 @@ namespace Telvaza
                 {
                     Dictionary<string, string> rncols;
                     List<Dictionary<string, string>> cols = ops.CreateColumnDataDictionary(sheet,out rncols,(bool)m.Opzz["FirstRowIsHeader"]);
-                    string SheetStag = xc.MakeValName(sheetnum, sheet.sheetName,"Sheet");
-                    xc.WorkSheetStart(SheetStag,"");
-                    int rc = 0;
+                    string sheetTag = xc.MakeValName(sheetnum, sheet.sheetName,"Sheet");
+                    xc.WorkSheetStart(sheetTag,"");
+                    int rowIndex = 0;
                     foreach (var item in cols)
                     {
                         // CreateColumnDataDictionary has already dropped the header row, so every
                         // dictionary is a data row.
-                        xc.StartRow(rc, SheetStag+"Record");
-                        xc.addRow(rc, item,false);
-                        xc.EndRow(rc, SheetStag + "Record");
-                        rc++;
+                        xc.StartRow(rowIndex, sheetTag+"Record");
+                        xc.addRow(rowIndex, item,false);
+                        xc.EndRow(rowIndex, sheetTag + "Record");
+                        rowIndex++;
                     }
-                    xc.WorkSheetEnd(SheetStag);
+                    xc.WorkSheetEnd(sheetTag);
                     sheetnum++;
                 }
                 xc.FileEnd(filename);
