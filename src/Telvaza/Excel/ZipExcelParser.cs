@@ -62,8 +62,8 @@ namespace Telvaza.Excel
                 // accepts that.
                 ZipArchiveEntry ssEntry = zip.GetEntry("xl/sharedStrings.xml");
                 
-                        XNamespace xmlns = (XNamespace)"http://schemas.openxmlformats.org/spreadsheetml/2006/main";
-                        XNamespace relationshipsNs = (XNamespace)"http://schemas.openxmlformats.org/officeDocument/2006/relationships";
+                XNamespace xmlns = "http://schemas.openxmlformats.org/spreadsheetml/2006/main";
+                XNamespace relationshipsNs = "http://schemas.openxmlformats.org/officeDocument/2006/relationships";
                 XDocument workbook = ZipIntoXML(zip.GetEntry("xl/workbook.xml"));
                 var sheetElements = workbook.Root.Element(xmlns + "sheets").Elements(xmlns + "sheet");
 
@@ -130,7 +130,7 @@ namespace Telvaza.Excel
             using (Stream sheetStream = sheetEntry.Open())
             {
                 XDocument sheetDoc = XDocument.Load(sheetStream);
-                XNamespace xmlns = (XNamespace)"http://schemas.openxmlformats.org/spreadsheetml/2006/main";
+                XNamespace xmlns = "http://schemas.openxmlformats.org/spreadsheetml/2006/main";
                 XElement sheetdata = sheetDoc.Root.Element(xmlns + "sheetData");
                 XElement dim = sheetDoc.Root.Element(xmlns + "dimension");
                 
