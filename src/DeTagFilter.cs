@@ -56,10 +56,7 @@ public class DeTagFilter : IDsetFilter
 
             foreach (var c in r.Keys)
             {
-                string col = c;
-                string val = r[c];
-
-                row[col] = removeWraps(val);
+                row[c] = removeWraps(r[c]);
             }
 
             list.Add(row);

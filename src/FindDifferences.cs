@@ -32,7 +32,6 @@ class FindDifferences : IDSetBuilder, IWriter
     private Dset Diff(Dset data, StringBuilder stat)
     {
         var ret = new Dset("Finding difference result");
-        var dcomp = new DictionaryComparer();
         foreach (var tbl in data.tables)
         {
             foreach (var otbl in data.tables)
@@ -73,7 +72,7 @@ class FindDifferences : IDSetBuilder, IWriter
     public string Transform(Dset data, bool dry)
     {
         var stat = new StringBuilder();
-        var o = Diff(data, stat);
+        Diff(data, stat);
         return stat.ToString();
     }
 }

@@ -7,8 +7,6 @@ public class FormatJson : BaseFileOps, ITextConvert
     {
         public FileSet Convert(string file)
         {
-            Gen g = new Gen(); 
-          
             string name = Path.GetFileNameWithoutExtension(file);
             // Parsing to an object and serialising it again with Indented re-indents the JSON
             // while keeping its content (date-like strings stay strings).

@@ -7,8 +7,6 @@ public class FormatXml : BaseFileOps, ITextConvert
 {
     public FileSet Convert(string file)
     {
-        Gen g = new Gen();
-        
         string name = Path.GetFileNameWithoutExtension(file);
 
         XmlDocument doc = new XmlDocument();
@@ -16,8 +14,7 @@ public class FormatXml : BaseFileOps, ITextConvert
         // document loads.
         doc.XmlResolver = null;
         
-        string body = readFileBody(file);
-        doc.LoadXml(body);
+        doc.LoadXml(readFileBody(file));
 
         return new FileSet(Beautify(doc), name);   
     }

@@ -33,7 +33,6 @@ public class RemoveDuplicates :  ITransformer, IDsetFilter
 	public List<Dictionary<string, string>> Transform(List<Dictionary<string, string>> lines, bool dry)
 	{
 		var result = new List<Dictionary<string, string>>();
-		var c = new DictionaryComparer();
 		int i = 1;
 
 		foreach (var line in lines)

@@ -34,7 +34,7 @@ public class Sort : ITransformer, IDsetFilter
 		string sortType = m.O<string>("SortType");
 
 		// Any value other than "Ascending" sorts descending.
-		ascending = m.O<string>("SortDir") == "Ascending" ? true : false;
+		ascending = m.O<string>("SortDir") == "Ascending";
 
 		if (sortType == "Numeric")
 		{

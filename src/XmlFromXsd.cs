@@ -57,7 +57,6 @@ public class XmlFromXsd : BaseFileOps, ITextConvert
             System.Xml.XmlQualifiedName rootElement = XmlQualifiedName.Empty;
             int maxThreshold = 50;
             int listLength = 50;
-            UnicodeEncoding encoding = new UnicodeEncoding();
             System.IO.StringWriter sw = new System.IO.StringWriter();
             XmlTextWriter writer = new XmlTextWriter(sw);
             writer.Formatting = Formatting.Indented;
@@ -134,7 +133,6 @@ public class XmlFromXsd : BaseFileOps, ITextConvert
             #endregion
 
             XmlElement info = xsd.DocumentElement;
-            string scheme = info.LocalName;
             bool nothing = true;
             foreach (XmlNode n in info.ChildNodes)
             {
@@ -152,7 +150,6 @@ public class XmlFromXsd : BaseFileOps, ITextConvert
                     // in the schema set.
                     if (targetNamespace != string.Empty) rootElement = new XmlQualifiedName(name,targetNamespace);
 
-                    UnicodeEncoding encoding = new UnicodeEncoding();
                     System.IO.StringWriter sw = new System.IO.StringWriter();
                     XmlTextWriter writer = new XmlTextWriter(sw);
                     writer.Formatting = Formatting.Indented;

@@ -56,9 +56,6 @@
 			// Get Input file
 			string f = m.InputItems[0];
 
-			// Output file
-			string htmlFile = Path.GetFileNameWithoutExtension(f) + ".html";
-
 			// Read Body
 			var xml = readFileBody(f);
 
@@ -96,7 +93,6 @@
 				// Each level is parsed again from its string form, so a deep document is
 				// serialised and parsed once per level.
 				XElement node = XDocument.Parse(xml).Root;
-				IEnumerable<XAttribute> atts = node.Elements().Attributes();
 
 				// Foreach element
 				foreach (XElement childEle in node.Elements())

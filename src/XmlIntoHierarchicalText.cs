@@ -25,9 +25,6 @@
 			// Get Input file
 			string f = m.InputItems[0];
 
-			// Output file
-			string htmlFile = Path.GetFileNameWithoutExtension(f) + ".txt";
-
 			// Read Body
 			var xml = readFileBody(f);
 
@@ -63,7 +60,6 @@
 			{
 				// On a parse error the message is shown and the error passed on, so nothing is saved.
 				XElement node = XDocument.Parse(xml).Root;
-				IEnumerable<XAttribute> atts = node.Elements().Attributes();
 
 				// Foreach element
 				foreach (XElement childEle in node.Elements())

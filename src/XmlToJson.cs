@@ -7,15 +7,12 @@ public class XmlToJson : BaseFileOps, ITextConvert
 {
     public FileSet Convert(string file)
     {
-        Gen g = new Gen();
-        
         string name = Path.GetFileNameWithoutExtension(file);
         
         XmlDocument doc = new XmlDocument();
         // The resolver is null, so nothing external is resolved while loading.
         doc.XmlResolver = null;
-        string body = readFileBody(file);
-        doc.LoadXml(body);
+        doc.LoadXml(readFileBody(file));
 
         // JSON comes straight from the XML tree, and attributes and text follow Newtonsoft's
         // XML-to-JSON rules.

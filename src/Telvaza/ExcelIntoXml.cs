@@ -43,7 +43,6 @@ namespace Telvaza
             Excel.ZipExcelParser parser = new Excel.ZipExcelParser(m);
             ExcelOps ops = new ExcelOps();
             XmlConnector xc = new XmlConnector(m);
-            int fc = 0;
             foreach (string f in files)
             {
                 string filename = Path.GetFileNameWithoutExtension(f);
@@ -73,8 +72,6 @@ namespace Telvaza
                     sheetnum++;
                 }
                 xc.FileEnd(filename);
-
-                fc++;
             }
 
             if (!dry)

@@ -141,7 +141,6 @@ namespace Telvaza.Excel
                     sheet.dimension = dim.Attribute("ref").Value.Split(':');
                 }
 
-                List<string> kkk = new List<string>();
                 sheet.Data = new List<ExcelRow>();
                 if (sheetdata.Elements().Any())
                 {
