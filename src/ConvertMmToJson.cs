@@ -20,11 +20,11 @@ public class MmToJson : ITextConvert
         js = javascript;
     }
 
-    static private void  WriteIntoFile(string f,string m)
+    static private void  WriteIntoFile(string f,string text)
     {
         using (var sw = System.IO.File.CreateText(f))
         {
-            sw.WriteLine(m);
+            sw.WriteLine(text);
         }
     }
     

@@ -22,7 +22,7 @@ using System.Collections.Generic;
         /// When not dry, the full text is always written to OutFile and only a save message is
         /// returned.
         /// </summary>
-        public string ConvertFile(bool dry, bool returnFullSql = false)
+        public string ConvertFile(bool dry, bool returnFullText = false)
         {
             string ret = "";
             var sb = new System.Text.StringBuilder(style);
@@ -36,7 +36,7 @@ using System.Collections.Generic;
                     sb.Append(CreateTableFromSheet(sh, item));
                 }
             }            
-            if (returnFullSql)
+            if (returnFullText)
             {
                 ret = sb.ToString();
             }

@@ -27,31 +27,31 @@ public class XmlToYaml : BaseFileOps,  ITextConvert
     /// </summary>
     public static object Convert(System.Xml.Linq.XElement parent)
     {
-        dynamic i = new ExpandoObject();
-        i.Name = parent.Name.LocalName;
-        i.Value = parent.Value;
-        i.HasAttributes = parent.HasAttributes;
+        dynamic node = new ExpandoObject();
+        node.Name = parent.Name.LocalName;
+        node.Value = parent.Value;
+        node.HasAttributes = parent.HasAttributes;
         if (parent.HasAttributes)
         {
-            i.Attributes = new List<KeyValuePair<string, string>>();
+            node.Attributes = new List<KeyValuePair<string, string>>();
             foreach (System.Xml.Linq.XAttribute attribute in parent.Attributes())
             {
-                var k = new KeyValuePair<string, string>(attribute.Name.LocalName, attribute.Value);
-                i.Attributes.Add(k);
+                var pair = new KeyValuePair<string, string>(attribute.Name.LocalName, attribute.Value);
+                node.Attributes.Add(pair);
             }
         }
 
-        i.HasElements = parent.HasElements;
+        node.HasElements = parent.HasElements;
         if (parent.HasElements)
         {
-            i.Elements = new List<dynamic>();
+            node.Elements = new List<dynamic>();
             foreach (System.Xml.Linq.XElement subNode in parent.Elements())
             {
-                var f = Convert(subNode);
-                i.Elements.Add(f);
+                var child = Convert(subNode);
+                node.Elements.Add(child);
             }
         }
 
-        return i;
+        return node;
     }
 }

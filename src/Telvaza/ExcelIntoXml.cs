@@ -54,12 +54,12 @@ namespace Telvaza
                 int sheetnum = 0;
                 foreach (ExcelSheet sheet in xlsx.sheets)
                 {
-                    Dictionary<string, string> rncols;
-                    List<Dictionary<string, string>> cols = ops.CreateColumnDataDictionary(sheet,out rncols,(bool)m.Opzz["FirstRowIsHeader"]);
+                    Dictionary<string, string> columns;
+                    List<Dictionary<string, string>> rows = ops.CreateColumnDataDictionary(sheet,out columns,(bool)m.Opzz["FirstRowIsHeader"]);
                     string sheetTag = xc.MakeValName(sheetnum, sheet.sheetName,"Sheet");
                     xc.WorkSheetStart(sheetTag,"");
                     int rowIndex = 0;
-                    foreach (var item in cols)
+                    foreach (var item in rows)
                     {
                         // CreateColumnDataDictionary has already dropped the header row, so every
                         // dictionary is a data row.
