@@ -46,8 +46,8 @@ public class AccessToJson : BaseAp,IAp
 		var dset = new Dset(tableName);
 		// Calls GetTable, which asserts that an input file is selected and that the "Table" option
 		// is non-empty before reading.
-		var nf = new Tbl(tableName, p.GetTable(), true);
-		dset.Add(nf);
+		var table = new Tbl(tableName, p.GetTable(), true);
+		dset.Add(table);
 
 		var transformer = new JsonBuilder(m, false);
 		var ret = transformer.Transform(dset, dry);

@@ -23,8 +23,8 @@ class FindDifferences : IDSetBuilder, IWriter
     public string Save(Dset ds, WriterOptions wp)
     {
         var stat = new StringBuilder();
-        var o = Diff(ds,stat);
-        var ret =  writer.Save(o, wp);
+        var diff = Diff(ds,stat);
+        var ret =  writer.Save(diff, wp);
         stat.AppendLine(ret);
         return stat.ToString();
     }
