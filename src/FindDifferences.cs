@@ -23,8 +23,8 @@ class FindDifferences : IDSetBuilder, IWriter
     public string Save(Dset ds, WriterOptions wp)
     {
         var stat = new StringBuilder();
-        var o = Diff(ds,stat);
-        var ret =  writer.Save(o, wp);
+        var diff = Diff(ds,stat);
+        var ret =  writer.Save(diff, wp);
         stat.AppendLine(ret);
         return stat.ToString();
     }
@@ -32,7 +32,6 @@ class FindDifferences : IDSetBuilder, IWriter
     private Dset Diff(Dset data, StringBuilder stat)
     {
         var ret = new Dset("Finding difference result");
-        var dcomp = new DictionaryComparer();
         foreach (var tbl in data.tables)
         {
             foreach (var otbl in data.tables)
@@ -48,8 +47,8 @@ class FindDifferences : IDSetBuilder, IWriter
     private Dset Diff(Tbl t1, Tbl t2, StringBuilder stat)
     {
         var dcomp = new DictionaryComparer();
-        string t1nt2 =  string.Format("Differences between {0} and {1}", t1.name, t2.name);
-        var ret = new Dset(t1nt2);
+        string title =  string.Format("Differences between {0} and {1}", t1.name, t2.name);
+        var ret = new Dset(title);
         var only = t1.data.Except(t2.data,  dcomp).ToList();
         var name = string.Format("{2} records into {0} but not in {1} ",t1.name, t2.name, only.Count);
         ret.Add(new Tbl(name, only));
@@ -62,7 +61,7 @@ class FindDifferences : IDSetBuilder, IWriter
             stat.AppendFormat("\r\n {0} and {1} have indentical data.", t1.name, t2.name);
             return ret;
         }
-        stat.AppendLine(t1nt2);
+        stat.AppendLine(title);
         stat.AppendLine(name);
         stat.AppendLine(name2);
 
@@ -73,7 +72,7 @@ class FindDifferences : IDSetBuilder, IWriter
     public string Transform(Dset data, bool dry)
     {
         var stat = new StringBuilder();
-        var o = Diff(data, stat);
+        Diff(data, stat);
         return stat.ToString();
     }
 }

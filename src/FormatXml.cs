@@ -7,19 +7,16 @@ public class FormatXml : BaseFileOps, ITextConvert
 {
     public FileSet Convert(string file)
     {
-        Gen g = new Gen();
-        
-        string ufz = Path.GetFileNameWithoutExtension(file);
+        string name = Path.GetFileNameWithoutExtension(file);
 
         XmlDocument doc = new XmlDocument();
         // With the resolver set to null, external entities and DTDs are not fetched while the
         // document loads.
         doc.XmlResolver = null;
         
-        string body = readFileBody(file);
-        doc.LoadXml(body);
+        doc.LoadXml(readFileBody(file));
 
-        return new FileSet(Beautify(doc), ufz);   
+        return new FileSet(Beautify(doc), name);   
     }
 
     public string Beautify(XmlDocument doc)

@@ -7,18 +7,15 @@ public class XmlToJson : BaseFileOps, ITextConvert
 {
     public FileSet Convert(string file)
     {
-        Gen g = new Gen();
-        
-        string ufz = Path.GetFileNameWithoutExtension(file);
+        string name = Path.GetFileNameWithoutExtension(file);
         
         XmlDocument doc = new XmlDocument();
         // The resolver is null, so nothing external is resolved while loading.
         doc.XmlResolver = null;
-        string body = readFileBody(file);
-        doc.LoadXml(body);
+        doc.LoadXml(readFileBody(file));
 
         // JSON comes straight from the XML tree, and attributes and text follow Newtonsoft's
         // XML-to-JSON rules.
-        return new FileSet(JsonConvert.SerializeXmlNode(doc), ufz);
+        return new FileSet(JsonConvert.SerializeXmlNode(doc), name);
     }
 }

@@ -43,7 +43,6 @@ namespace Telvaza
             Excel.ZipExcelParser parser = new Excel.ZipExcelParser(m);
             ExcelOps ops = new ExcelOps();
             XmlConnector xc = new XmlConnector(m);
-            int fc = 0;
             foreach (string f in files)
             {
                 string filename = Path.GetFileNameWithoutExtension(f);
@@ -55,26 +54,24 @@ namespace Telvaza
                 int sheetnum = 0;
                 foreach (ExcelSheet sheet in xlsx.sheets)
                 {
-                    Dictionary<string, string> rncols;
-                    List<Dictionary<string, string>> cols = ops.CreateColumnDataDictionary(sheet,out rncols,(bool)m.Opzz["FirstRowIsHeader"]);
-                    string SheetStag = xc.MakeValName(sheetnum, sheet.sheetName,"Sheet");
-                    xc.WorkSheetStart(SheetStag,"");
-                    int rc = 0;
-                    foreach (var item in cols)
+                    Dictionary<string, string> columns;
+                    List<Dictionary<string, string>> rows = ops.CreateColumnDataDictionary(sheet,out columns,(bool)m.Opzz["FirstRowIsHeader"]);
+                    string sheetTag = xc.MakeValName(sheetnum, sheet.sheetName,"Sheet");
+                    xc.WorkSheetStart(sheetTag,"");
+                    int rowIndex = 0;
+                    foreach (var item in rows)
                     {
                         // CreateColumnDataDictionary has already dropped the header row, so every
                         // dictionary is a data row.
-                        xc.StartRow(rc, SheetStag+"Record");
-                        xc.addRow(rc, item,false);
-                        xc.EndRow(rc, SheetStag + "Record");
-                        rc++;
+                        xc.StartRow(rowIndex, sheetTag+"Record");
+                        xc.addRow(rowIndex, item,false);
+                        xc.EndRow(rowIndex, sheetTag + "Record");
+                        rowIndex++;
                     }
-                    xc.WorkSheetEnd(SheetStag);
+                    xc.WorkSheetEnd(sheetTag);
                     sheetnum++;
                 }
                 xc.FileEnd(filename);
-
-                fc++;
             }
 
             if (!dry)
