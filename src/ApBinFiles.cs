@@ -10,8 +10,8 @@ public class ApBinFiles : UniAp
 {
     IBinWriter c;
 
-    public ApBinFiles(Manager m, string appName, string appUrl, IOptionSetter[] opions, IBinWriter c)
-        : base(m, appName, appUrl, opions)
+    public ApBinFiles(Manager m, string appName, string appUrl, IOptionSetter[] options, IBinWriter c)
+        : base(m, appName, appUrl, options)
     {
 
         this.c = c;

@@ -9,8 +9,8 @@ public class ApCustomFileProc : UniAp
     Manager m;
     ITextConvert c;
     
-    public ApCustomFileProc(Manager m, string appName, string appUrl, IOptionSetter[] opions, ITextConvert c)
-        : base(m, appName, appUrl, opions)
+    public ApCustomFileProc(Manager m, string appName, string appUrl, IOptionSetter[] options, ITextConvert c)
+        : base(m, appName, appUrl, options)
     {
         this.m=m;
         this.c=c;

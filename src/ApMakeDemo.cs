@@ -10,8 +10,8 @@ public class ApMakeDemo : UniAp
 
     Manager m;
     IRunnable c;
-    public ApMakeDemo(Manager m, string appName, string appUrl, IOptionSetter[] opions, IRunnable c)
-        : base(m, appName, appUrl, opions)
+    public ApMakeDemo(Manager m, string appName, string appUrl, IOptionSetter[] options, IRunnable c)
+        : base(m, appName, appUrl, options)
     {
         this.m=m;
         this.c=c;

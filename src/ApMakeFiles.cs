@@ -8,8 +8,8 @@ public class ApMakeFiles : UniAp
 
     Manager m;
     IRunnable c;
-    public ApMakeFiles(Manager m, string appName, string appUrl, IOptionSetter[] opions, IRunnable c)
-        : base(m, appName, appUrl, opions)
+    public ApMakeFiles(Manager m, string appName, string appUrl, IOptionSetter[] options, IRunnable c)
+        : base(m, appName, appUrl, options)
     {
         this.m=m;
         this.c=c;

@@ -8,8 +8,8 @@ using System.IO;
 /// </summary>
 public class ApStrim25 : UniAp
 {
-    public ApStrim25(Manager m, string appName, string appUrl, IOptionSetter[] opions,
-             IStrimWriter theWriter) : base(m, appName, appUrl, opions)
+    public ApStrim25(Manager m, string appName, string appUrl, IOptionSetter[] options,
+             IStrimWriter theWriter) : base(m, appName, appUrl, options)
     {
         writer=theWriter;
         sb = new StrimFabrika(m);

@@ -7,8 +7,8 @@ using System.IO;
 public class ApUnlockToSaveFilter : ApUnlockToSaveText
 {
 
-    public ApUnlockToSaveFilter(Manager m, string appName, string appUrl, IOptionSetter[] opions, IDSetBuilder builder)
-        : base( m,  appName,  appUrl,  opions,  builder)
+    public ApUnlockToSaveFilter(Manager m, string appName, string appUrl, IOptionSetter[] options, IDSetBuilder builder)
+        : base( m,  appName,  appUrl,  options,  builder)
     {}
 
     public ApUnlockToSaveFilter(Manager m, string appName) : base( m,  appName) {}

@@ -10,7 +10,7 @@ public class ApUnlockToSaveText : UniAp, IAp
 {
     internal IDSetBuilder sb;
 
-        public ApUnlockToSaveText(Manager m, string appName, string appUrl, IOptionSetter[] opions, IDSetBuilder builder) : base(m, appName, appUrl, opions)
+        public ApUnlockToSaveText(Manager m, string appName, string appUrl, IOptionSetter[] options, IDSetBuilder builder) : base(m, appName, appUrl, options)
         {
         sb = builder;
         }

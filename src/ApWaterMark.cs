@@ -15,8 +15,8 @@ using System.IO;
 /// </summary>
 public class ApWaterMark : UniAp
 {
-    public ApWaterMark(Manager m, string appName, string appUrl, IOptionSetter[] opions,
-             IWriter theWriter, IKozalnik ikoz) : base(m, appName, appUrl, opions)
+    public ApWaterMark(Manager m, string appName, string appUrl, IOptionSetter[] options,
+             IWriter theWriter, IKozalnik ikoz) : base(m, appName, appUrl, options)
     {
         writer=theWriter;
         koz = ikoz;

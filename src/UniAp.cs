@@ -13,9 +13,9 @@ public class UniAp : BaseAp, IAp
     public List<IOptionSetter> ops;
     private string url = "http://www.shop.example/p/buy.html#";
 
-    public UniAp(Manager m, string appName, string appUrl, IOptionSetter[] opions) : base(m)
+    public UniAp(Manager m, string appName, string appUrl, IOptionSetter[] options) : base(m)
     {
-        ops = new List<IOptionSetter>(opions);
+        ops = new List<IOptionSetter>(options);
         AppName = appName;
         url = appUrl;
     }

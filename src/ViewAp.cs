@@ -14,7 +14,7 @@ public class ViewAp : UniAp, IAp
     public IWriter writer;
     public Dset data;
 
-    public ViewAp(Manager m, string appName, string appUrl, IOptionSetter[] opions) : base(m, appName, appUrl, opions)  {
+    public ViewAp(Manager m, string appName, string appUrl, IOptionSetter[] options) : base(m, appName, appUrl, options)  {
 
     }
 

@@ -13,7 +13,7 @@ public class WebViewAp : UniAp, IAp
     public IWriter writer;
     Manager man;
 
-    public WebViewAp(Manager m, string appName, string appUrl, IOptionSetter[] opions): base(m, appName, appUrl, opions)
+    public WebViewAp(Manager m, string appName, string appUrl, IOptionSetter[] options): base(m, appName, appUrl, options)
     {
         man = m;
     }

@@ -15,7 +15,7 @@ using Paragraph = iTextSharp.text.Paragraph;
 public class ApSave25 : UniAp, IAp
 {
   public IWriter writer;
-   public ApSave25(Manager m, string appName, string appUrl, IOptionSetter[] opions, IWriter theWriter) : base(m, appName, appUrl, opions)
+   public ApSave25(Manager m, string appName, string appUrl, IOptionSetter[] options, IWriter theWriter) : base(m, appName, appUrl, options)
     {
         writer = theWriter;
     }
