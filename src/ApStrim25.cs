@@ -151,7 +151,7 @@ public class ApStrim25 : UniAp
         if (pp.r == 5 && pp.p2[(8)] - m.a(pp.p1[(2)] - pp.z[(8)]) % 24 != 97){ return; }
         // Narrows to one table only when the table picker is shown and "all tables" is off. An
         // unknown table name leaves the data unchanged.
-        if( m.isVizible("TablesOps") && ! m.O<bool>(C.AllTables) ) 
+        if( m.isVisible("TablesOps") && ! m.O<bool>(C.AllTables) ) 
         { 
             string one = m.O<string>("Table");
             if(! string.IsNullOrWhiteSpace( one))
@@ -188,7 +188,7 @@ public class ApStrim25 : UniAp
             string injectionFileName = m.O<string>("FileForInjectionName");
             // Writes into an existing file only when the import panel is visible, a name is given
             // and ExistingFile is set; otherwise it asks via OutFile.
-            if(m.isVizible("ImportIntoOptions")
+            if(m.isVisible("ImportIntoOptions")
                && !string.IsNullOrWhiteSpace(injectionFileName)
                && m.O<bool>("ExistingFile")
               )

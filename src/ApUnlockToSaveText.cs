@@ -48,7 +48,7 @@ public class ApUnlockToSaveText : UniAp, IAp
 
         // Narrows the data to the chosen table only when the tables option is shown and "all
         // tables" is off. An unknown or blank name keeps every table.
-        if (m.isVizible("TablesOps") && !m.O<bool>(C.AllTables))
+        if (m.isVisible("TablesOps") && !m.O<bool>(C.AllTables))
         {
             string table = m.O<string>("Table");
             if (!string.IsNullOrWhiteSpace(table))

@@ -87,7 +87,7 @@ public class ApWaterMark : UniAp
             WriterOptions wo = new WriterOptions();
             wo.AllAsOneFile = true;
             string injectionFileName = m.O<string>("FileForInjectionName");
-            if(m.isVizible("ImportIntoOptions")
+            if(m.isVisible("ImportIntoOptions")
                && !string.IsNullOrWhiteSpace(injectionFileName)
                && m.O<bool>("ExistingFile")
               )

@@ -57,7 +57,7 @@ public class HtmlBuilder : BaseFileOps, ITextBuilder, IWriter, IDSetBuilder
         ConvTypes type = ct;
         // When the format options are visible, the user's "ResultCards" choice overrides the type
         // given to the constructor.
-        if (m.isVizible("ResultFormatOptions"))
+        if (m.isVisible("ResultFormatOptions"))
         {
             if (m.O<bool>("ResultCards"))
             {

@@ -112,7 +112,7 @@ public class Manager : INotifyPropertyChanged
 	public Dictionary<string, string> SuperHash { get; set; }
 	public Dictionary<string, Visibility> Viz { get; set; }
 
-	public bool isVizible(string op)
+	public bool isVisible(string op)
 	{
 		var ret = false;
 		if (Viz.ContainsKey(op))
@@ -781,7 +781,7 @@ public class ObservableCollectionEx<T> : ObservableCollection<T>
 	{
 	}
 
-	public void CollectioChanged()
+	public void NotifyReset()
 	{
 		OnCollectionChanged(
 								new System.Collections.Specialized.NotifyCollectionChangedEventArgs(

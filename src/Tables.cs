@@ -115,7 +115,7 @@ public class Dset
         return tables.Find(t => t.name.ToLower()== tbname.ToLower());
     }
 
-    public List<string> AllCOlumns(object existing_columns_object=null )
+    public List<string> AllColumns(object existing_columns_object=null )
     {
         List<string> ColumnList = new List<string>();
 

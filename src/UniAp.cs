@@ -88,7 +88,7 @@ public class UniAp : BaseAp, IAp
 
         // Shows the header-row option once any input has an extension in headerRow. Folder input
         // never gets it.
-        if (!m.isVizible("FirstRowIsHeader") && m.O<string>("OverrideParser") != "folders")
+        if (!m.isVisible("FirstRowIsHeader") && m.O<string>("OverrideParser") != "folders")
         {
             foreach (var file in m.InputItems)
             {
@@ -118,9 +118,9 @@ public class UniAp : BaseAp, IAp
                         if (ds.tables.Count > 0 && ds.tables[0].data.Count > 0)
                         {
                             if (m.Opzz.ContainsKey("Cols"))
-                                m.Opzz["Cols"] = ds.AllCOlumns(m.Opzz["Cols"]);
+                                m.Opzz["Cols"] = ds.AllColumns(m.Opzz["Cols"]);
                             else
-                                m.Opzz["Cols"] = ds.AllCOlumns(null);
+                                m.Opzz["Cols"] = ds.AllColumns(null);
 
                             m.OnPropertyChanged("Opzz");
                         }
@@ -130,7 +130,7 @@ public class UniAp : BaseAp, IAp
         }
 
         // Table names are overwritten for each file, so the last file's tables remain.
-        if (m.isVizible("TablesOps"))
+        if (m.isVisible("TablesOps"))
         {
             m.RunSafe(delegate
             {

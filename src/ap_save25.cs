@@ -190,7 +190,7 @@ public class ApSave25 : UniAp, IAp
 
         // When the table panel is shown and all tables is off, only the named table is kept. A
         // blank or unknown name keeps every table.
-        if (m.isVizible("TablesOps") && !m.O<bool>(C.AllTables))
+        if (m.isVisible("TablesOps") && !m.O<bool>(C.AllTables))
         {
             var tb = m.O<string>("Table");
             if (!String.IsNullOrWhiteSpace(tb))
@@ -244,7 +244,7 @@ public class ApSave25 : UniAp, IAp
             var fni = m.O<string>("FileForInjectionName");
             // An existing file chosen under import options becomes the target. Otherwise the
             // normal output path is used.
-            if (m.isVizible("ImportIntoOptions") && !string.IsNullOrWhiteSpace(fni) && m.O<bool>("ExistingFile"))
+            if (m.isVisible("ImportIntoOptions") && !string.IsNullOrWhiteSpace(fni) && m.O<bool>("ExistingFile"))
             {
                 wp.filename = fni;
             }
@@ -357,7 +357,7 @@ public class intoSQL : BaseAp, IAp
         base.FileSelected(m);
           // The check runs only while the option is still hidden. Once shown it is never hidden
           // again here.
-          if (!m.isVizible("FirstRowIsHeader"))
+          if (!m.isVisible("FirstRowIsHeader"))
          foreach (var item in m.InputItems)
         {
             // The extension is lowercased so ".CSV" matches ".csv".

@@ -544,7 +544,7 @@ namespace ZenreNex
                 cha.ForEach(t => { t.IsSelected = true; });
                 // The collection raises its own change first. It is then stored back and Opzz is
                 // announced, so the bound check list is rebuilt.
-                cha.CollectioChanged();
+                cha.NotifyReset();
                 m.Opzz["CheckCols"] = cha;
                 m.OnPropertyChanged(new[] { "Opzz" });
             });
@@ -557,7 +557,7 @@ namespace ZenreNex
                 Assertions.IsTrue(m.Opzz.ContainsKey("CheckCols"), PleaseSelectInputFile);
                 var cha = (ObservableCollectionEx<CheckCols>)m.Opzz["CheckCols"];
                 cha.ForEach(t => { t.IsSelected = false; });
-                cha.CollectioChanged();
+                cha.NotifyReset();
                 m.Opzz["CheckCols"] = cha;
                 m.OnPropertyChanged(new[] { "Opzz" });
             });
