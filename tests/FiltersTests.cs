@@ -85,9 +85,9 @@ public class FiltersTests
     {
         var withSchema = T("s", R("OrderDate", "2024-01-02"));
         withSchema.Schema["OrderDate"] = new ColumnSchema("OrderDate", typeof(DateTime));
-        var d = new DsetDocumetor().Process(D(withSchema), false);
+        var d = new DsetDocumentor().Process(D(withSchema), false);
         Assert.Equal("FieldName=OrderDate;FieldType=System.DateTime;Description=Contains Order Date", Rows(d.tables[0]));
-        d = new DsetDocumetor().Process(D(T("r", R("UnitPrice", "5"))), false);
+        d = new DsetDocumentor().Process(D(T("r", R("UnitPrice", "5"))), false);
         Assert.Equal("FieldName=UnitPrice;FieldType=;Description=Contains Unit Price;Example=5", Rows(d.tables[0]));
     }
 

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Text.RegularExpressions;
 
-    public class DsetDocumetor : IDsetFilter
+    public class DsetDocumentor : IDsetFilter
     {
         Gen g;
         /// <summary>
@@ -13,7 +13,7 @@ using System.Text.RegularExpressions;
         /// </summary>
         System.Func<string, string> deCamelize 
             = x => Regex.Replace(x, "(.)([A-Z])", "$1 $2");
-        public DsetDocumetor()
+        public DsetDocumentor()
         {
              g = new Gen();
         }
