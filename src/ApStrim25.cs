@@ -12,7 +12,7 @@ public class ApStrim25 : UniAp
              IStrimWriter theWriter) : base(m, appName, appUrl, options)
     {
         writer=theWriter;
-        sb = new StrimFabrika(m);
+        sb = new StrimFactory(m);
         StrimFilters = new List<IStrimFilter>();
     }
 
@@ -30,7 +30,7 @@ public class ApStrim25 : UniAp
     }
 
     public IStrimWriter writer;
-    StrimFabrika sb;
+    StrimFactory sb;
     public List<IStrimFilter> StrimFilters {get; set;}
     
     /// <summary>
@@ -88,7 +88,7 @@ public class ApStrim25 : UniAp
             // this.m.
             man.InputItems.Add(f);
             
-            StrimFabrika sb = new StrimFabrika(m);
+            StrimFactory sb = new StrimFactory(m);
 
             // When running from the console, we handle only single input file for each output.
             DStrim data = new DStrim(m);

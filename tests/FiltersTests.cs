@@ -132,7 +132,7 @@ public class FiltersTests
         Assert.Equal(string.Format(UpdateField.msg, "x", "DEMO"), notice);
     }
 
-    // ---- streaming: StrimFabrika -> reader -> (TablesFilter) -> IStrimWriter ----
+    // ---- streaming: StrimFactory -> reader -> (TablesFilter) -> IStrimWriter ----
 
     string Sqlite()
     {
@@ -149,7 +149,7 @@ public class FiltersTests
 
     DStrim Read(string f)
     {
-        return new StrimFabrika(m).CreateReader(f).GetData(f);
+        return new StrimFactory(m).CreateReader(f).GetData(f);
     }
 
     static string[] Created(string report)

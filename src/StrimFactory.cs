@@ -80,10 +80,10 @@ public class FileStrim
     }
 }
 
-public class StrimFabrika
+public class StrimFactory
 {
     Manager m;
-    public StrimFabrika(Manager m)
+    public StrimFactory(Manager m)
     {
         this.m = m;
     }
