@@ -288,7 +288,7 @@ public class CardsTests
     {
         var m = TestSetup.Init();
         var rows = Read(m, TestSetup.File("p.wpt", WptFile));
-        new DopSet(Typ.WptToGpx).SetOps(m.Opzz);
+        new TrackColumnSetter(Typ.WptToGpx).SetOps(m.Opzz);
         var f = Out("p.gpx");
         new GpxBuilder(m).Save(new Dset(new Tbl("p", rows, true)), new WriterOptions { filename = f });
 
@@ -303,13 +303,13 @@ public class CardsTests
         var m = TestSetup.Init();
         var ds = Ds(Row("lat", "48.1", "lon", "11.5", "ele", "520", "time", "2021-05-01T10:00:00Z"), Row("lat", "0", "lon", "11.6"));
 
-        new DopSet(Typ.GpxToKml).SetOps(m.Opzz);
+        new TrackColumnSetter(Typ.GpxToKml).SetOps(m.Opzz);
         var kml = Out("t.kml");
         new KmlTrackBuilder(m).Save(ds, new WriterOptions { filename = kml });
         var k = Read(m, kml).Single();
         Assert.Equal(new[] { "2021-05-01T10:00:00Z", "11.5 48.1 520" }, new[] { k["Track_when"], k["Track_coord"] });
 
-        new DopSet(Typ.GpxToTcx).SetOps(m.Opzz);
+        new TrackColumnSetter(Typ.GpxToTcx).SetOps(m.Opzz);
         var tcx = Out("t.tcx");
         new TcxBuilder(m).Save(ds, new WriterOptions { filename = tcx });
         var t = Read(m, tcx);
@@ -322,7 +322,7 @@ public class CardsTests
     public void TcxWritesOneActivityPerTableAndNoFileForAnEmptyTable()
     {
         var m = TestSetup.Init();
-        new DopSet(Typ.GpxToTcx).SetOps(m.Opzz);
+        new TrackColumnSetter(Typ.GpxToTcx).SetOps(m.Opzz);
         var ds = Ds(Row("lat", "1", "lon", "2"));
         ds.Add(new Tbl("u", new List<Dictionary<string, string>> { Row("lat", "3", "lon", "4") }, true));
         var f = Out("all.tcx");

@@ -1,12 +1,12 @@
 using System.Collections.Generic;
 
-public class DopSet : BaseSetter 
+public class TrackColumnSetter : BaseSetter 
 {
     /// <summary>
     /// Column names the track fields map to, per conversion type; the builders read the point
     /// time through SelectedColumn4Time.
     /// </summary>
-    Dictionary<Typ, Dictionary<string, object>> megaop = new Dictionary<Typ, Dictionary<string, object>>()
+    Dictionary<Typ, Dictionary<string, object>> columnsByType = new Dictionary<Typ, Dictionary<string, object>>()
     {
         {Typ.WptToGpx, new Dictionary<string, object>()
         {
@@ -53,10 +53,10 @@ public class DopSet : BaseSetter
     };
     Dictionary<string, object> ops = new Dictionary<string, object>();
     public const string p = "SelectedColumn4";
-    public DopSet(Typ aga)
+    public TrackColumnSetter(Typ type)
     {
-        // Throws KeyNotFoundException for a Typ that has no entry in megaop.
-        ops = megaop[aga];
+        // Throws KeyNotFoundException for a Typ that has no entry in columnsByType.
+        ops = columnsByType[type];
     }
 
     /// <summary>
