@@ -88,7 +88,7 @@ public class BaseFileOps
     }
 
     /// <summary>Writes the file's body, through its pre-save processor when it has one.</summary>
-    public void WriteToFile(string path, Filez file)
+    public void WriteToFile(string path, FileItem file)
     {
         if (file.preSaveProcessor != null)
             file.preSaveProcessor.Save(file.body, path);

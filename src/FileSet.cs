@@ -5,7 +5,7 @@ using System.Text;
 /// <summary>
 /// A single output file, holding its name and body text.
 /// </summary>
-public class Filez
+public class FileItem
 {
     public string body;
     public string name;
@@ -14,11 +14,11 @@ public class Filez
 
 public class FileSet
 {
-    public List<Filez> files;
+    public List<FileItem> files;
     public string log { get; set; }
     public FileSet()
     {
-        files = new List<Filez>();
+        files = new List<FileItem>();
     }
 
     public string originalFilename { get; set; }
@@ -29,11 +29,11 @@ public class FileSet
     public FileSet(string bodyf, string namef = "")
         : this()
     {
-        files.Add(new Filez { body = bodyf, name = namef });
+        files.Add(new FileItem { body = bodyf, name = namef });
     }
 
     /// <summary>
-    /// Adds the other set's Filez objects by reference, so they are shared, not copied.
+    /// Adds the other set's FileItem objects by reference, so they are shared, not copied.
     /// </summary>
     public void Add(FileSet b)
     {

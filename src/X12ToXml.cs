@@ -160,7 +160,7 @@ public class X12ToXml : BaseFileOps, ITextConvert
     /// </summary>
     private void AddFileToDs(FileSet retf, String outputFilename, String name)
     {
-        retf.files.Add(new Filez() { body = bp.readFileBody(outputFilename), name = name});
+        retf.files.Add(new FileItem() { body = bp.readFileBody(outputFilename), name = name});
         File.Delete(outputFilename);
     }
 

@@ -75,7 +75,7 @@ public class XmlFromXsd : BaseFileOps, ITextConvert
             Assertions.NonEmptyString(sout, "No data was generated from incoming XSD.\r\n" +
            "Schema could be stored into multiple XSD files.\r\n" +
            "Please make sure they all specified in step 1. "); ;
-            result.files.Add(new Filez{body= g.FormatXml(sout), name=shortname + "_sample" });
+            result.files.Add(new FileItem{body= g.FormatXml(sout), name=shortname + "_sample" });
         }
         catch (AssertionException e)
         {
@@ -166,7 +166,7 @@ public class XmlFromXsd : BaseFileOps, ITextConvert
                     // "orders.xsd" with element "item" the name is "orders_item_sample".
                     if (!string.IsNullOrWhiteSpace(sout))
                     {
-                        result.files.Add(new Filez { body = g.FormatXml(sout), name = shortname + "_" + name + "_sample" });
+                        result.files.Add(new FileItem { body = g.FormatXml(sout), name = shortname + "_" + name + "_sample" });
                         nothing = false;
                     }
 

@@ -67,7 +67,7 @@ internal class XsdDoc : BaseFileOps , IRunnable
         }
 
         FileSet ret = new FileSet();
-        Filez sheet1 = new Filez();
+        FileItem sheet1 = new FileItem();
         sheet1.body = html;
         sheet1.name = Path.GetFileNameWithoutExtension(file) + "-" + g.tag + ".html";
         if (inpdf)

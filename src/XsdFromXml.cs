@@ -33,7 +33,7 @@ public class XsdFromXml : BaseFileOps, ITextConvert
                 {
                     schemaLoop.Write(w);
                 }
-                result.files.Add(new Filez { body = g.FormatXml(writer.ToString()), name = shortname + "_schema" + i });
+                result.files.Add(new FileItem { body = g.FormatXml(writer.ToString()), name = shortname + "_schema" + i });
                 i++;
             }
         }
