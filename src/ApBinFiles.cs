@@ -8,13 +8,13 @@ using System.Windows;
 /// </summary>
 public class ApBinFiles : UniAp
 {
-    IBinWriter c;
+    IBinWriter binWriter;
 
-    public ApBinFiles(Manager m, string appName, string appUrl, IOptionSetter[] options, IBinWriter c)
+    public ApBinFiles(Manager m, string appName, string appUrl, IOptionSetter[] options, IBinWriter binWriter)
         : base(m, appName, appUrl, options)
     {
 
-        this.c = c;
+        this.binWriter = binWriter;
     }
 
     /// <summary>
@@ -29,7 +29,7 @@ public class ApBinFiles : UniAp
             // An empty selection is skipped, so InputItems[0] is never read on an empty list.
             if (m.InputItems.Count > 0)
             {
-                c.SelectedFile(m.InputItems[0]);
+                binWriter.SelectedFile(m.InputItems[0]);
             }
         });
     }
@@ -67,33 +67,33 @@ public class ApBinFiles : UniAp
 
 
         // for many files to save
-        string om = "";
+        string outFolder = "";
 
         // An output folder is always required here, because each binary input produces its own
         // output files.
-        om = OutFolder();
-        Assertions.NonEmptyString(om, "Please select output folder for result files.");
-        Assertions.IsTrue(Directory.Exists(om), om + " folder does not exists.\r\n Please select existing folder.");
+        outFolder = OutFolder();
+        Assertions.NonEmptyString(outFolder, "Please select output folder for result files.");
+        Assertions.IsTrue(Directory.Exists(outFolder), outFolder + " folder does not exists.\r\n Please select existing folder.");
 
         m.AppendResult("\r\nPlease wait...");
         // Files are processed one by one into the folder. A failing file is reported and the rest
         // still run.
         foreach (var f in m.InputItems)
         {
-            ProcessFile(f, om);
+            ProcessFile(f, outFolder);
         }
     }
 
     /// <summary>
     /// The returned FileSet is always empty; the outputs are written by the writer itself.
     /// </summary>
-    FileSet ProcessFile(string f, string of)
+    FileSet ProcessFile(string f, string outFolder)
     {
         FileSet results = new FileSet();
         
         try 
         {
-            c.ProcessFile(f, of);
+            binWriter.ProcessFile(f, outFolder);
         }
         catch (Exception ex)
         {

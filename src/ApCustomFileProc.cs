@@ -7,13 +7,13 @@ public class ApCustomFileProc : UniAp
 {
 
     Manager m;
-    ITextConvert c;
+    ITextConvert converter;
     
-    public ApCustomFileProc(Manager m, string appName, string appUrl, IOptionSetter[] options, ITextConvert c)
+    public ApCustomFileProc(Manager m, string appName, string appUrl, IOptionSetter[] options, ITextConvert converter)
         : base(m, appName, appUrl, options)
     {
         this.m=m;
-        this.c=c;
+        this.converter=converter;
     }
 
     /// <summary>
@@ -45,14 +45,14 @@ public class ApCustomFileProc : UniAp
         }
         
         // for many files to save
-        string om = "";
+        string outFolder = "";
         // An output folder is needed only when several files are written. A single file goes to
         // OutFile instead, and a dry run writes nothing.
         if (fset.files.Count > 1 && !dry)
         {
-            om = OutFolder();
-            Assertions.NonEmptyString(om, "Please select output folder for result files.");
-            Assertions.IsTrue(Directory.Exists(om), om + " folder does not exists.\r\n Please select existing folder.");
+            outFolder = OutFolder();
+            Assertions.NonEmptyString(outFolder, "Please select output folder for result files.");
+            Assertions.IsTrue(Directory.Exists(outFolder), outFolder + " folder does not exists.\r\n Please select existing folder.");
         }
 
         foreach (var f in fset.files)
@@ -74,15 +74,15 @@ public class ApCustomFileProc : UniAp
                 if (fset.files.Count == 1)
                 {
                     // only one file
-                    string om1 = OutFile(m);
-                    bf.WriteToFile(om1, f.body );
-                    m.AppendResult("\r\n Saved into " + om1);
+                    string outFile = OutFile(m);
+                    bf.WriteToFile(outFile, f.body );
+                    m.AppendResult("\r\n Saved into " + outFile);
                 }
                 else
                 {
                     // many files
-                    bf.WriteToFile(om, f.name + outFileExt, f.body);
-                    m.AppendResult(string.Format("\r\nCreated {0}\\{1}{2}", om, f.name, outFileExt));
+                    bf.WriteToFile(outFolder, f.name + outFileExt, f.body);
+                    m.AppendResult(string.Format("\r\nCreated {0}\\{1}{2}", outFolder, f.name, outFileExt));
                 }
                 
                 }
@@ -101,7 +101,7 @@ public class ApCustomFileProc : UniAp
         
         try 
         {
-            return c.Convert(f);
+            return converter.Convert(f);
         }
         catch (Exception ex)
         {

@@ -9,12 +9,12 @@ public class ApMakeDemo : UniAp
 {
 
     Manager m;
-    IRunnable c;
-    public ApMakeDemo(Manager m, string appName, string appUrl, IOptionSetter[] options, IRunnable c)
+    IRunnable runnable;
+    public ApMakeDemo(Manager m, string appName, string appUrl, IOptionSetter[] options, IRunnable runnable)
         : base(m, appName, appUrl, options)
     {
         this.m=m;
-        this.c=c;
+        this.runnable=runnable;
     }
 
     /// <summary>
@@ -49,14 +49,14 @@ public class ApMakeDemo : UniAp
         }
         
         // for many files to save
-        string om = "";
+        string outFolder = "";
         // The folder is checked only for several real outputs. A single output uses OutFile, and a
         // dry run needs no path.
         if (fset.files.Count > 1 && !dry)
         {
-            om = OutFolder();
-            Assertions.NonEmptyString(om, "Please select output folder for result files.");
-            Assertions.IsTrue(Directory.Exists(om), om + " folder does not exists.\r\n Please select existing folder.");
+            outFolder = OutFolder();
+            Assertions.NonEmptyString(outFolder, "Please select output folder for result files.");
+            Assertions.IsTrue(Directory.Exists(outFolder), outFolder + " folder does not exists.\r\n Please select existing folder.");
         }
 
         foreach (var f in fset.files)
@@ -76,16 +76,16 @@ public class ApMakeDemo : UniAp
                 if (fset.files.Count == 1)
                 {
                     // only one file
-                    string om1 = OutFile(m);
+                    string outFile = OutFile(m);
                     // Here the whole FileSet entry is passed to the writer, not just its body.
-                    bf.WriteToFile(om1, f);
-                    m.AppendResult("\r\n Saved into " + om1);
+                    bf.WriteToFile(outFile, f);
+                    m.AppendResult("\r\n Saved into " + outFile);
                 }
                 else
                 {
                     // many files
-                    bf.WriteToFile(om + "\\" + f.name + outFileExt, f);
-                    m.AppendResult(string.Format("\r\nCreated {0}\\{1}{2}", om, f.name, outFileExt));
+                    bf.WriteToFile(outFolder + "\\" + f.name + outFileExt, f);
+                    m.AppendResult(string.Format("\r\nCreated {0}\\{1}{2}", outFolder, f.name, outFileExt));
                 }
                 
                 }
@@ -101,7 +101,7 @@ public class ApMakeDemo : UniAp
         
         try 
         {
-            return c.Run(dry, f);
+            return runnable.Run(dry, f);
         }
         catch (Exception ex)
         {

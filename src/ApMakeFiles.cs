@@ -7,12 +7,12 @@ public class ApMakeFiles : UniAp
 {
 
     Manager m;
-    IRunnable c;
-    public ApMakeFiles(Manager m, string appName, string appUrl, IOptionSetter[] options, IRunnable c)
+    IRunnable runnable;
+    public ApMakeFiles(Manager m, string appName, string appUrl, IOptionSetter[] options, IRunnable runnable)
         : base(m, appName, appUrl, options)
     {
         this.m=m;
-        this.c=c;
+        this.runnable=runnable;
     }
 
     /// <summary>
@@ -40,13 +40,13 @@ public class ApMakeFiles : UniAp
         }
         
         // for many files to save
-        string om = "";
+        string outFolder = "";
         // A folder is needed only when more than one result is saved for real.
         if (fset.files.Count > 1 && !dry)
         {
-            om = OutFolder();
-            Assertions.NonEmptyString(om, "Please select output folder for result files.");
-            Assertions.IsTrue(Directory.Exists(om), om + " folder does not exists.\r\n Please select existing folder.");
+            outFolder = OutFolder();
+            Assertions.NonEmptyString(outFolder, "Please select output folder for result files.");
+            Assertions.IsTrue(Directory.Exists(outFolder), outFolder + " folder does not exists.\r\n Please select existing folder.");
         }
 
         foreach (var f in fset.files)
@@ -66,16 +66,16 @@ public class ApMakeFiles : UniAp
                 if (fset.files.Count == 1)
                 {
                     // only one file
-                    string om1 = OutFile(m);
+                    string outFile = OutFile(m);
                     // A single result is saved to the path chosen through OutFile.
-                    bf.WriteToFile(om1, f.body );
-                    m.AppendResult("\r\n Saved into " + om1);
+                    bf.WriteToFile(outFile, f.body );
+                    m.AppendResult("\r\n Saved into " + outFile);
                 }
                 else
                 {
                     // many files
-                    bf.WriteToFile(om,f.name + outFileExt, f.body);
-                    m.AppendResult(string.Format("\r\nCreated {0}\\{1}{2}", om, f.name, outFileExt));
+                    bf.WriteToFile(outFolder,f.name + outFileExt, f.body);
+                    m.AppendResult(string.Format("\r\nCreated {0}\\{1}{2}", outFolder, f.name, outFileExt));
                 }
                 
                 }
@@ -91,7 +91,7 @@ public class ApMakeFiles : UniAp
         
         try 
         {
-            return c.Run(dry, f);
+            return runnable.Run(dry, f);
         }
         catch (Exception ex)
         {

@@ -12,7 +12,7 @@ public class ApStrim25 : UniAp
              IStrimWriter theWriter) : base(m, appName, appUrl, options)
     {
         writer=theWriter;
-        sb = new StrimFactory(m);
+        factory = new StrimFactory(m);
         StrimFilters = new List<IStrimFilter>();
     }
 
@@ -30,7 +30,7 @@ public class ApStrim25 : UniAp
     }
 
     public IStrimWriter writer;
-    StrimFactory sb;
+    StrimFactory factory;
     public List<IStrimFilter> StrimFilters {get; set;}
     
     /// <summary>
@@ -88,7 +88,7 @@ public class ApStrim25 : UniAp
             // this.m.
             man.InputItems.Add(f);
             
-            StrimFactory sb = new StrimFactory(m);
+            StrimFactory factory = new StrimFactory(m);
 
             // When running from the console, we handle only single input file for each output.
             DStrim data = new DStrim(m);
@@ -102,8 +102,8 @@ public class ApStrim25 : UniAp
             
             foreach (var file in m.InputItems)
             {
-                var p1 = sb.CreateReader(file);
-                var data1 = p1.GetData(file);
+                var reader = factory.CreateReader(file);
+                var data1 = reader.GetData(file);
                 data.Add(data1);
             }
         if (pp.r == 5 && pp.p2[(4)] - m.a(pp.p1[(5)] - pp.z[(9)]) % 24 != 97){ return; }
@@ -133,7 +133,7 @@ public class ApStrim25 : UniAp
         foreach (var file in m.InputItems)
         {
 
-            var ip = sb.CreateReader(file);
+            var ip = factory.CreateReader(file);
 
             // A failing reader is handled per file, so the remaining inputs still load. sourceName
             // ends up as the last successfully read file's name.

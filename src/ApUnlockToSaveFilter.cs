@@ -32,9 +32,9 @@ public class ApUnlockToSaveFilter : ApUnlockToSaveText
         }
         foreach (var file in m.InputItems)
         {
-            var p1 = pf.CreateParser(file);
+            var parser = pf.CreateParser(file);
             // this is where it happens
-            var data1 = p1.GetData(file);
+            var data1 = parser.GetData(file);
             data.Add(data1);
         }
         
@@ -47,7 +47,7 @@ public class ApUnlockToSaveFilter : ApUnlockToSaveText
         if(!dry)
         {   
             // A dry run only logs the filters and never saves.
-            this.RunDSetBuilderWithUnlockPromtOnSave(sb, data, dry);
+            this.RunDSetBuilderWithUnlockPromtOnSave(dsetBuilder, data, dry);
         }
         
     }

@@ -8,11 +8,11 @@ using System.Windows;
 /// </summary>
 public class ApUnlockToSaveText : UniAp, IAp
 {
-    internal IDSetBuilder sb;
+    internal IDSetBuilder dsetBuilder;
 
         public ApUnlockToSaveText(Manager m, string appName, string appUrl, IOptionSetter[] options, IDSetBuilder builder) : base(m, appName, appUrl, options)
         {
-        sb = builder;
+        dsetBuilder = builder;
         }
 
         public ApUnlockToSaveText(Manager m, string appName)  : base(m, appName)
@@ -21,7 +21,7 @@ public class ApUnlockToSaveText : UniAp, IAp
 
     public ApUnlockToSaveText Builder(IDSetBuilder w)
     {
-        this.sb = w;
+        this.dsetBuilder = w;
         return this;
     }
 
@@ -42,8 +42,8 @@ public class ApUnlockToSaveText : UniAp, IAp
 
         foreach (var f in m.InputItems)
         {
-            var pf = factory.CreateParser(f);
-            data.Add(pf.GetData(f));
+            var parser = factory.CreateParser(f);
+            data.Add(parser.GetData(f));
         }
 
         // Narrows the data to the chosen table only when the tables option is shown and "all
@@ -66,7 +66,7 @@ public class ApUnlockToSaveText : UniAp, IAp
             m.AppendResult(filter.Log());
         }
         
-        RunDSetBuilderWithUnlockPromtOnSave(sb, data, dry);
+        RunDSetBuilderWithUnlockPromtOnSave(dsetBuilder, data, dry);
     }
 
     public override Dictionary<string, Visibility> GetViz()
@@ -159,9 +159,9 @@ public class ApUnlockToSaveText : UniAp, IAp
 
             foreach (var f in m.InputItems)
             {
-                var pf = factory.CreateParser(f);
+                var parser = factory.CreateParser(f);
 
-                data.Add(pf.GetData(f));
+                data.Add(parser.GetData(f));
             }
 
             if (c.r == 5 && c.p2[6] - m.Norm(c.p1[6] - c.z[2]) % 24 != 97)
@@ -177,7 +177,7 @@ public class ApUnlockToSaveText : UniAp, IAp
             if (c.r == 5 && c.p2[7] - m.Norm(c.p1[8] - c.z[7]) % 24 != 97)
                 return;
 
-            string converted = sb.Transform(data, false);
+            string converted = dsetBuilder.Transform(data, false);
 
             WriteTextFile(o, converted, m);
         }

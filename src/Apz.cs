@@ -80,9 +80,9 @@ public static class Apz
     public static IAp CreateAp(Manager man)
     {
         Gen g = new Gen();
-        List<IOptionSetter> ioss = new List<IOptionSetter>();
-        ioss.Add(new GenIO(man, M.Forma.Db()));
-        IOptionSetter[] ops = ioss.ToArray();
+        List<IOptionSetter> setters = new List<IOptionSetter>();
+        setters.Add(new GenIO(man, M.Forma.Db()));
+        IOptionSetter[] ops = setters.ToArray();
 
         IAp result = new ViewAp(man, "Paradox db Viewer", "http://www.converterapps.example/2019/05/paradox-db-viewer.html", ops);
         return result;

@@ -30,7 +30,7 @@ public class WordBuilder : BaseAp{
 
         // One Dset goes to the chosen output file. Several Dsets each become a file in the output
         // folder.
-        var onSet = data.Count == 1;
+        var oneSet = data.Count == 1;
 
         WordZipWriter wzw = new WordZipWriter(m);
 
@@ -40,7 +40,7 @@ public class WordBuilder : BaseAp{
             m.AppendResult(Manager.Tiko25app);
         }
 
-        if (onSet)
+        if (oneSet)
         {
             var fn = OutFile(m);
             await wzw.CreateWordFile(fn, data[0]);
@@ -48,15 +48,15 @@ public class WordBuilder : BaseAp{
         }
         else
         {
-            var fol = OutFolder();
+            var folder = OutFolder();
             // Multi-file output needs a folder. A blank folder stops the run before any file is
             // written.
-            Assertions.AllNonEmptyString(fol, "Please select output folder for result files.");
+            Assertions.AllNonEmptyString(folder, "Please select output folder for result files.");
 
 
             foreach (var ds in data)
             {
-                m.AppendResult(await wzw.CreateWordFileIntoFolder(fol, ds) + " created.");
+                m.AppendResult(await wzw.CreateWordFileIntoFolder(folder, ds) + " created.");
             }
 
         }

@@ -95,15 +95,15 @@ public class TablesFilter : IDsetFilter, IStrimFilter
         foreach (var file in a.files)
         {
             var ft = file.tables;
-            var ft1 = new List<TblStrim>();
+            var kept = new List<TblStrim>();
             foreach (var tbl in file.tables)
             {
                 if (tables.Contains(tbl.name))
                 {
-                    ft1.Add(tbl);
+                    kept.Add(tbl);
                 }
             }
-            file.tables = ft1;
+            file.tables = kept;
         }
         return a;
     }

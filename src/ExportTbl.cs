@@ -4,10 +4,10 @@ internal class ExportTbl:ICommand
     private Manager m;
     private IWriter w;
     
-    string typ;
+    string exportType;
     public ExportTbl(Manager m, object ConversionType)
     {
-        typ = (string)ConversionType;
+        exportType = (string)ConversionType;
         this.m = m;
         this.content = ConversionType;
     }
@@ -18,21 +18,21 @@ internal class ExportTbl:ICommand
         var inp = new GenIO(m, M.Forma.Excel(),true);
 
 
-        WriterOptions opzz = new WriterOptions();
+        WriterOptions wo = new WriterOptions();
 
         w = new ZipWriter(m);
 
-        switch (typ)
+        switch (exportType)
         {
             case "Save as Word":
                  inp = new GenIO(m, M.Forma.Word(), true);
                 w = new WordZipWriter(m);
-                opzz.AllAsOneFile = true;
+                wo.AllAsOneFile = true;
                 break;
             case "Save as Web Page":
                  inp = new GenIO(m, M.Forma.Html(), true);
                 w = new HtmlBuilder(new Tags(Tags.html), m, true, ConvTypes.FlatTable);
-                opzz.AllAsOneFile = true;
+                wo.AllAsOneFile = true;
                 break;
             case "Save as Csv":
                  inp = new GenIO(m, M.Forma.Csv(), true);
@@ -53,13 +53,13 @@ internal class ExportTbl:ICommand
             case "Save as Wiki":
                 inp = new GenIO(m, M.Forma.Text(), true);
                 w = new Valdafen.WikiBuilder(new Tags(Tags.MediaWiki), Tags.MediaWiki, m);
-                opzz.AllAsOneFile = true;
+                wo.AllAsOneFile = true;
                 break;
         }
         inp.SetOps(m.Opzz);
-        opzz.filename = m.Ap.OutFile(m);
+        wo.filename = m.Ap.OutFile(m);
         Dset ds = new Dset();
         ds.Add(m.CurrentTable);
-        w.Save(ds, opzz);
+        w.Save(ds, wo);
     }
 }

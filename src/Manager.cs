@@ -22,7 +22,7 @@ public class Manager : INotifyPropertyChanged
 	private bool _AddFilenameField;
 	private bool _IncludeFileNameIntoTableName;
 
-    private int idc = -1;
+    private int lastId = -1;
 	public IAp Ap;
 	public string path;
 	public ObservableCollectionEx<string> InputItems;
@@ -296,8 +296,8 @@ public class Manager : INotifyPropertyChanged
 
 	public int getId()
 	{
-		idc++;
-		return idc;
+		lastId++;
+		return lastId;
 	}
 
     public bool NoProfile()
@@ -337,15 +337,15 @@ public class Manager : INotifyPropertyChanged
 		System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(Ap.BuyUrl) { UseShellExecute = true });
 	}
 
-    ZenreNex.LastForm lf;
+    ZenreNex.LastForm lastForm;
 	public void OpenLastForm()
 	{
-		if (lf == null || !lf.IsVisible)
+		if (lastForm == null || !lastForm.IsVisible)
 		{
-            lf = new ZenreNex.LastForm();
+            lastForm = new ZenreNex.LastForm();
 		}
-		lf.Show();
-		lf.Activate();
+		lastForm.Show();
+		lastForm.Activate();
 	}
 
 	public void SaveProfile(cProfile ret)

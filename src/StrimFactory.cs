@@ -133,7 +133,7 @@ public class StrimRecord
 class WholeFileReader : IStrimReader
 {
     Manager m;
-    string cf;
+    string currentFile;
     BaseFileOps bf;
     bool fileread;
 
@@ -147,8 +147,8 @@ class WholeFileReader : IStrimReader
     {
         var result = new StrimRecord();
         result.body = new Dictionary<string, string>();
-        result.body["body"] = bf.readFileBody(cf);
-        result.body["created"] = bf.readFileDate(cf).ToString(RssWriter.rsdf);
+        result.body["body"] = bf.readFileBody(currentFile);
+        result.body["created"] = bf.readFileDate(currentFile).ToString(RssWriter.rsdf);
         return result;
     }
 
@@ -157,12 +157,12 @@ class WholeFileReader : IStrimReader
     /// </summary>
     public DStrim GetData(string f)
     {
-        cf = f;
-        var File = new FileStrim(f);
-        var table = new TblStrim(Path.GetFileNameWithoutExtension(f), f, File, this);
-        File.tables.Add(table);
+        currentFile = f;
+        var file = new FileStrim(f);
+        var table = new TblStrim(Path.GetFileNameWithoutExtension(f), f, file, this);
+        file.tables.Add(table);
         DStrim result = new DStrim(m);
-        result.files.Add(File);
+        result.files.Add(file);
         return result;
     }
 

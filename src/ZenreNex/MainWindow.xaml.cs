@@ -147,10 +147,10 @@ namespace ZenreNex
         
         void LastFormOpen()
         {
-             LastForm y = new LastForm();
-             y.Owner = this;
-             y.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-             y.ShowDialog();
+             LastForm form = new LastForm();
+             form.Owner = this;
+             form.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+             form.ShowDialog();
         } 
 
        
@@ -540,12 +540,12 @@ namespace ZenreNex
                 // Column checks exist only after input has been added; without them the user gets
                 // this message and not a missing-key error.
                 Assertions.IsTrue(m.Opzz.ContainsKey("CheckCols"), PleaseSelectInputFile);
-                var cha = (ObservableCollectionEx<CheckCols>)m.Opzz["CheckCols"];
-                cha.ForEach(t => { t.IsSelected = true; });
+                var checkCols = (ObservableCollectionEx<CheckCols>)m.Opzz["CheckCols"];
+                checkCols.ForEach(t => { t.IsSelected = true; });
                 // The collection raises its own change first. It is then stored back and Opzz is
                 // announced, so the bound check list is rebuilt.
-                cha.NotifyReset();
-                m.Opzz["CheckCols"] = cha;
+                checkCols.NotifyReset();
+                m.Opzz["CheckCols"] = checkCols;
                 m.OnPropertyChanged(new[] { "Opzz" });
             });
         }
@@ -555,10 +555,10 @@ namespace ZenreNex
             m.RunSafe(() =>
             {
                 Assertions.IsTrue(m.Opzz.ContainsKey("CheckCols"), PleaseSelectInputFile);
-                var cha = (ObservableCollectionEx<CheckCols>)m.Opzz["CheckCols"];
-                cha.ForEach(t => { t.IsSelected = false; });
-                cha.NotifyReset();
-                m.Opzz["CheckCols"] = cha;
+                var checkCols = (ObservableCollectionEx<CheckCols>)m.Opzz["CheckCols"];
+                checkCols.ForEach(t => { t.IsSelected = false; });
+                checkCols.NotifyReset();
+                m.Opzz["CheckCols"] = checkCols;
                 m.OnPropertyChanged(new[] { "Opzz" });
             });
         }
@@ -601,9 +601,9 @@ namespace ZenreNex
                 // The places.sqlite file in the Firefox profile folder is copied to a temp file
                 // and the copy is added as input, so the browser's own database is never opened by
                 // the conversion.
-                String directory = g.ReadFirefoxProfile() + "\\places.sqlite";
-                BaseFileOps bc = new BaseFileOps();
-                String file = bc.CopyFileToTemp(directory);
+                String placesFile = g.ReadFirefoxProfile() + "\\places.sqlite";
+                BaseFileOps fileOps = new BaseFileOps();
+                String file = fileOps.CopyFileToTemp(placesFile);
                 m.AddInputItem(file);
                 
             });
