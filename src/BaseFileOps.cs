@@ -15,7 +15,7 @@ public class BaseFileOps
 {
     public Manager m;
     public Gen g;
-    private const int PreviewLength = 50 * 1024;
+    internal const int PreviewLength = 50 * 1024;
 
     public BaseFileOps() : this(Manager.getInstance())
     {

@@ -233,9 +233,9 @@ public class Manager : INotifyPropertyChanged
 	}
 	public void AppendResult(string sb)
 	{
-        if (sb.Length > 50*1024)
+        if (sb.Length > BaseFileOps.PreviewLength)
         {
-            sb = sb.Substring(0, 50 * 1024) + "\r\n...\r\n\r\n\r\n content is to big for preview... Click on Save button to store complete result " + O("OutFile");
+            sb = sb.Substring(0, BaseFileOps.PreviewLength) + "\r\n...\r\n\r\n\r\n content is to big for preview... Click on Save button to store complete result " + O("OutFile");
         }
 		Result = Result+"\r\n" + sb;
 		OnPropertyChanged("Result");
@@ -243,9 +243,9 @@ public class Manager : INotifyPropertyChanged
 
 	public void ShowResultNoCheck(string sb)
 	{
-		if (sb.Length > 50 * 1024)
+		if (sb.Length > BaseFileOps.PreviewLength)
 		{
-			sb = sb.Substring(0, 50 * 1024) + "\r\n...\r\n\r\n\r\n content is to big for preview... Click on Save button to store complete result " + O("OutFile");
+			sb = sb.Substring(0, BaseFileOps.PreviewLength) + "\r\n...\r\n\r\n\r\n content is to big for preview... Click on Save button to store complete result " + O("OutFile");
 		}
 		Result = sb;
 		OnPropertyChanged("Result");
@@ -253,9 +253,9 @@ public class Manager : INotifyPropertyChanged
 
 	public void ShowResult(string sb)
 	{
-	    if (sb.Length > 50 * 1024)
+	    if (sb.Length > BaseFileOps.PreviewLength)
 	    {
-	        sb = sb.Substring(0, 50 * 1024) + "\r\n...\r\n\r\n\r\n content is to big for preview... Click on Save button to store complete result " + O("OutFile");
+	        sb = sb.Substring(0, BaseFileOps.PreviewLength) + "\r\n...\r\n\r\n\r\n content is to big for preview... Click on Save button to store complete result " + O("OutFile");
 	    }
 	    if (Profile.r != 5)
 	    {
