@@ -60,11 +60,6 @@ public class ApBinFiles : UniAp
         {
             m.AppendResult(C.WatermarkResult);
         }
-        Gen g = new Gen();
-        string outFileExt = "_" + g.tag + m.O<string>("OutFileExt");
-
-        FileSet fset = new FileSet();
-
 
         // for many files to save
         string outFolder = "";

@@ -79,7 +79,6 @@ public static class Apz
     /// </summary>
     public static IAp CreateAp(Manager man)
     {
-        Gen g = new Gen();
         List<IOptionSetter> setters = new List<IOptionSetter>();
         setters.Add(new GenIO(man, M.Forma.Db()));
         IOptionSetter[] ops = setters.ToArray();

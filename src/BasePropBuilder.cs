@@ -56,7 +56,7 @@ public class BasePropBuilder : BaseFileOps
                 //if this column exists
                 if (row.ContainsKey(selectedColumn))
                 {
-                    res = row[(string)m.Opzz["SelectedColumn4" + Name]];
+                    res = row[selectedColumn];
                 } else
                 {
                     return res;
@@ -112,8 +112,7 @@ public class BasePropBuilder : BaseFileOps
         {
             if (!decimal.TryParse(mes, System.Globalization.NumberStyles.Any, new System.Globalization.CultureInfo("en-US"), out res))
             {
-                string mes2 = "Error parsing decimal in a row:" + mes;
-                logError(mes2);
+                logError("Error parsing decimal in a row:" + mes);
             }
         }
 

@@ -94,7 +94,6 @@ public class TablesFilter : IDsetFilter, IStrimFilter
     {
         foreach (var file in a.files)
         {
-            var ft = file.tables;
             var kept = new List<TblStrim>();
             foreach (var tbl in file.tables)
             {

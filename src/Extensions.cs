@@ -150,9 +150,7 @@ using System.Diagnostics;
             {
                 // The delegate may return the same dictionary or a new one. Its result is used as
                 // the row as it stands.
-                var change = this.change(r);
-
-                ret.Add(change);
+                ret.Add(this.change(r));
             }
             return ret;
         }
@@ -265,9 +263,7 @@ using System.Diagnostics;
                     if (ColumnNamesToo)
                         col = removeWraps(c);
 
-                    string val = r[c];
-
-                    row[col] = removeWraps(val);
+                    row[col] = removeWraps(r[c]);
                 }
 
                 list.Add(row);

@@ -159,8 +159,7 @@ namespace ZenreNex
 			m.RunSafe(new Manager.UnSafeProcedure(
 				() =>
 				{
-					var multiple = false;
-					multiple = m.O<bool>("MultipleInputSelect");
+					var multiple = m.O<bool>("MultipleInputSelect");
                     // Unlocked-state check again, before the input list is cleared.
                     if (p.r == 5) { if ((p.p2[ 4 ] - m.a( p.p1[ 5 ] - p.z[ 9 ])%24 != 97)) { p.r = 0; } }
 					// When multiple selection is off, the new pick replaces the current inputs
