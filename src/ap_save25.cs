@@ -44,8 +44,8 @@ public class ApSave25 : UniAp, IAp
         public override void RunConsole(string[] args)
   {
    
-        var c = Manager.getInstance();
-        c.EventHandler += new EventDelegate(ConsolePlayEffect);
+        var man = Manager.getInstance();
+        man.EventHandler += new EventDelegate(ConsolePlayEffect);
 
         // With fewer than two arguments there is no output path. The user is told the syntax and
         // the app exits.
@@ -63,7 +63,7 @@ public class ApSave25 : UniAp, IAp
         // the app exits.
         if(p.r != 5)
         {
-            c.PlayEffect("ShowLastForm");
+            man.PlayEffect("ShowLastForm");
             App.Current.ShutdownMode = ShutdownMode.OnExplicitShutdown;
             App.Current.Shutdown();
             return;
@@ -91,9 +91,9 @@ public class ApSave25 : UniAp, IAp
                  return ;
             }
             
-            // The input is added to the singleton instance c, but the loops below read
+            // The input is added to the singleton instance man, but the loops below read
             // m.InputItems.
-            c.InputItems.Add(i);
+            man.InputItems.Add(i);
             ParserFactory pf = new ParserFactory(m);
 
             Dset data = new Dset();
@@ -141,7 +141,7 @@ public class ApSave25 : UniAp, IAp
         catch (Exception exc)
         {
             // Any failure is passed to the instance handler, and shutdown still follows.
-            c.HandleException(exc);
+            man.HandleException(exc);
         }
         App.Current.ShutdownMode = ShutdownMode.OnExplicitShutdown;
         App.Current.Shutdown();
@@ -417,11 +417,11 @@ public class Pdf : IWriter, IPreSaveProcessor
         }
 
         // The regular font is used for values and the bold font for headers.
-        var headerFont = BaseFont.CreateFont("Times-Roman", BaseFont.CP1252, BaseFont.EMBEDDED);
-        valf = new iTextSharp.text.Font(headerFont, size);
+        var regularFont = BaseFont.CreateFont("Times-Roman", BaseFont.CP1252, BaseFont.EMBEDDED);
+        valf = new iTextSharp.text.Font(regularFont, size);
 
-        var valFont = BaseFont.CreateFont("Times-Bold", BaseFont.CP1252, BaseFont.EMBEDDED);
-        headf = new iTextSharp.text.Font(valFont, size);
+        var boldFont = BaseFont.CreateFont("Times-Bold", BaseFont.CP1252, BaseFont.EMBEDDED);
+        headf = new iTextSharp.text.Font(boldFont, size);
     }
 
     public bool SupportManyTablesInOneFile { get { return true; } }
