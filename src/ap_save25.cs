@@ -45,7 +45,7 @@ public class ApSave25 : UniAp, IAp
   {
    
         var man = Manager.getInstance();
-        man.EventHandler += new EventDelegate(ConsolePlayEffect);
+        man.EventHandler += ConsolePlayEffect;
 
         // With fewer than two arguments there is no output path. The user is told the syntax and
         // the app exits.
