@@ -81,7 +81,7 @@ using System.Windows;
         RemoveEmptyRows removeEmptyRows = new RemoveEmptyRows();
         var filtered = removeEmptyRows.Process(rez);
             IDSetBuilder sqb = new SqlDsetBuilder(m);
-            RunDSetBuilderWithUnlockPromtOnSave(sqb, filtered, dry);
+            RunDSetBuilderWithUnlockPromptOnSave(sqb, filtered, dry);
 
   
 

@@ -47,7 +47,7 @@ public class ApUnlockToSaveFilter : ApUnlockToSaveText
         if(!dry)
         {   
             // A dry run only logs the filters and never saves.
-            this.RunDSetBuilderWithUnlockPromtOnSave(dsetBuilder, data, dry);
+            this.RunDSetBuilderWithUnlockPromptOnSave(dsetBuilder, data, dry);
         }
         
     }

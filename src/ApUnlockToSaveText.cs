@@ -66,7 +66,7 @@ public class ApUnlockToSaveText : UniAp, IAp
             m.AppendResult(filter.Log());
         }
         
-        RunDSetBuilderWithUnlockPromtOnSave(dsetBuilder, data, dry);
+        RunDSetBuilderWithUnlockPromptOnSave(dsetBuilder, data, dry);
     }
 
     public override Dictionary<string, Visibility> GetViz()

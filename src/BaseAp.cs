@@ -128,7 +128,7 @@ public class BaseAp : IAp
 	/// A dry run only shows the transformed text. A full run clears Result and then either shows
 	/// the text (when "NoResultFile" is set) or asks for an output file and writes it.
 	/// </summary>
-	public void RunDSetBuilderWithUnlockPromtOnSave(IDSetBuilder sb,Dset ds, bool dry)
+	public void RunDSetBuilderWithUnlockPromptOnSave(IDSetBuilder sb,Dset ds, bool dry)
 	{
 
 		if (dry)

@@ -94,7 +94,7 @@ public class MdbToXml : BaseAp, IAp {
         
             IDSetBuilder sqb = new XmlBuilder(m);
             // The dry flag is passed on unchanged, so preview and save share this path.
-            RunDSetBuilderWithUnlockPromtOnSave(sqb, rez, dry);
+            RunDSetBuilderWithUnlockPromptOnSave(sqb, rez, dry);
 
   
 

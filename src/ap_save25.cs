@@ -345,7 +345,7 @@ public class intoSQL : BaseAp, IAp
         }
         
        IDSetBuilder sqb = new SqlDsetBuilder(m);
-       this.RunDSetBuilderWithUnlockPromtOnSave(sqb, rez, dry);
+       this.RunDSetBuilderWithUnlockPromptOnSave(sqb, rez, dry);
 
   
 

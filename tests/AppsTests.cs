@@ -126,7 +126,7 @@ public class AppsTests
         m = TestSetup.Init(ap);
         m.InputItems.Add(TestSetup.File("a.csv", Csv));
 
-        ap.RunDSetBuilderWithUnlockPromtOnSave(ap.dsetBuilder, ParseAndFilter(ap, m, true), true);
+        ap.RunDSetBuilderWithUnlockPromptOnSave(ap.dsetBuilder, ParseAndFilter(ap, m, true), true);
         Assert.Contains("NewColumn", m.Result);
         Assert.Contains("New Value", m.Result);
         Assert.Contains("bob", m.Result);

@@ -4,9 +4,9 @@ namespace Valdafen
 {
     public static class StringBuilderExtensions
     {
-        //sb.lg("foo", "bar", 3);
+        //sb.AppendJoinedLine("foo", "bar", 3);
         //  foo bar 3
-        public static StringBuilder lg(this StringBuilder sb, params object[] s)
+        public static StringBuilder AppendJoinedLine(this StringBuilder sb, params object[] s)
         {
             // The newline comes first, so each entry starts on a fresh line. Returning sb lets
             // calls chain.
