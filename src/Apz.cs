@@ -26,23 +26,23 @@ class AddColumn : IDsetFilter, IOptionSetter
     public Dset Process(Dset a, bool dry)
     {
         string name = man.O<string>("Val4ColumnName");
-        string v = man.O<string>("Val4ColumnValue");
-        foreach (var i in a.tables)
+        string value = man.O<string>("Val4ColumnValue");
+        foreach (var table in a.tables)
         {
             // A table with no rows gets a single new row, so the column still shows up in the
             // output.
-            if(i.data.Count > 0) {
-                foreach (var t in i.data)
+            if(table.data.Count > 0) {
+                foreach (var row in table.data)
                 {
-                    t[name] = v;
+                    row[name] = value;
                 } 
             }
             else {
                 Dictionary<string, string> row = new Dictionary<string, string>();
-                row[name] = v;
+                row[name] = value;
                 List<Dictionary<string, string>> data = new List<Dictionary<string, string>>();
                 data.Add(row);
-                i.data = data;
+                table.data = data;
             }
         }
         // Runs last so rows from other tables or sources get the new key too, keeping column

@@ -99,7 +99,7 @@ public class BaseAp : IAp
 		"ReplaceWordWith" ,
 		"ReplaceWordWithThisOne" };
 
-	readonly List<string> AllZerous = new List<string>() { "RemovePrefixBeforeCharacter" ,
+	readonly List<string> AllZeros = new List<string>() { "RemovePrefixBeforeCharacter" ,
 		"RemoveSuffixAfterCharacter"
 	};
 
@@ -371,7 +371,7 @@ public class BaseAp : IAp
 		// contains that key, so it ends up false.
 		AllFalseOps.ForEach(s => o[s] = false);
 		AllEmptyStrings.ForEach(s => o[s] = "");
-		AllZerous.ForEach(s => o[s] = 0);
+		AllZeros.ForEach(s => o[s] = 0);
 
 		o["FileType"] = "Input file (*.*)|*.*";
 		o["OutFileExt"] = ".txt";
