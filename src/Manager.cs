@@ -44,7 +44,7 @@ public class Manager : INotifyPropertyChanged
 		{
 			var a = System.Reflection.Assembly.GetExecutingAssembly();
 
-			ret += GetServerInfo (a);
+			ret += GetBuildInfo (a);
 		}
 		catch (Exception e)
 		{
@@ -54,7 +54,7 @@ public class Manager : INotifyPropertyChanged
 
 	}
 
-	public static string GetServerInfo(System.Reflection.Assembly _assembly)
+	public static string GetBuildInfo(System.Reflection.Assembly _assembly)
 	{
 		var sb = new System.Text.StringBuilder();
 		try
