@@ -15,7 +15,7 @@ internal class ExportTbl:ICommand
     public void Execute(IAp app, Manager m)
     {
         Assertions.IsNotNull(m.CurrentTable,"Please select input file first.");
-        var inp = new GenIO(m, M.Forma.Excel(),true);
+        var outSetter = new GenIO(m, M.Forma.Excel(),true);
 
 
         WriterOptions wo = new WriterOptions();
@@ -25,38 +25,38 @@ internal class ExportTbl:ICommand
         switch (exportType)
         {
             case "Save as Word":
-                 inp = new GenIO(m, M.Forma.Word(), true);
+                 outSetter = new GenIO(m, M.Forma.Word(), true);
                 w = new WordZipWriter(m);
                 wo.AllAsOneFile = true;
                 break;
             case "Save as Web Page":
-                 inp = new GenIO(m, M.Forma.Html(), true);
+                 outSetter = new GenIO(m, M.Forma.Html(), true);
                 w = new HtmlBuilder(new Tags(Tags.html), m, true, ConvTypes.FlatTable);
                 wo.AllAsOneFile = true;
                 break;
             case "Save as Csv":
-                 inp = new GenIO(m, M.Forma.Csv(), true);
+                 outSetter = new GenIO(m, M.Forma.Csv(), true);
                 w = new DelimitedBuilder(",", true, null);
                 break;
             case "Save as Text":
-                inp = new GenIO(m, M.Forma.Text(), true);
+                outSetter = new GenIO(m, M.Forma.Text(), true);
                 w = new DelimitedBuilder(",", true, null);
                 break;
             case "Save as Xml":
-                inp = new GenIO(m, M.Forma.Xml(), true);
+                outSetter = new GenIO(m, M.Forma.Xml(), true);
                 w = new Valdafen.XmlBuilder(m);
                 break;
             case "Save as Json":
-                inp = new GenIO(m, M.Forma.Json(), true);
+                outSetter = new GenIO(m, M.Forma.Json(), true);
                 w = new JsonBuilder(m);
                 break;
             case "Save as Wiki":
-                inp = new GenIO(m, M.Forma.Text(), true);
+                outSetter = new GenIO(m, M.Forma.Text(), true);
                 w = new Valdafen.WikiBuilder(new Tags(Tags.MediaWiki), Tags.MediaWiki, m);
                 wo.AllAsOneFile = true;
                 break;
         }
-        inp.SetOps(m.Opzz);
+        outSetter.SetOps(m.Opzz);
         wo.filename = m.Ap.OutFile(m);
         Dset ds = new Dset();
         ds.Add(m.CurrentTable);
