@@ -39,11 +39,11 @@ public class Gen
 
     /// <summary>
     /// Pads the rows with "" so all share one key set in one order: the union of the keys of all
-    /// tables when normalizetodimmestrow is true, else of each table on its own.
+    /// tables when acrossAllTables is true, else of each table on its own.
     /// </summary>
-    public void NormalizeColumnsAmountForEveryRow(Dset ds, bool normalizetodimmestrow = false)
+    public void NormalizeColumnsAmountForEveryRow(Dset ds, bool acrossAllTables = false)
     {
-        if (normalizetodimmestrow)
+        if (acrossAllTables)
         {
             var cols = GetAllColumnsFromTable(ds.tables.SelectMany(t => t.data).ToList());
             ds.tables.ForEach(t => Normalize(t.data, cols));
@@ -54,7 +54,7 @@ public class Gen
         }
     }
 
-    public void NormalizeColumnsAmountForEveryRow(Tbl t, bool normalizetodimmestrow = false)
+    public void NormalizeColumnsAmountForEveryRow(Tbl t, bool acrossAllTables = false)
     {
         Normalize(t.data, GetAllColumnsFromTable(t.data));
     }

@@ -17,7 +17,7 @@ public class Xls : Poi, IWriter, IParser
     {
         // Rows are normalized and tables are named before any sheet is created, so every table has
         // a name to use for its sheet.
-        g.NormalizeColumnsAmountForEveryRow(ds, normalizetodimmestrow: true);
+        g.NormalizeColumnsAmountForEveryRow(ds, acrossAllTables: true);
         g.MakeSureTableNamesExists(ds, "Sheet");
         var sb = new StringBuilder();
         using (var fs = new FileStream(wp.filename, FileMode.Create))

@@ -47,7 +47,7 @@ public class Xlsx : Poi, IWriter, IParser
     /// </summary>
     public string Save(Dset ds, WriterOptions wp)
     {
-        g.NormalizeColumnsAmountForEveryRow(ds, normalizetodimmestrow: true);
+        g.NormalizeColumnsAmountForEveryRow(ds, acrossAllTables: true);
         g.MakeSureTableNamesExists(ds, "Sheet");
         var sb = new StringBuilder();
         using (var fs = new FileStream(wp.filename, FileMode.Create))
