@@ -8,11 +8,11 @@ using System.IO;
 /// </summary>
 public class ApStrim25 : UniAp
 {
-    public ApStrim25(Manager m, string appName, string appUrl, IOptionSetter[] opions,
-             IStrimWriter theWriter) : base(m, appName, appUrl, opions)
+    public ApStrim25(Manager m, string appName, string appUrl, IOptionSetter[] options,
+             IStrimWriter theWriter) : base(m, appName, appUrl, options)
     {
         writer=theWriter;
-        sb = new StrimFabrika(m);
+        factory = new StrimFactory(m);
         StrimFilters = new List<IStrimFilter>();
     }
 
@@ -30,7 +30,7 @@ public class ApStrim25 : UniAp
     }
 
     public IStrimWriter writer;
-    StrimFabrika sb;
+    StrimFactory factory;
     public List<IStrimFilter> StrimFilters {get; set;}
     
     /// <summary>
@@ -88,7 +88,7 @@ public class ApStrim25 : UniAp
             // this.m.
             man.InputItems.Add(f);
             
-            StrimFabrika sb = new StrimFabrika(m);
+            StrimFactory factory = new StrimFactory(m);
 
             // When running from the console, we handle only single input file for each output.
             DStrim data = new DStrim(m);
@@ -102,8 +102,8 @@ public class ApStrim25 : UniAp
             
             foreach (var file in m.InputItems)
             {
-                var p1 = sb.CreateReader(file);
-                var data1 = p1.GetData(file);
+                var reader = factory.CreateReader(file);
+                var data1 = reader.GetData(file);
                 data.Add(data1);
             }
         if (pp.r == 5 && pp.p2[(4)] - m.a(pp.p1[(5)] - pp.z[(9)]) % 24 != 97){ return; }
@@ -133,7 +133,7 @@ public class ApStrim25 : UniAp
         foreach (var file in m.InputItems)
         {
 
-            var ip = sb.CreateReader(file);
+            var ip = factory.CreateReader(file);
 
             // A failing reader is handled per file, so the remaining inputs still load. sourceName
             // ends up as the last successfully read file's name.
@@ -151,7 +151,7 @@ public class ApStrim25 : UniAp
         if (pp.r == 5 && pp.p2[(8)] - m.a(pp.p1[(2)] - pp.z[(8)]) % 24 != 97){ return; }
         // Narrows to one table only when the table picker is shown and "all tables" is off. An
         // unknown table name leaves the data unchanged.
-        if( m.isVizible("TablesOps") && ! m.O<bool>(C.AllTables) ) 
+        if( m.isVisible("TablesOps") && ! m.O<bool>(C.AllTables) ) 
         { 
             string one = m.O<string>("Table");
             if(! string.IsNullOrWhiteSpace( one))
@@ -188,7 +188,7 @@ public class ApStrim25 : UniAp
             string injectionFileName = m.O<string>("FileForInjectionName");
             // Writes into an existing file only when the import panel is visible, a name is given
             // and ExistingFile is set; otherwise it asks via OutFile.
-            if(m.isVizible("ImportIntoOptions")
+            if(m.isVisible("ImportIntoOptions")
                && !string.IsNullOrWhiteSpace(injectionFileName)
                && m.O<bool>("ExistingFile")
               )

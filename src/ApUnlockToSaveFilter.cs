@@ -7,8 +7,8 @@ using System.IO;
 public class ApUnlockToSaveFilter : ApUnlockToSaveText
 {
 
-    public ApUnlockToSaveFilter(Manager m, string appName, string appUrl, IOptionSetter[] opions, IDSetBuilder builder)
-        : base( m,  appName,  appUrl,  opions,  builder)
+    public ApUnlockToSaveFilter(Manager m, string appName, string appUrl, IOptionSetter[] options, IDSetBuilder builder)
+        : base( m,  appName,  appUrl,  options,  builder)
     {}
 
     public ApUnlockToSaveFilter(Manager m, string appName) : base( m,  appName) {}
@@ -32,9 +32,9 @@ public class ApUnlockToSaveFilter : ApUnlockToSaveText
         }
         foreach (var file in m.InputItems)
         {
-            var p1 = pf.CreateParser(file);
+            var parser = pf.CreateParser(file);
             // this is where it happens
-            var data1 = p1.GetData(file);
+            var data1 = parser.GetData(file);
             data.Add(data1);
         }
         
@@ -47,7 +47,7 @@ public class ApUnlockToSaveFilter : ApUnlockToSaveText
         if(!dry)
         {   
             // A dry run only logs the filters and never saves.
-            this.RunDSetBuilderWithUnlockPromtOnSave(sb, data, dry);
+            this.RunDSetBuilderWithUnlockPromptOnSave(dsetBuilder, data, dry);
         }
         
     }

@@ -15,8 +15,8 @@ using System.IO;
 /// </summary>
 public class ApWaterMark : UniAp
 {
-    public ApWaterMark(Manager m, string appName, string appUrl, IOptionSetter[] opions,
-             IWriter theWriter, IKozalnik ikoz) : base(m, appName, appUrl, opions)
+    public ApWaterMark(Manager m, string appName, string appUrl, IOptionSetter[] options,
+             IWriter theWriter, IKozalnik ikoz) : base(m, appName, appUrl, options)
     {
         writer=theWriter;
         koz = ikoz;
@@ -87,7 +87,7 @@ public class ApWaterMark : UniAp
             WriterOptions wo = new WriterOptions();
             wo.AllAsOneFile = true;
             string injectionFileName = m.O<string>("FileForInjectionName");
-            if(m.isVizible("ImportIntoOptions")
+            if(m.isVisible("ImportIntoOptions")
                && !string.IsNullOrWhiteSpace(injectionFileName)
                && m.O<bool>("ExistingFile")
               )

@@ -99,7 +99,7 @@ public class BaseAp : IAp
 		"ReplaceWordWith" ,
 		"ReplaceWordWithThisOne" };
 
-	readonly List<string> AllZerous = new List<string>() { "RemovePrefixBeforeCharacter" ,
+	readonly List<string> AllZeros = new List<string>() { "RemovePrefixBeforeCharacter" ,
 		"RemoveSuffixAfterCharacter"
 	};
 
@@ -128,7 +128,7 @@ public class BaseAp : IAp
 	/// A dry run only shows the transformed text. A full run clears Result and then either shows
 	/// the text (when "NoResultFile" is set) or asks for an output file and writes it.
 	/// </summary>
-	public void RunDSetBuilderWithUnlockPromtOnSave(IDSetBuilder sb,Dset ds, bool dry)
+	public void RunDSetBuilderWithUnlockPromptOnSave(IDSetBuilder sb,Dset ds, bool dry)
 	{
 
 		if (dry)
@@ -371,7 +371,7 @@ public class BaseAp : IAp
 		// contains that key, so it ends up false.
 		AllFalseOps.ForEach(s => o[s] = false);
 		AllEmptyStrings.ForEach(s => o[s] = "");
-		AllZerous.ForEach(s => o[s] = 0);
+		AllZeros.ForEach(s => o[s] = 0);
 
 		o["FileType"] = "Input file (*.*)|*.*";
 		o["OutFileExt"] = ".txt";

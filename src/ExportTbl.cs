@@ -4,10 +4,10 @@ internal class ExportTbl:ICommand
     private Manager m;
     private IWriter w;
     
-    string typ;
+    string exportType;
     public ExportTbl(Manager m, object ConversionType)
     {
-        typ = (string)ConversionType;
+        exportType = (string)ConversionType;
         this.m = m;
         this.content = ConversionType;
     }
@@ -15,51 +15,51 @@ internal class ExportTbl:ICommand
     public void Execute(IAp app, Manager m)
     {
         Assertions.IsNotNull(m.CurrentTable,"Please select input file first.");
-        var inp = new GenIO(m, M.Forma.Excel(),true);
+        var outSetter = new GenIO(m, M.Forma.Excel(),true);
 
 
-        WriterOptions opzz = new WriterOptions();
+        WriterOptions wo = new WriterOptions();
 
         w = new ZipWriter(m);
 
-        switch (typ)
+        switch (exportType)
         {
             case "Save as Word":
-                 inp = new GenIO(m, M.Forma.Word(), true);
+                 outSetter = new GenIO(m, M.Forma.Word(), true);
                 w = new WordZipWriter(m);
-                opzz.AllAsOneFile = true;
+                wo.AllAsOneFile = true;
                 break;
             case "Save as Web Page":
-                 inp = new GenIO(m, M.Forma.Html(), true);
+                 outSetter = new GenIO(m, M.Forma.Html(), true);
                 w = new HtmlBuilder(new Tags(Tags.html), m, true, ConvTypes.FlatTable);
-                opzz.AllAsOneFile = true;
+                wo.AllAsOneFile = true;
                 break;
             case "Save as Csv":
-                 inp = new GenIO(m, M.Forma.Csv(), true);
+                 outSetter = new GenIO(m, M.Forma.Csv(), true);
                 w = new DelimitedBuilder(",", true, null);
                 break;
             case "Save as Text":
-                inp = new GenIO(m, M.Forma.Text(), true);
+                outSetter = new GenIO(m, M.Forma.Text(), true);
                 w = new DelimitedBuilder(",", true, null);
                 break;
             case "Save as Xml":
-                inp = new GenIO(m, M.Forma.Xml(), true);
+                outSetter = new GenIO(m, M.Forma.Xml(), true);
                 w = new Valdafen.XmlBuilder(m);
                 break;
             case "Save as Json":
-                inp = new GenIO(m, M.Forma.Json(), true);
+                outSetter = new GenIO(m, M.Forma.Json(), true);
                 w = new JsonBuilder(m);
                 break;
             case "Save as Wiki":
-                inp = new GenIO(m, M.Forma.Text(), true);
+                outSetter = new GenIO(m, M.Forma.Text(), true);
                 w = new Valdafen.WikiBuilder(new Tags(Tags.MediaWiki), Tags.MediaWiki, m);
-                opzz.AllAsOneFile = true;
+                wo.AllAsOneFile = true;
                 break;
         }
-        inp.SetOps(m.Opzz);
-        opzz.filename = m.Ap.OutFile(m);
+        outSetter.SetOps(m.Opzz);
+        wo.filename = m.Ap.OutFile(m);
         Dset ds = new Dset();
         ds.Add(m.CurrentTable);
-        w.Save(ds, opzz);
+        w.Save(ds, wo);
     }
 }

@@ -22,7 +22,7 @@ public class Manager : INotifyPropertyChanged
 	private bool _AddFilenameField;
 	private bool _IncludeFileNameIntoTableName;
 
-    private int idc = -1;
+    private int lastId = -1;
 	public IAp Ap;
 	public string path;
 	public ObservableCollectionEx<string> InputItems;
@@ -44,7 +44,7 @@ public class Manager : INotifyPropertyChanged
 		{
 			var a = System.Reflection.Assembly.GetExecutingAssembly();
 
-			ret += GetServerInfo (a);
+			ret += GetBuildInfo (a);
 		}
 		catch (Exception e)
 		{
@@ -54,7 +54,7 @@ public class Manager : INotifyPropertyChanged
 
 	}
 
-	public static string GetServerInfo(System.Reflection.Assembly _assembly)
+	public static string GetBuildInfo(System.Reflection.Assembly _assembly)
 	{
 		var sb = new System.Text.StringBuilder();
 		try
@@ -112,7 +112,7 @@ public class Manager : INotifyPropertyChanged
 	public Dictionary<string, string> SuperHash { get; set; }
 	public Dictionary<string, Visibility> Viz { get; set; }
 
-	public bool isVizible(string op)
+	public bool isVisible(string op)
 	{
 		var ret = false;
 		if (Viz.ContainsKey(op))
@@ -233,9 +233,9 @@ public class Manager : INotifyPropertyChanged
 	}
 	public void AppendResult(string sb)
 	{
-        if (sb.Length > 50*1024)
+        if (sb.Length > BaseFileOps.PreviewLength)
         {
-            sb = sb.Substring(0, 50 * 1024) + "\r\n...\r\n\r\n\r\n content is to big for preview... Click on Save button to store complete result " + O("OutFile");
+            sb = sb.Substring(0, BaseFileOps.PreviewLength) + "\r\n...\r\n\r\n\r\n content is to big for preview... Click on Save button to store complete result " + O("OutFile");
         }
 		Result = Result+"\r\n" + sb;
 		OnPropertyChanged("Result");
@@ -243,9 +243,9 @@ public class Manager : INotifyPropertyChanged
 
 	public void ShowResultNoCheck(string sb)
 	{
-		if (sb.Length > 50 * 1024)
+		if (sb.Length > BaseFileOps.PreviewLength)
 		{
-			sb = sb.Substring(0, 50 * 1024) + "\r\n...\r\n\r\n\r\n content is to big for preview... Click on Save button to store complete result " + O("OutFile");
+			sb = sb.Substring(0, BaseFileOps.PreviewLength) + "\r\n...\r\n\r\n\r\n content is to big for preview... Click on Save button to store complete result " + O("OutFile");
 		}
 		Result = sb;
 		OnPropertyChanged("Result");
@@ -253,9 +253,9 @@ public class Manager : INotifyPropertyChanged
 
 	public void ShowResult(string sb)
 	{
-	    if (sb.Length > 50 * 1024)
+	    if (sb.Length > BaseFileOps.PreviewLength)
 	    {
-	        sb = sb.Substring(0, 50 * 1024) + "\r\n...\r\n\r\n\r\n content is to big for preview... Click on Save button to store complete result " + O("OutFile");
+	        sb = sb.Substring(0, BaseFileOps.PreviewLength) + "\r\n...\r\n\r\n\r\n content is to big for preview... Click on Save button to store complete result " + O("OutFile");
 	    }
 	    if (Profile.r != 5)
 	    {
@@ -296,8 +296,8 @@ public class Manager : INotifyPropertyChanged
 
 	public int getId()
 	{
-		idc++;
-		return idc;
+		lastId++;
+		return lastId;
 	}
 
     public bool NoProfile()
@@ -337,15 +337,15 @@ public class Manager : INotifyPropertyChanged
 		System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(Ap.BuyUrl) { UseShellExecute = true });
 	}
 
-    ZenreNex.LastForm lf;
+    ZenreNex.LastForm lastForm;
 	public void OpenLastForm()
 	{
-		if (lf == null || !lf.IsVisible)
+		if (lastForm == null || !lastForm.IsVisible)
 		{
-            lf = new ZenreNex.LastForm();
+            lastForm = new ZenreNex.LastForm();
 		}
-		lf.Show();
-		lf.Activate();
+		lastForm.Show();
+		lastForm.Activate();
 	}
 
 	public void SaveProfile(cProfile ret)
@@ -781,7 +781,7 @@ public class ObservableCollectionEx<T> : ObservableCollection<T>
 	{
 	}
 
-	public void CollectioChanged()
+	public void NotifyReset()
 	{
 		OnCollectionChanged(
 								new System.Collections.Specialized.NotifyCollectionChangedEventArgs(

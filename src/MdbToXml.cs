@@ -94,7 +94,7 @@ public class MdbToXml : BaseAp, IAp {
         
             IDSetBuilder builder = new XmlBuilder(m);
             // The dry flag is passed on unchanged, so preview and save share this path.
-            RunDSetBuilderWithUnlockPromtOnSave(builder, rez, dry);
+            RunDSetBuilderWithUnlockPromptOnSave(builder, rez, dry);
 
   
 

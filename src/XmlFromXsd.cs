@@ -74,7 +74,7 @@ public class XmlFromXsd : BaseFileOps, ITextConvert
             Assertions.NonEmptyString(sample, "No data was generated from incoming XSD.\r\n" +
            "Schema could be stored into multiple XSD files.\r\n" +
            "Please make sure they all specified in step 1. "); ;
-            result.files.Add(new Filez{body= g.FormatXml(sample), name=shortname + "_sample" });
+            result.files.Add(new FileItem{body= g.FormatXml(sample), name=shortname + "_sample" });
         }
         catch (AssertionException e)
         {
@@ -163,7 +163,7 @@ public class XmlFromXsd : BaseFileOps, ITextConvert
                     // "orders.xsd" with element "item" the name is "orders_item_sample".
                     if (!string.IsNullOrWhiteSpace(sample))
                     {
-                        result.files.Add(new Filez { body = g.FormatXml(sample), name = shortname + "_" + name + "_sample" });
+                        result.files.Add(new FileItem { body = g.FormatXml(sample), name = shortname + "_" + name + "_sample" });
                         nothing = false;
                     }
 

@@ -15,7 +15,7 @@ using Paragraph = iTextSharp.text.Paragraph;
 public class ApSave25 : UniAp, IAp
 {
   public IWriter writer;
-   public ApSave25(Manager m, string appName, string appUrl, IOptionSetter[] opions, IWriter theWriter) : base(m, appName, appUrl, opions)
+   public ApSave25(Manager m, string appName, string appUrl, IOptionSetter[] options, IWriter theWriter) : base(m, appName, appUrl, options)
     {
         writer = theWriter;
     }
@@ -44,8 +44,8 @@ public class ApSave25 : UniAp, IAp
         public override void RunConsole(string[] args)
   {
    
-        var c = Manager.getInstance();
-        c.EventHandler += new EventDelegate(ConsolePlayEffect);
+        var man = Manager.getInstance();
+        man.EventHandler += ConsolePlayEffect;
 
         // With fewer than two arguments there is no output path. The user is told the syntax and
         // the app exits.
@@ -63,7 +63,7 @@ public class ApSave25 : UniAp, IAp
         // the app exits.
         if(p.r != 5)
         {
-            c.PlayEffect("ShowLastForm");
+            man.PlayEffect("ShowLastForm");
             App.Current.ShutdownMode = ShutdownMode.OnExplicitShutdown;
             App.Current.Shutdown();
             return;
@@ -91,9 +91,9 @@ public class ApSave25 : UniAp, IAp
                  return ;
             }
             
-            // The input is added to the singleton instance c, but the loops below read
+            // The input is added to the singleton instance man, but the loops below read
             // m.InputItems.
-            c.InputItems.Add(i);
+            man.InputItems.Add(i);
             ParserFactory pf = new ParserFactory(m);
 
             Dset data = new Dset();
@@ -141,7 +141,7 @@ public class ApSave25 : UniAp, IAp
         catch (Exception exc)
         {
             // Any failure is passed to the instance handler, and shutdown still follows.
-            c.HandleException(exc);
+            man.HandleException(exc);
         }
         App.Current.ShutdownMode = ShutdownMode.OnExplicitShutdown;
         App.Current.Shutdown();
@@ -190,7 +190,7 @@ public class ApSave25 : UniAp, IAp
 
         // When the table panel is shown and all tables is off, only the named table is kept. A
         // blank or unknown name keeps every table.
-        if (m.isVizible("TablesOps") && !m.O<bool>(C.AllTables))
+        if (m.isVisible("TablesOps") && !m.O<bool>(C.AllTables))
         {
             var tb = m.O<string>("Table");
             if (!String.IsNullOrWhiteSpace(tb))
@@ -244,7 +244,7 @@ public class ApSave25 : UniAp, IAp
             var fni = m.O<string>("FileForInjectionName");
             // An existing file chosen under import options becomes the target. Otherwise the
             // normal output path is used.
-            if (m.isVizible("ImportIntoOptions") && !string.IsNullOrWhiteSpace(fni) && m.O<bool>("ExistingFile"))
+            if (m.isVisible("ImportIntoOptions") && !string.IsNullOrWhiteSpace(fni) && m.O<bool>("ExistingFile"))
             {
                 wp.filename = fni;
             }
@@ -345,7 +345,7 @@ public class intoSQL : BaseAp, IAp
         }
         
        IDSetBuilder sqb = new SqlDsetBuilder(m);
-       this.RunDSetBuilderWithUnlockPromtOnSave(sqb, rez, dry);
+       this.RunDSetBuilderWithUnlockPromptOnSave(sqb, rez, dry);
 
   
 
@@ -357,7 +357,7 @@ public class intoSQL : BaseAp, IAp
         base.FileSelected(m);
           // The check runs only while the option is still hidden. Once shown it is never hidden
           // again here.
-          if (!m.isVizible("FirstRowIsHeader"))
+          if (!m.isVisible("FirstRowIsHeader"))
          foreach (var item in m.InputItems)
         {
             // The extension is lowercased so ".CSV" matches ".csv".
@@ -417,11 +417,11 @@ public class Pdf : IWriter, IPreSaveProcessor
         }
 
         // The regular font is used for values and the bold font for headers.
-        var headerFont = BaseFont.CreateFont("Times-Roman", BaseFont.CP1252, BaseFont.EMBEDDED);
-        valf = new iTextSharp.text.Font(headerFont, size);
+        var regularFont = BaseFont.CreateFont("Times-Roman", BaseFont.CP1252, BaseFont.EMBEDDED);
+        valf = new iTextSharp.text.Font(regularFont, size);
 
-        var valFont = BaseFont.CreateFont("Times-Bold", BaseFont.CP1252, BaseFont.EMBEDDED);
-        headf = new iTextSharp.text.Font(valFont, size);
+        var boldFont = BaseFont.CreateFont("Times-Bold", BaseFont.CP1252, BaseFont.EMBEDDED);
+        headf = new iTextSharp.text.Font(boldFont, size);
     }
 
     public bool SupportManyTablesInOneFile { get { return true; } }

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Text.RegularExpressions;
 
-    public class DsetDocumetor : IDsetFilter
+    public class DsetDocumentor : IDsetFilter
     {
         Gen g;
         /// <summary>
@@ -13,7 +13,7 @@ using System.Text.RegularExpressions;
         /// </summary>
         System.Func<string, string> deCamelize 
             = x => Regex.Replace(x, "(.)([A-Z])", "$1 $2");
-        public DsetDocumetor()
+        public DsetDocumentor()
         {
              g = new Gen();
         }
@@ -94,16 +94,15 @@ public class TablesFilter : IDsetFilter, IStrimFilter
     {
         foreach (var file in a.files)
         {
-            var ft = file.tables;
-            var ft1 = new List<TblStrim>();
+            var kept = new List<TblStrim>();
             foreach (var tbl in file.tables)
             {
                 if (tables.Contains(tbl.name))
                 {
-                    ft1.Add(tbl);
+                    kept.Add(tbl);
                 }
             }
-            file.tables = ft1;
+            file.tables = kept;
         }
         return a;
     }
